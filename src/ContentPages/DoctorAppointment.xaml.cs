@@ -1,0 +1,53 @@
+using Plugin.Settings;
+using PCLStorage;
+using System;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Plugin.FirebasePushNotification;
+using Rg.Plugins.Popup.Services;
+using Rg.Plugins.Popup.Pages;
+using Plugin.Media;
+using XLabs.Forms;
+using TOWNSHIP_APP.ModelClasses;
+
+
+namespace TOWNSHIP_APP.ContentPages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DoctorAppointment : ContentPage
+    {
+        string DADate = "";
+        string DATime = "";
+        bool dateFormatFlag;
+
+        public DoctorAppointment()
+        {
+            InitializeComponent();
+
+            Title = "Doctor Appointment";
+
+          
+            DA_date.DateSelected += DADateChanged;
+
+            
+
+            // DATime only reflects the picker's initial time; later changes to DA_time are not
+            // tracked here.
+            DATime = System.DateTime.Parse(DA_time.Time.ToString()).ToString("HH:mm");
+
+
+        }
+
+        private void DADateChanged(object sender, DateChangedEventArgs e)
+        {
+
+            // The "dd/MM/yyyy" pattern's "/" is the culture date separator, so cultures using "-"
+            // yield dashes; Replace forces slashes.
+            DADate = e.NewDate.ToString("dd/MM/yyyy").Replace("-", "/");
+
+            // Marks that the user picked a date; DADate stays empty until then.
+            dateFormatFlag = true;
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Net;
+using System.Text;
+using System.Xml;
+using PCLCrypto;
+using static PCLCrypto.WinRTExtensions;
+using static PCLCrypto.WinRTCrypto;
+
+
+namespace TOWNSHIP_APP.Helpers
+{
+    public class Commons
+    {
+        string webSrvcUrl = "https://township.example/townshipwebsvc/Web_Call.asmx";
+        string NAMESPACE = @"http://127.0.0.1/townshipwebsvc/";
+        string SoapAction = @"http://127.0.0.1/townshipwebsvc/";
+        string keyEncStr = "PLACEHOLDER_KEY0";
+
+        public Commons()
+        {
+          
+        }
+
+        public string GetServiceLink()
+        {
+            return webSrvcUrl;
+        }
+        public string GetNamespace()
+        {
+            return NAMESPACE;
+        }
+        public string GetSoapAction()
+        {
+            return SoapAction;
+        }
+
+
+
+
+        public string EncryptString(string argStr)
+        {
+            try
+            {
+                var keyBytes = Encoding.UTF8.GetBytes(keyEncStr);
+                var provider = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesEcbPkcs7);
+                ICryptographicKey symetricKey = provider.CreateSymmetricKey(keyBytes);
+
+                return Convert.ToBase64String(WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, Encoding.UTF8.GetBytes(argStr)));
+
+
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+        public string DecryptString(string argEncStr)
+        {
+            try
+            {
+                var keyBytes = Encoding.UTF8.GetBytes(keyEncStr);
+                var provider = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesEcbPkcs7);
+                ICryptographicKey symetricKey = provider.CreateSymmetricKey(keyBytes);
+                byte[] arrDecByte = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, Convert.FromBase64String(argEncStr));
+
+
+                return Encoding.UTF8.GetString(arrDecByte, 0, arrDecByte.Length);
+                
+               
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        public bool IsNetworkAvailable()
+        {
+            var url = "http://www.google.com";
+            try
+            {
+                var myRequest = (HttpWebRequest)WebRequest.Create(url);
+                myRequest.Timeout = 20000;
+                var response = myRequest.GetResponse();
+                response.Close();
+                return true;
+            }
+            catch (WebException e)
+            {
+                e.Message.ToString();
+                return false;
+            }
+        }
+        public bool HasElement(XmlNode tableNode, String Element)
+        {
+            bool isHasElement = false;
+            var tableElement = (XmlElement)tableNode;
+            if (tableElement.GetElementsByTagName(Element) != null && tableElement.GetElementsByTagName(Element).Count > 0)
+            {
+                isHasElement = true;
+            }
+
+            return isHasElement;
+        }
+
+        public string BforeHyphen(string empc, string hh)
+        {
+            try
+            {
+                int index = empc.LastIndexOf(hh);
+              
+                if (index == -1)
+                {
+                    return "";
+                }
+                return empc.Substring(0, index);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public string AfterHyphen(String value, String a)
+        {
+            try
+            {
+                //Gets the last occurence of the seperator value
+                int posA = value.LastIndexOf(a);
+
+                //No seperator found
+                if (posA == -1)
+                {
+                    return "";
+                }
+                int adjustedPosA = posA + a.Length;
+
+                //Seperator is last string
+                if (adjustedPosA >= value.Length)
+                {
+                    return  "";
+                }
+               
+            
+               
+                return value.Substring(adjustedPosA);
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+    }
+}
