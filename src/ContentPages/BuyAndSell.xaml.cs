@@ -5,9 +5,7 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TOWNSHIP_APP.Common_Classes;
 using TOWNSHIP_APP.Helpers;
-using TOWNSHIP_APP.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

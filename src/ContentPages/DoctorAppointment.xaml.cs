@@ -9,7 +9,6 @@ using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using Plugin.Media;
 using XLabs.Forms;
-using TOWNSHIP_APP.ModelClasses;
 
 
 namespace TOWNSHIP_APP.ContentPages

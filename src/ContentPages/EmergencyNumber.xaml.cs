@@ -7,7 +7,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Services;
-using TOWNSHIP_APP.CommonMethods;
 
 namespace TOWNSHIP_APP.ContentPages
 {

@@ -581,7 +581,7 @@ namespace TOWNSHIP_APP.ContentPages
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public async void OnDelOrder_Tapped(Object sender, ItemTappedEventArgs e)
+        public async void OnDelOrder_Tapped(Object sender, EventArgs e)
         {
             if (DeleteFlag)
             {

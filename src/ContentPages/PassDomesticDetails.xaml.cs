@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TOWNSHIP_APP.Resources;
-using TOWNSHIP_APP.ViewModel;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using TOWNSHIP_APP.Helpers;

@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Xml;
 using System.IO;
 using TOWNSHIP_APP.DataModel;
-using TOWNSHIP_APP.Renewal;
 using XLabs.Forms;
 
 

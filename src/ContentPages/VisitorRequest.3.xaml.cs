@@ -1,24 +1,18 @@
-using TOWNSHIP_APP.BaseClasses;
-using TOWNSHIP_APP.ClassFiles;
-using TOWNSHIP_APP.Models;
-using TOWNSHIP_APP.PopUp;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace TOWNSHIP_APP.ContentPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VisitorRequest : ContentPage
     {
-      
-        public VisitorRequest()
+        private sealed partial class ItemTemplateLoader
         {
-            InitializeComponent();
-        }
+            /// <summary>
+            /// The page whose delete handler every row's image calls.
+            /// </summary>
+            internal VisitorRequest root;
 
-        private sealed partial class VisitorRequestItemTemplate
-        {
             /// <summary>
             /// Builds one list row by hand: a horizontal strip of caption/value columns plus a
             /// delete column, wrapped in a scroll view so the wide row can be panned inside its

@@ -8,7 +8,6 @@ using System.IO;
 using TOWNSHIP_APP.Helpers;
 using TOWNSHIP_APP.DataModel;
 using System.Collections.ObjectModel;
-using TOWNSHIP_APP.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -104,7 +104,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        public void OnDelVIReqImageTapped(object sender, ItemTappedEventArgs e)
+        public void OnDelVIReqImageTapped(object sender, EventArgs e)
         {
             try
             {

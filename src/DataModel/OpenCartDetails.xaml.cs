@@ -108,7 +108,7 @@ namespace TOWNSHIP_APP.DataModel
         /// from the delete image's BindingContext, which the ListView sets to that row's
         /// SelectedFoodOrder_Model.
         /// </summary>
-        public void OnDelImageTapped(object sender, ItemTappedEventArgs e)
+        public void OnDelImageTapped(object sender, EventArgs e)
         {
             try
             {

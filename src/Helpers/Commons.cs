@@ -34,6 +34,11 @@ namespace TOWNSHIP_APP.Helpers
             return SoapAction;
         }
 
+        public string Getdevid()
+        {
+            return Settings.DEVICE_ID;
+        }
+
 
 
 

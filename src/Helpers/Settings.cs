@@ -22,6 +22,8 @@ namespace TOWNSHIP_APP.Helpers
         const string KEY_PopUp = "POp_Up";
         const string KEY_InfoCount = "INFO_COUNT";
         const string KEY_Lost_FoundCount = "INFO_COUNT";
+        const string KEY_DEVICE_ID = "DEVICE_ID";
+        const string KEY_DEVICE_IM_NO = "DEVICE_IM_NO";
 
         #region Global Var
 
@@ -225,6 +227,30 @@ namespace TOWNSHIP_APP.Helpers
             }
         }
 
+        public static string DEVICE_ID
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault(KEY_DEVICE_ID, DEVICE_ID_Default);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue(KEY_DEVICE_ID, value);
+            }
+        }
+
+        public static string DEVICE_IM_NO
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault(KEY_DEVICE_IM_NO, DEVICE_IM_NO_Default);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue(KEY_DEVICE_IM_NO, value);
+            }
+        }
+
         static readonly string isOtpVerifiedDefVal = string.Empty;
         static readonly string mobileNDefVal = string.Empty;
         static readonly bool Rights_status = false;
@@ -239,6 +265,8 @@ namespace TOWNSHIP_APP.Helpers
         static readonly bool PopUp_status = false;
         static readonly int InfoCountDefault = 0;
         static readonly int Lost_FoundDefault = 0;
+        static readonly string DEVICE_ID_Default = string.Empty;
+        static readonly string DEVICE_IM_NO_Default = string.Empty;
 
     }
 }

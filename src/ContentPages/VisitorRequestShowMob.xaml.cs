@@ -106,7 +106,7 @@ namespace TOWNSHIP_APP.ContentPages
         /// row must stay bound to VisitorRequestAddedList_Model or obj is null and the handler
         /// throws into the empty catch.
         /// </summary>
-        public void OnDelVIReqImageTapped(object sender, ItemTappedEventArgs e)
+        public void OnDelVIReqImageTapped(object sender, EventArgs e)
         {
 
             try

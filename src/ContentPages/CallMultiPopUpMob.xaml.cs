@@ -60,7 +60,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        void OnCloseButton(object sender, ClickedEventArgs e)
+        void OnCloseButton(object sender, EventArgs e)
         {
             ClosePage();
         }

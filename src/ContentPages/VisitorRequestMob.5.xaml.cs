@@ -5,6 +5,28 @@ namespace TOWNSHIP_APP.ContentPages
 {
     public partial class VisitorRequestMob : ContentPage
     {
+        private Switch VisitReq_switch;
+        private Switch ViewReq_switch;
+        private ActivityIndicator waitCycleVisitorReq;
+        private StackLayout VisitorReq_layout;
+        private Label VRlblDate;
+        private DatePicker VR_date;
+        private Label VRlblTime;
+        private TimePicker VR_time;
+        private Entry Edt_visitdays;
+        private Entry Edt_Reasonvisit;
+        private Entry Edt_visitname;
+        private Entry Edt_visitmob;
+        private Entry Edt_age;
+        private Picker Pick_genderVIR;
+        private Picker Pick_relationVIR;
+        private Entry Edt_vehicleNo;
+        private Button ButtunVRAddReq;
+        private Button ButtunVRClear;
+        private Button ButtunVRShowReq;
+        private StackLayout VisitorViewReq_layout;
+        private ListView VisitorviewReqlistView;
+
         /// <summary>
         /// Builds the page in code; both sections start hidden, so the two switches decide what is
         /// shown.
@@ -393,12 +415,7 @@ namespace TOWNSHIP_APP.ContentPages
             VisitorviewReqlistView.IsGroupingEnabled = false;
             VisitorviewReqlistView.HasUnevenRows = true;
             VisitorviewReqlistView.SeparatorVisibility = SeparatorVisibility.Default;
-            var requestTemplate = new DataTemplate();
-            var templateLoader = new RequestItemTemplate();
-            templateLoader.parentValues = new object[] { requestTemplate, VisitorviewReqlistView, inLayout, VisitorViewReq_layout, topLayout, this };
-            templateLoader.root = this;
-            ((Xamarin.Forms.Internals.IDataTemplate)requestTemplate).LoadTemplate = templateLoader.LoadDataTemplate;
-            VisitorviewReqlistView.ItemTemplate = requestTemplate;
+            VisitorviewReqlistView.ItemTemplate = LoadDataTemplate();
             inLayout.Children.Add(VisitorviewReqlistView);
             VisitorViewReq_layout.Children.Add(inLayout);
             topLayout.Children.Add(VisitorViewReq_layout);
