@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
 using TOWNSHIP_APP.ContentPages;
+using TOWNSHIP_APP.Helpers;
 using TOWNSHIP_APP.MenuItems;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,6 +19,10 @@ namespace TOWNSHIP_APP
         /// Name of the page the user is on, set by the pages that track it.
         /// </summary>
         public static string currentpage = "";
+
+        private Commons commonCls = new Commons();
+        private int webCallStat = -1;
+        private string EmpCode = "", EmpName = "", SiteName = "", UserType = "", RightsStatus = "";
 
         public MasterHome_Page()
         {
@@ -31,6 +40,87 @@ namespace TOWNSHIP_APP
                 new MasterPageMenuItem { Title = "Event Feedback", TargetType = typeof(EventFeedBack) },
                 new MasterPageMenuItem { Title = "Doctor Appointment", TargetType = typeof(DoctorAppointment) },
             };
+
+            InitEmpDetails();
+        }
+
+        /// <summary>
+        /// Fetches the signed-in resident's profile for the stored mobile number and keeps it in
+        /// Settings; on an empty or failed reply the settings keep what they hold.
+        /// </summary>
+        private async void InitEmpDetails()
+        {
+            if (commonCls.IsNetworkAvailable())
+            {
+                string mobileNo = Settings.mobileNoKeySettings;
+                await Task.Run(() => GetEmpDetails(commonCls.GetServiceLink(), mobileNo));
+
+                if (webCallStat == 0)
+                {
+                    Settings.EMPCODE = EmpCode;
+                    Settings.EMPNAME = EmpName;
+                    Settings.SITENAME = SiteName;
+                    Settings.USERTYPE = UserType;
+                    Settings.isKey_Rights_Status = RightsStatus.ToUpper().Equals("Y");
+                }
+            }
+        }
+
+        public async Task<int> GetEmpDetails(string srvcURL, string argMobileNo)
+        {
+            try
+            {
+                string xmlAsString = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
+                xmlAsString += "<NewDataSet>";
+                xmlAsString = xmlAsString + "<Table><CONTACT_NO>" + System.Security.SecurityElement.Escape(argMobileNo) + "</CONTACT_NO></Table>";
+                xmlAsString += "</NewDataSet>";
+
+                string Envelope = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:GET_EMP_DETAILS_MOBILE>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlAsString) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:GET_EMP_DETAILS_MOBILE>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+
+                using (var httpClient = new System.Net.Http.HttpClient())
+                {
+                    httpClient.Timeout = TimeSpan.FromSeconds(200);
+                    httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "GET_EMP_DETAILS_MOBILE\"");
+                    System.Net.Http.StringContent content = new System.Net.Http.StringContent(Envelope, Encoding.UTF8, "text/xml");
+
+                    using (var responseData = await httpClient.PostAsync(srvcURL, content))
+                    {
+                        string xmlResponseString = await responseData.Content.ReadAsStringAsync();
+                        string output = "";
+                        using (var reader = XmlReader.Create(new StringReader(xmlResponseString)))
+                        {
+                            reader.ReadToFollowing("GET_EMP_DETAILS_MOBILEResult");
+                            output = commonCls.DecryptString(reader.ReadInnerXml());
+                        }
+
+                        if ((output != null) && (!output.Equals("")) && (!output.Equals("<NewDataSet />")))
+                        {
+                            XmlDocument doc = new XmlDocument();
+                            doc.Load(XmlReader.Create(new StringReader(output)));
+
+                            XmlNodeList nodelist = doc.GetElementsByTagName("Table");
+                            if (nodelist.Count == 0) { webCallStat = -11; return -11; }
+                            foreach (XmlNode recnode in nodelist)
+                            {
+                                if (commonCls.HasElement(recnode, "EMP_CODE")) { EmpCode = ((XmlElement)recnode).GetElementsByTagName("EMP_CODE")[0].InnerText.Trim(); }
+                                if (commonCls.HasElement(recnode, "EMP_NAME")) { EmpName = ((XmlElement)recnode).GetElementsByTagName("EMP_NAME")[0].InnerText.Trim(); }
+                                if (commonCls.HasElement(recnode, "SITE_NAME")) { SiteName = ((XmlElement)recnode).GetElementsByTagName("SITE_NAME")[0].InnerText.Trim(); }
+                                if (commonCls.HasElement(recnode, "USER_TYPE")) { UserType = ((XmlElement)recnode).GetElementsByTagName("USER_TYPE")[0].InnerText.Trim(); }
+                                if (commonCls.HasElement(recnode, "RIGHTS_STATUS")) { RightsStatus = ((XmlElement)recnode).GetElementsByTagName("RIGHTS_STATUS")[0].InnerText.Trim(); }
+                            }
+                        }
+                        else
+                        {
+                            webCallStat = -11; return -11;
+                        }
+                    }
+                }
+                webCallStat = 0; return 0;
+            }
+            catch (Exception)
+            {
+                webCallStat = -99; return -99;
+            }
         }
 
         void OnMenuItemSelected(object sender, SelectedItemChangedEventArgs e)

@@ -11,7 +11,8 @@ namespace TOWNSHIP_APP.Helpers
 {
     public class Commons
     {
-        string webSrvcUrl = "https://township.example/townshipwebsvc/Web_Call.asmx";
+        string webSrvcUrl = Setting("TOWNSHIP_SERVICE_URL", "https://township.example/townshipwebsvc/Web_Call.asmx");
+        string networkCheckUrl = Setting("TOWNSHIP_NETWORK_CHECK_URL", "http://www.google.com");
         string NAMESPACE = @"http://127.0.0.1/townshipwebsvc/";
         string SoapAction = @"http://127.0.0.1/townshipwebsvc/";
         string keyEncStr = "PLACEHOLDER_KEY0";
@@ -19,6 +20,15 @@ namespace TOWNSHIP_APP.Helpers
         public Commons()
         {
           
+        }
+
+        /// <summary>
+        /// A setting read from the environment; the given default when it is unset or empty.
+        /// </summary>
+        static string Setting(string name, string defaultValue)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? defaultValue : value;
         }
 
         public string GetServiceLink()
@@ -81,7 +91,7 @@ namespace TOWNSHIP_APP.Helpers
 
         public bool IsNetworkAvailable()
         {
-            var url = "http://www.google.com";
+            var url = networkCheckUrl;
             try
             {
                 var myRequest = (HttpWebRequest)WebRequest.Create(url);
