@@ -142,7 +142,7 @@ namespace TownshipPhone
             string text = ui.Invoke(() =>
             {
                 Page page = CurrentPage();
-                string title = page == (App.MainPage as MasterDetailPage)?.Master ? "Menu" : page.Title + " [" + page.GetType().Name + "]";
+                string title = page == (App.MainPage as MasterDetailPage)?.Master ? "Menu" : (string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ") + "[" + page.GetType().Name + "]";
                 screen = new Screen(page, title, alerts);
                 return screen.Text;
             });
