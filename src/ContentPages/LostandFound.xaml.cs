@@ -471,11 +471,11 @@ namespace TOWNSHIP_APP.ContentPages
 					// list", is sent as "L".
 					if (slectedLostfound.Equals("Found list"))
 					{
-						slectedLostfound = "F";
+						lostFoundFlag = "F";
 					}
 					else
 					{
-						slectedLostfound = "L";
+						lostFoundFlag = "L";
 					}
 
 					string ARMXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
@@ -485,7 +485,7 @@ namespace TOWNSHIP_APP.ContentPages
 					ARMXML += epcode;
 					ARMXML += "</EMP_CODE>";
 					ARMXML += "<INFO_TYPE>";
-					ARMXML += slectedLostfound;
+					ARMXML += lostFoundFlag;
 					ARMXML += "</INFO_TYPE>";
 					ARMXML += "<INFO>";
 					// User text is XML-escaped so characters like & or < do not break the request
