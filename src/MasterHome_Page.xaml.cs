@@ -62,6 +62,9 @@ namespace TOWNSHIP_APP
                     Settings.SITENAME = SiteName;
                     Settings.USERTYPE = UserType;
                     Settings.isKey_Rights_Status = RightsStatus.ToUpper().Equals("Y");
+
+                    // The first Home was created before the profile came: it fetches its counts again.
+                    ((Detail as NavigationPage)?.RootPage as Home)?.InitHomepage();
                 }
             }
         }

@@ -34,11 +34,11 @@ namespace TOWNSHIP_APP.ContentPages
             btn_Newallow_nonMovable.Clicked += Onbtn_NON_Movable_NewAllowAsync;
             btn_Exchange_Movable.Clicked += Onbtn_Movable_EXchangeAsync;
             btn_Exchange_nonMovable.Clicked += Onbtn_NON_movable_EXchangelAsync;
-            // The indicator is switched on and off again in the same synchronous call with no work
-            // in between, so it never visibly spins.
+            // InitHomepage returns at its first await, so the indicator is off again before the
+            // counts arrive.
             waitCycle1.IsRunning = true;
             waitCycle1.IsVisible = true;
-
+            InitHomepage();
             waitCycle1.IsRunning = false;
             waitCycle1.IsVisible = false;
         }
@@ -300,7 +300,7 @@ namespace TOWNSHIP_APP.ContentPages
             checkInfoCount = Settings.CheckInfoCount;
         }
 
-        private async void InitHomepage()
+        internal async void InitHomepage()
         {
             if (commonCls.IsNetworkAvailable())
             {
