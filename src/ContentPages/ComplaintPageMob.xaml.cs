@@ -325,7 +325,7 @@ namespace TOWNSHIP_APP.ContentPages
                 string Epcode = Settings.EMPCODE.ToString();
                 if (Epcode.Contains("-"))
                 {
-                    string BfStr = commonCls.BforeHyphen(epcode, "-");
+                    string BfStr = commonCls.BforeHyphen(Epcode, "-");
                     if (BfStr != null && !BfStr.Equals(""))
                     {
                         Epcode = BfStr;
@@ -502,7 +502,7 @@ namespace TOWNSHIP_APP.ContentPages
                 string Epcode = Settings.EMPCODE.ToString();
                 if (Epcode.Contains("-"))
                 {
-                    string BfStr = commonCls.BforeHyphen(epcode, "-");
+                    string BfStr = commonCls.BforeHyphen(Epcode, "-");
                     if (BfStr != null && !BfStr.Equals(""))
                     {
                         Epcode = BfStr;
@@ -599,7 +599,7 @@ namespace TOWNSHIP_APP.ContentPages
                 string Epcode = Settings.EMPCODE.ToString();
                 if (Epcode.Contains("-"))
                 {
-                    string BfStr = commonCls.BforeHyphen(epcode, "-");
+                    string BfStr = commonCls.BforeHyphen(Epcode, "-");
                     if (BfStr != null && !BfStr.Equals(""))
                     {
                         Epcode = BfStr;
@@ -865,7 +865,7 @@ namespace TOWNSHIP_APP.ContentPages
                     string Epcode = Settings.EMPCODE.ToString();
                     if (Epcode.Contains("-"))
                     {
-                        string BfStr = commonCls.BforeHyphen(epcode, "-");
+                        string BfStr = commonCls.BforeHyphen(Epcode, "-");
                         if (BfStr != null && !BfStr.Equals(""))
                         {
                             Epcode = BfStr;
@@ -1789,7 +1789,7 @@ namespace TOWNSHIP_APP.ContentPages
                 string Epcode = Settings.EMPCODE.ToString();
                 if (Epcode.Contains("-"))
                 {
-                    string BfStr = commonCls.BforeHyphen(epcode, "-");
+                    string BfStr = commonCls.BforeHyphen(Epcode, "-");
                     if (BfStr != null && !BfStr.Equals(""))
                     {
                         Epcode = BfStr;
