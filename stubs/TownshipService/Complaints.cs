@@ -119,11 +119,5 @@ namespace TownshipService
             JsonObject resident = Resident(empCode);
             return resident == null ? Enumerable.Empty<JsonObject>() : Rows("complaints").Where(c => Same(Text(c, "EMP_CODE"), Text(resident, "EMP_CODE")));
         }
-
-        /// <summary>A code before its last hyphen, or the whole code: the employee of a family.</summary>
-        static string Household(string empCode)
-        {
-            return empCode.Contains("-") ? empCode.Substring(0, empCode.LastIndexOf('-')) : empCode;
-        }
     }
 }

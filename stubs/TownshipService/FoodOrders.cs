@@ -60,10 +60,10 @@ namespace TownshipService
                 return "INVALID EMPLOYEE";
             var lines = request.Tables.Select(t => new
             {
-                Canteen = Canteen(Value(t, "CANTEEN_NO")),
-                Food = Rows("food_menu").FirstOrDefault(f => Same(Text(f, "FOOD_CODE"), Value(t, "FOOD_CODE")) && Same(Text(f, "CANTEEN_NO"), Value(t, "CANTEEN_NO"))),
-                Count = int.TryParse(Value(t, "FOOD_COUNT"), out int count) ? count : 0,
-                Site = Value(t, "SITE_CODE"),
+                Canteen = Canteen(Cell(t, "CANTEEN_NO")),
+                Food = Rows("food_menu").FirstOrDefault(f => Same(Text(f, "FOOD_CODE"), Cell(t, "FOOD_CODE")) && Same(Text(f, "CANTEEN_NO"), Cell(t, "CANTEEN_NO"))),
+                Count = int.TryParse(Cell(t, "FOOD_COUNT"), out int count) ? count : 0,
+                Site = Cell(t, "SITE_CODE"),
             }).ToList();
             if (lines.Any(l => l.Canteen == null || l.Food == null || l.Count <= 0 || !Same(Text(l.Canteen, "SITE_CODE"), l.Site)))
                 return "INVALID ORDER";
@@ -143,11 +143,6 @@ namespace TownshipService
         {
             JsonObject resident = Resident(request["EMP_CODE"]);
             return Rows("food_orders").Where(o => resident != null && Same(Text(o, "EMP_CODE"), Text(resident, "EMP_CODE")) && Same(Text(o, "CANTEEN_NO"), request["CANTEEN_NO"]));
-        }
-
-        static string Value(System.Collections.Generic.IDictionary<string, string> table, string column)
-        {
-            return table.TryGetValue(column, out string value) ? value : "";
         }
     }
 }

@@ -67,11 +67,6 @@ namespace TownshipService
             return Reports(r => Same(Text(r, "EMP_CODE"), empCode) || Same(Household(Text(r, "EMP_CODE")), empCode), false);
         }
 
-        static string Household(string empCode)
-        {
-            return empCode.Contains("-") ? empCode.Substring(0, empCode.LastIndexOf('-')) : empCode;
-        }
-
         string Reports(System.Func<JsonObject, bool> filter, bool withReporter)
         {
             return DataSet(Rows("lost_found").Where(filter).Select(r =>

@@ -66,13 +66,13 @@ namespace TownshipService
             var accepted = new List<JsonObject>();
             foreach (IDictionary<string, string> table in request.Tables)
             {
-                string reqType = Column(table, "REQ_TYPE"), reqFor = Column(table, "REQ_FOR");
-                JsonObject resident = PassResident(Column(table, "EMP_CODE"), Column(table, "SITE_CODE"));
+                string reqType = Cell(table, "REQ_TYPE"), reqFor = Cell(table, "REQ_FOR");
+                JsonObject resident = PassResident(Cell(table, "EMP_CODE"), Cell(table, "SITE_CODE"));
                 if (resident == null)
                     return "Invalid Employee or Site";
                 if (!PassRequestStatus.ContainsKey(reqType))
                     return "Invalid Request Type";
-                string code = Column(table, "F_CODE") != "" ? Column(table, "F_CODE") : Column(table, "S_CODE");
+                string code = Cell(table, "F_CODE") != "" ? Cell(table, "F_CODE") : Cell(table, "S_CODE");
                 JsonObject holder = PassHolders(resident).FirstOrDefault(h => code != "" && Same(Text(h, "SRNO"), code) && (reqFor == "" || PassRequestFor(h) == reqFor));
                 if (holder == null)
                     return "Record not found";
@@ -120,11 +120,6 @@ namespace TownshipService
         {
             return Rows("pass_requests").Where(r => Same(Text(r, "EMP_CODE"), Text(holder, "EMP_CODE")) && Same(Text(r, "SRNO"), Text(holder, "SRNO")))
                 .OrderBy(r => int.TryParse(Text(r, "REQ_NO"), out int n) ? n : 0).LastOrDefault();
-        }
-
-        static string Column(IDictionary<string, string> table, string column)
-        {
-            return table.TryGetValue(column, out string value) ? value : "";
         }
     }
 }

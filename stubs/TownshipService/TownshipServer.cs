@@ -181,7 +181,19 @@ namespace TownshipService
         JsonObject Resident(string empCode)
         {
             return Rows("residents").FirstOrDefault(r => Same(Text(r, "EMP_CODE"), empCode))
-                ?? Rows("residents").FirstOrDefault(r => Text(r, "EMP_CODE").Contains("-") && Same(Text(r, "EMP_CODE").Substring(0, Text(r, "EMP_CODE").LastIndexOf('-')), empCode));
+                ?? Rows("residents").FirstOrDefault(r => Text(r, "EMP_CODE").Contains("-") && Same(Household(Text(r, "EMP_CODE")), empCode));
+        }
+
+        /// <summary>A code before its last hyphen, or the whole code: the employee of a family.</summary>
+        static string Household(string empCode)
+        {
+            return empCode.Contains("-") ? empCode.Substring(0, empCode.LastIndexOf('-')) : empCode;
+        }
+
+        /// <summary>A column of one of a request's Tables, empty when it is missing.</summary>
+        static string Cell(IDictionary<string, string> table, string column)
+        {
+            return table.TryGetValue(column, out string value) ? value : "";
         }
 
         JsonObject ResidentByMobile(string mobileNo)
