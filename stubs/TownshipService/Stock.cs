@@ -16,14 +16,13 @@ namespace TownshipService
             var kept = new List<JsonObject>();
             foreach (IDictionary<string, string> table in request.Tables)
             {
-                string Field(string column) => table.TryGetValue(column, out string value) ? value : "";
-                JsonObject resident = Resident(Field("EMP_CODE"));
+                JsonObject resident = Resident(Cell(table, "EMP_CODE"));
                 if (resident == null)
                     return "Invalid Employee Code";
                 string empCode = Text(resident, "EMP_CODE"), stockCode = "";
-                if (Same(Field("REQ_TYPE"), "E"))
+                if (Same(Cell(table, "REQ_TYPE"), "E"))
                 {
-                    stockCode = Field("STOCK_CODE");
+                    stockCode = Cell(table, "STOCK_CODE");
                     if (!Rows("stock_items").Any(i => Same(Text(i, "EMPCODE"), empCode) && Same(Text(i, "STOCKCODE"), stockCode)))
                         return "Invalid Stock Code " + stockCode;
                     if (PendingStockRequests(empCode).Any(r => Same(Text(r, "REQ_TYPE"), "E") && Same(Text(r, "STOCK_CODE"), stockCode)))
@@ -32,13 +31,13 @@ namespace TownshipService
                 kept.Add(new JsonObject
                 {
                     ["EMP_CODE"] = empCode,
-                    ["REQ_TYPE"] = Field("REQ_TYPE").ToUpper(),
-                    ["ASSET_TYPE"] = Field("ASSET_TYPE").ToUpper(),
+                    ["REQ_TYPE"] = Cell(table, "REQ_TYPE").ToUpper(),
+                    ["ASSET_TYPE"] = Cell(table, "ASSET_TYPE").ToUpper(),
                     ["STOCK_CODE"] = stockCode,
-                    ["SITE_NAME"] = Field("SITE_CODE"),
-                    ["USER_TYPE"] = Field("USER_TYPE"),
-                    ["REQUIREMENT"] = Field("REQUIREMENT"),
-                    ["REASON"] = Field("REASON"),
+                    ["SITE_NAME"] = Cell(table, "SITE_CODE"),
+                    ["USER_TYPE"] = Cell(table, "USER_TYPE"),
+                    ["REQUIREMENT"] = Cell(table, "REQUIREMENT"),
+                    ["REASON"] = Cell(table, "REASON"),
                     ["STATUS"] = "PENDING",
                 });
             }

@@ -21,25 +21,24 @@ namespace TownshipService
             string requestDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
             foreach (var visitor in request.Tables)
             {
-                string Value(string column) => visitor.TryGetValue(column, out string value) ? value : "";
                 Table("visitor_requests").Add(new JsonObject
                 {
                     ["GROUPNO"] = group,
                     ["VISITORNO"] = NextNumber("visitor_requests", "VISITORNO").ToString(),
-                    ["EMP_CODE"] = Value("EMP_CODE"),
-                    ["LOGINID"] = Value("LOGINID"),
-                    ["FCODE"] = Value("FCODE"),
-                    ["SITE_CODE"] = Value("SITECODE"),
-                    ["EXPECTEDDATE"] = Value("EXPETED_DATE"),
-                    ["ARRIVAL_TIME"] = Value("ARRIVAL_TIME"),
-                    ["DURATION"] = Value("DURATION_DAYS"),
-                    ["REASON"] = Value("REASONFORVISIT"),
-                    ["VISITORNAME"] = Value("NAME"),
-                    ["MOBILENO"] = Value("MOBILENO"),
-                    ["AGE"] = Value("AGE"),
-                    ["GENDER"] = Value("GENDER"),
-                    ["RELATION"] = Value("RELATION"),
-                    ["VEHICLENO"] = Value("VEHICLENO"),
+                    ["EMP_CODE"] = Cell(visitor, "EMP_CODE"),
+                    ["LOGINID"] = Cell(visitor, "LOGINID"),
+                    ["FCODE"] = Cell(visitor, "FCODE"),
+                    ["SITE_CODE"] = Cell(visitor, "SITECODE"),
+                    ["EXPECTEDDATE"] = Cell(visitor, "EXPETED_DATE"),
+                    ["ARRIVAL_TIME"] = Cell(visitor, "ARRIVAL_TIME"),
+                    ["DURATION"] = Cell(visitor, "DURATION_DAYS"),
+                    ["REASON"] = Cell(visitor, "REASONFORVISIT"),
+                    ["VISITORNAME"] = Cell(visitor, "NAME"),
+                    ["MOBILENO"] = Cell(visitor, "MOBILENO"),
+                    ["AGE"] = Cell(visitor, "AGE"),
+                    ["GENDER"] = Cell(visitor, "GENDER"),
+                    ["RELATION"] = Cell(visitor, "RELATION"),
+                    ["VEHICLENO"] = Cell(visitor, "VEHICLENO"),
                     ["STATUS"] = "APPROVAL PENDING",
                     ["REQUESTDATE"] = requestDate,
                     ["REQUESTDELETE"] = "N"

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using TOWNSHIP_APP.Helpers;
 using TownshipPhone;
 using TownshipService;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -125,6 +126,24 @@ namespace TOWNSHIP_APP.Tests
         public string Toggle(string name, int nth = 1)
         {
             return Do("toggle " + N(name, nth));
+        }
+
+        /// <summary>Opens the menu and chooses its item of that row.</summary>
+        public void OpenMenuItem(int row)
+        {
+            Do("menu");
+            Do("tap " + Row(row));
+        }
+
+        /// <summary>
+        /// Taps an element the layout hides (Home's hidden tiles and stock buttons), as a visible
+        /// one would be tapped.
+        /// </summary>
+        public void TapHidden(string name)
+        {
+            Element element = Phone.Find(name);
+            Phone.Do(() => Phone.Tap(element));
+            Do("show");
         }
 
         /// <summary>Signs in through the sign-in page with the code the service sent.</summary>

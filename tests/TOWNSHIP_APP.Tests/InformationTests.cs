@@ -127,8 +127,7 @@ namespace TOWNSHIP_APP.Tests
 
         static void OpenEventFeedback(AppSession session)
         {
-            session.Do("menu");
-            session.Do("tap " + session.Row(7));
+            session.OpenMenuItem(7);
             Assert.IsType<EventFeedBack>(session.Phone.Page);
         }
 

@@ -1,27 +1,18 @@
 using System.IO;
 using TOWNSHIP_APP.ContentPages;
-using TownshipPhone;
 using Xunit;
 
 namespace TOWNSHIP_APP.Tests
 {
     public class NoServicePagesTests
     {
-        // Home's Buy & Sell and Vehicle tiles are hidden by its layout: a tap on them is what a
-        // visible tile would do.
-        static void TapHiddenTile(AppSession session, string tile)
-        {
-            session.Phone.Do(() => Phone.Tap(session.Phone.Find(tile)));
-            session.Do("show");
-        }
-
         [Fact]
         public void GalleryThenCameraFillTheTwoPictureBoxesAndAPhoneWithoutPicturesSaysSo()
         {
             using (var session = new AppSession())
             {
                 session.StartSignedIn();
-                TapHiddenTile(session, "buysellimg");
+                session.TapHidden("buysellimg");
                 Assert.IsType<BuyAndSell>(session.Phone.Page);
                 session.Toggle("Sell_switch");
 
@@ -52,7 +43,7 @@ namespace TOWNSHIP_APP.Tests
             using (var session = new AppSession())
             {
                 session.StartSignedIn();
-                TapHiddenTile(session, "vehicle");
+                session.TapHidden("vehicle");
                 Assert.IsType<VehicleRequest>(session.Phone.Page);
 
                 session.Tap("BtnPlaceReq");

@@ -12,8 +12,7 @@ namespace TOWNSHIP_APP.Tests
         {
             var session = new AppSession();
             session.StartSignedIn(mobileNo);
-            session.Do("menu");
-            session.Do("tap " + session.Row(menuRow));
+            session.OpenMenuItem(menuRow);
             return session;
         }
 

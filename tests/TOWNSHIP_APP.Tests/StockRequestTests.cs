@@ -1,5 +1,4 @@
 using TOWNSHIP_APP.ContentPages;
-using TownshipPhone;
 using TownshipService;
 using Xamarin.Forms;
 using Xunit;
@@ -8,12 +7,6 @@ namespace TOWNSHIP_APP.Tests
 {
     public class StockRequestTests
     {
-        static void OpenMenuItem(AppSession session, int row)
-        {
-            session.Do("menu");
-            session.Do("tap " + session.Row(row));
-        }
-
         static string PendingCounts(AppSession session)
         {
             return session.Service.GET_PENDINGCOUNT(new Request("<NewDataSet><Table><EMP_CODE>E1024</EMP_CODE></Table></NewDataSet>"));
@@ -33,20 +26,13 @@ namespace TOWNSHIP_APP.Tests
             return session.Phone.Get(() => label.Text ?? "");
         }
 
-        static void Click(AppSession session, string name)
-        {
-            Element button = session.Phone.Find(name);
-            session.Phone.Do(() => Phone.Tap(button));
-            session.Do("show");
-        }
-
         [Fact]
         public void NewStockRequestNeedsAStockTypeAndARequirementThenIsKeptAsPending()
         {
             using (var session = new AppSession())
             {
                 session.StartSignedIn();
-                OpenMenuItem(session, 4);
+                session.OpenMenuItem(4);
 
                 session.Tap("btn_NSR_submit");
                 Assert.Contains("toast: Please Select Stock Type !!", session.NewOutput());
@@ -67,7 +53,7 @@ namespace TOWNSHIP_APP.Tests
             using (var session = new AppSession())
             {
                 session.StartSignedIn();
-                OpenMenuItem(session, 5);
+                session.OpenMenuItem(5);
                 session.Tap("Find_Btn");
                 Assert.Contains("Label edt_stockcode: ST101", session.Screen);
                 Assert.Contains("Label edt_inventry: Water Heater", session.Screen);
@@ -102,9 +88,9 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Equal("2", Text(session, "BadgeLabel1"));
                 Assert.Equal("", Text(session, "BadgeLabel2"));
 
-                Click(session, "btn_Newallow_nonMovable");
+                session.TapHidden("btn_Newallow_nonMovable");
                 Assert.Equal("No Panding Request", Text(session, "lblMessage"));
-                Click(session, "btn_Newallow_Movable");
+                session.TapHidden("btn_Newallow_Movable");
                 Assert.IsType<RequestStock>(session.Phone.Page);
                 Assert.Contains("Label edt_srno_: 2", session.Screen);
                 Assert.Contains("Label edt_requirment: A table", session.Screen);
@@ -112,9 +98,9 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("Label edt_type: Movable", session.Screen);
 
                 Submit(session, "E", "N", "ST102", "New geyser");
-                OpenMenuItem(session, 1);
+                session.OpenMenuItem(1);
                 Assert.Equal("1", Text(session, "BadgeLabel4"));
-                Click(session, "btn_Exchange_nonMovable");
+                session.TapHidden("btn_Exchange_nonMovable");
                 Assert.Contains("Label edt_requirment: New geyser", session.Screen);
                 Assert.DoesNotContain("Two chairs", session.Screen);
             }
