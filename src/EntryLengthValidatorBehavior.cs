@@ -41,7 +41,7 @@ namespace TOWNSHIP_APP
             var entry = (Entry)sender;
             // MaxLength starts at 0, so the behaviour must be given a limit, or every typed
             // character is removed.
-            if (entry.Text.Length > MaxLength)
+            if (entry.Text != null && entry.Text.Length > MaxLength)
             {
                 var text = entry.Text;
                 text = text.Remove(text.Length - 1);

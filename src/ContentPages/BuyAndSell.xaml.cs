@@ -232,10 +232,12 @@ namespace TOWNSHIP_APP.ContentPages
         {
             FileInfo fileInfo = new FileInfo(imageLocation);
             long imageFileLength = fileInfo.Length;
-            BinaryReader br = new BinaryReader(new FileStream(imageLocation, FileMode.Open, FileAccess.Read));
-            // The cast to int limits this read to files shorter than 2 GB.
-            Byte[] imageData = br.ReadBytes((int)imageFileLength);
-            return imageData;
+            using (BinaryReader br = new BinaryReader(new FileStream(imageLocation, FileMode.Open, FileAccess.Read)))
+            {
+                // The cast to int limits this read to files shorter than 2 GB.
+                Byte[] imageData = br.ReadBytes((int)imageFileLength);
+                return imageData;
+            }
         }
     }
 }

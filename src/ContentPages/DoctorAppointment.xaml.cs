@@ -41,9 +41,9 @@ namespace TOWNSHIP_APP.ContentPages
         private void DADateChanged(object sender, DateChangedEventArgs e)
         {
 
-            // The "dd/MM/yyyy" pattern's "/" is the culture date separator, so cultures using "-"
-            // yield dashes; Replace forces slashes.
-            DADate = e.NewDate.ToString("dd/MM/yyyy").Replace("-", "/");
+            // The "dd/MM/yyyy" pattern's "/" is the culture date separator, so the invariant
+            // culture gives slashes whatever separator the device's culture uses.
+            DADate = e.NewDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             // Marks that the user picked a date; DADate stays empty until then.
             dateFormatFlag = true;

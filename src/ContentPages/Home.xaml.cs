@@ -316,13 +316,13 @@ namespace TOWNSHIP_APP.ContentPages
 
                     if (webCallStat == 0)
                     {
-                        // A count of "0" leaves the badge text untouched, so a badge keeps
-                        // whatever it showed before rather than showing zero.
-                        if (!NewAllo_Mov.Equals("0")) BadgeLabel1.Text = NewAllo_Mov;
-                        if (!NewAllo_Non_mov.Equals("0")) BadgeLabel2.Text = NewAllo_Non_mov;
+                        // A count of "0" empties the badge, so a badge shows no zero and keeps
+                        // no count from before.
+                        BadgeLabel1.Text = NewAllo_Mov.Equals("0") ? "" : NewAllo_Mov;
+                        BadgeLabel2.Text = NewAllo_Non_mov.Equals("0") ? "" : NewAllo_Non_mov;
 
-                        if (!EXchange_mov.Equals("0")) BadgeLabel3.Text = EXchange_mov;
-                        if (!EXchange_NON_mov.Equals("0")) BadgeLabel4.Text = EXchange_NON_mov;
+                        BadgeLabel3.Text = EXchange_mov.Equals("0") ? "" : EXchange_mov;
+                        BadgeLabel4.Text = EXchange_NON_mov.Equals("0") ? "" : EXchange_NON_mov;
                         lblMessage.IsVisible = false;
                     }
                     else if (webCallStat == -99)

@@ -21,7 +21,7 @@ namespace TOWNSHIP_APP.Helpers
         const string KEY_FCMID_Ios = "FCMID_IOS";
         const string KEY_PopUp = "POp_Up";
         const string KEY_InfoCount = "INFO_COUNT";
-        const string KEY_Lost_FoundCount = "INFO_COUNT";
+        const string KEY_Lost_FoundCount = "LOST_FOUND_COUNT";
         const string KEY_DEVICE_ID = "DEVICE_ID";
         const string KEY_DEVICE_IM_NO = "DEVICE_IM_NO";
 
@@ -67,11 +67,11 @@ namespace TOWNSHIP_APP.Helpers
         {
             get
             {
-                return AppSettings.GetValueOrDefault(KEY_InfoCount, Lost_FoundDefault);
+                return AppSettings.GetValueOrDefault(KEY_Lost_FoundCount, Lost_FoundDefault);
             }
             set
             {
-                AppSettings.AddOrUpdateValue(KEY_InfoCount, value);
+                AppSettings.AddOrUpdateValue(KEY_Lost_FoundCount, value);
             }
         }
         #endregion
