@@ -402,7 +402,7 @@ namespace TOWNSHIP_APP.ContentPages
 			try
 			{
 				SaveFlag = true;
-				if (pick_TownShiplostfound.SelectedIndex <= 0)
+				if (pick_TownShiplostfound.SelectedIndex < 0)
 				{
 					Helpers.XFToast.ShortMessage("Please select township");
 					SaveFlag = false;
@@ -461,7 +461,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				if (!slectedTownship.Equals("") && !slectedLostfound.Equals("")
 					&& !location.Equals("") && !materialInfo.Equals("")
-					&& !newslected_Date.Equals("") && !newslected_Time.Equals("") || !remarks.Equals(""))
+					&& !newslected_Date.Equals("") && !newslected_Time.Equals("") && !remarks.Equals(""))
 				{
 
 					string epcode = Helpers.Settings.EMPCODE.ToString();
@@ -671,7 +671,7 @@ namespace TOWNSHIP_APP.ContentPages
 			{
 				if (commonCls.IsNetworkAvailable())
 				{
-					if (pick_TownShiplostfound_view.SelectedIndex <= 0)
+					if (pick_TownShiplostfound_view.SelectedIndex < 0)
 					{
 						await DisplayAlert("Alert", "Please select township", "OK");
 						return;

@@ -9,14 +9,12 @@ namespace TownshipService
 {
     public partial class TownshipServer
     {
-        /// <summary>The townships a resident may choose for lost &amp; found, after a placeholder row (index 0 is "nothing chosen").</summary>
+        /// <summary>The townships a resident may choose for lost &amp; found.</summary>
         public string SITE_MST_MOBILE(Request request)
         {
             if (Resident(request["EMP_CODE"]) == null)
                 return EmptySet;
-            var rows = new List<JsonObject> { new JsonObject { ["SITE_CODE"] = "", ["SITE_NAME"] = "--Select--" } };
-            rows.AddRange(Rows("sites").Select(s => Columns(s, "SITE_CODE", "SITE_NAME")));
-            return DataSet(rows);
+            return DataSet(Rows("sites").Select(s => Columns(s, "SITE_CODE", "SITE_NAME")));
         }
 
         public string LOST_AND_FOUND_INFO_ENTRY_MOBILE(Request request)

@@ -22,13 +22,16 @@ namespace TOWNSHIP_APP.Tests
                 session.Tap("ButtunSave");
                 Assert.Contains("toast: Please select township", session.NewOutput());
 
-                session.Pick("pick_TownShiplostfound", 1);
+                session.Pick("pick_TownShiplostfound", 0);
                 session.Pick("pick_LostFound", 1);
                 session.Type("Edt_Location", "Pool side");
-                session.Type("Edt_MatInfo", "Bottle & cap");
+                session.Type("Edt_MatInfo", "");
                 session.Do("date " + session.N("datepicker") + " 10/03/2024");
                 session.Do("time " + session.N("TPDemo") + " 14:30");
                 session.Type("Edt_Remarks", "At <gate>");
+                session.Tap("ButtunSave");
+                Assert.Contains("toast: Pls enter Valid Fields !!", session.NewOutput());
+                session.Type("Edt_MatInfo", "Bottle & cap");
                 Helpers.Settings.EMPCODE = "X9";
                 session.Tap("ButtunSave");
                 Assert.Contains("toast: INVALID EMPLOYEE", session.NewOutput());
@@ -72,7 +75,7 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("alert: Alert: Please select township", session.Screen);
                 session.Do("answer yes");
 
-                session.Pick("pick_TownShiplostfound_view", 1);
+                session.Pick("pick_TownShiplostfound_view", 0);
                 session.Pick("pick_LostFound_view", 1);
                 session.Tap("findlist_info");
                 Assert.Contains("List LostFoundAlllistView: 1 row", session.Screen);
