@@ -163,7 +163,7 @@ namespace TOWNSHIP_APP.ContentPages
 								foreach (XmlNode node in cdNodes)
 								{
 									XmlNodeList ctNl = ((XmlElement)node).GetElementsByTagName("TABLE");
-									if (ctNl.Count >= 0)
+									if (ctNl.Count > 0)
 									{
 										foreach (XmlNode ctNode in ctNl)
 										{
@@ -265,8 +265,8 @@ namespace TOWNSHIP_APP.ContentPages
 						}
 					}
 				}
-				// If the reply parsed but gave no TABLE rows, the status is -1. In that case the
-				// caller's toast shows whatever webResponse already holds.
+				// A reply whose rows gave no items leaves the status at -1; the caller's toast then
+				// shows whatever webResponse already holds.
 				if (selfLostfoundlist.Count != 0)
 				{
 					webCallStat = 0;
@@ -277,6 +277,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
+				webResponse = ex.Message.ToString();
 				webCallStat = -999;
 				return -999;
 			}

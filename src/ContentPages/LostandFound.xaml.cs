@@ -210,7 +210,7 @@ namespace TOWNSHIP_APP.ContentPages
 								foreach (XmlNode nde in nl)
 								{
 									XmlNodeList tabNodelst = ((XmlElement)nde).GetElementsByTagName("TABLE");
-									if (tabNodelst.Count >= 0)
+									if (tabNodelst.Count > 0)
 									{
 										foreach (XmlNode inrtab in tabNodelst)
 										{
@@ -242,9 +242,8 @@ namespace TOWNSHIP_APP.ContentPages
 											township_NameList.Add(saveTownship);
 										}
 
-										// A NEWDATASET with no rows moves on to the next
-										// NEWDATASET node; the first one that yields rows ends the
-										// call with success.
+										// The first NEWDATASET that yields rows ends the call with
+										// success.
 										if (township_Code.Count == 0 || township_NameList.Count == 0)
 										{
 											continue;
@@ -279,7 +278,7 @@ namespace TOWNSHIP_APP.ContentPages
 					}
 				}
 
-				// Reached only when every NEWDATASET node was skipped as empty.
+				// Reached only when no NEWDATASET node yielded rows.
 				if (township_Code.Count == 0 || township_NameList.Count == 0)
 				{
 					webCallStat = -1;
@@ -415,6 +414,8 @@ namespace TOWNSHIP_APP.ContentPages
 					SaveFlag = false;
 					return;
 				}
+				// The view panel shares the selection fields, so this panel's pickers are read again.
+				OnPickervaluechanged(sender, e);
 
 				if (Edt_Location.Text != null && Edt_Location.Text != "")
 				{
@@ -451,13 +452,13 @@ namespace TOWNSHIP_APP.ContentPages
 					return;
 				}
 
-				// Some cultures print the date separator as "-" even with a "/" pattern; the
-				// Replace makes the sent value always use "/", for example 05/03/2024.
-				newslected_Date = datepicker.Date.ToString("dd/MM/yyyy").Replace("-", "/");
+				// The invariant culture keeps "/" as the separator whatever the device culture, for
+				// example 05/03/2024.
+				newslected_Date = datepicker.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).Replace("-", "/");
 
 				// TimeSpan prints as "hh:mm:ss"; parsing it as a DateTime and formatting "HH:mm"
 				// keeps hours and minutes, for example "14:30:00" becomes "14:30".
-				newslected_Time = DateTime.Parse(TPDemo.Time.ToString()).ToString("HH:mm");
+				newslected_Time = DateTime.Parse(TPDemo.Time.ToString()).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
 				if (!slectedTownship.Equals("") && !slectedLostfound.Equals("")
 					&& !location.Equals("") && !materialInfo.Equals("")
@@ -684,8 +685,11 @@ namespace TOWNSHIP_APP.ContentPages
 						return;
 					}
 
-					// Values come from the view-panel handlers, which share these fields with the
-					// entry panel; the last picker changed on either panel wins.
+					// The entry panel shares the selection fields, so this panel's pickers are read
+					// again.
+					slectedTownship = pick_TownShiplostfound_view.SelectedItem.ToString();
+					slectedSitecode = township_Code.ElementAt(pick_TownShiplostfound_view.SelectedIndex).ToString();
+					slectedLostfound = pick_LostFound_view.SelectedItem.ToString();
 					if (!slectedTownship.Equals("") && !slectedLostfound.Equals("") && !slectedSitecode.Equals(""))
 					{
 
@@ -841,7 +845,7 @@ namespace TOWNSHIP_APP.ContentPages
 								foreach (XmlNode nde in nl)
 								{
 									XmlNodeList tabNodelst = ((XmlElement)nde).GetElementsByTagName("TABLE");
-									if (tabNodelst.Count >= 0)
+									if (tabNodelst.Count > 0)
 									{
 										foreach (XmlNode inrtab in tabNodelst)
 										{
