@@ -125,10 +125,10 @@ namespace TOWNSHIP_APP.ContentPages
         async void ButtonClicked(object sender, EventArgs e)
         {
 
-            // Guard against double taps. FeedbackFlag stays set while a send is in flight and is
-            // cleared on every exit path, including validation failures and exceptions. A new
-            // early return must clear it too, or Send stops working for the rest of the page's
-            // life.
+            // Guard against double taps. FeedbackFlag stays set while a send and the reload after
+            // it are in flight and is cleared on every exit path, including validation failures
+            // and exceptions. A new early return must clear it too, or Send stops working for the
+            // rest of the page's life.
             if (FeedbackFlag)
                 return;
             
@@ -217,8 +217,8 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     XFToast.ShortMessage("Feedback added successfully");
                     // On success the whole list is fetched again and rebound. Any rating or remark
-                    // typed into other rows is lost.
-                    RefreshList();
+                    // typed into other rows is lost. Send stays blocked until the reload is done.
+                    await RefreshList();
                     FeedbackFlag = false;
                 }
                 else if (webCallStat == -11)
@@ -310,6 +310,10 @@ namespace TOWNSHIP_APP.ContentPages
                         } catch (Exception e) {
                             if (e.Message.ToString().Contains("task cancelled")) {
                                 webRespStr = "Server was not connected!!";
+                                webCallStat = -99;
+                                return -99;
+                            } else {
+                                webRespStr = "Invalid response from server";
                                 webCallStat = -99;
                                 return -99;
                             }
@@ -417,6 +421,10 @@ namespace TOWNSHIP_APP.ContentPages
                                 webCallStat = -999;
                                 webRespStr = "Server was not connected!!";
                                 return -999;
+                            } else {
+                                webCallStat = -99;
+                                webRespStr = "Invalid response from server";
+                                return -99;
                             }
                         }
                         //reading data respons from soap data completed.
@@ -519,10 +527,11 @@ namespace TOWNSHIP_APP.ContentPages
                                                             stream.Close();
                                                         }
                                                         // The row binds to the local file path, not to the
-                                                        // base64 text.
+                                                        // base64 text; a picture that cannot be decoded or
+                                                        // saved shows the placeholder instead.
                                                         ev_Image = file.Path;
 
-                                                    } catch (Exception e) { e.Message.ToString(); }
+                                                    } catch (Exception e) { e.Message.ToString(); ev_Image = "BlankImg.png"; }
                                                 }
                                                 else
                                                     ev_Image = "BlankImg.png";
@@ -579,9 +588,9 @@ namespace TOWNSHIP_APP.ContentPages
 
         /// <summary>
         /// Reloads the list after feedback is saved. It repeats the initial load without the
-        /// network check and without an exception guard around the rebinding.
+        /// network check; ButtonClicked awaits it inside its exception guard.
         /// </summary>
-        public async void RefreshList()
+        public async Task RefreshList()
         {
             
             waitCycleEvFeed.IsEnabled = true;

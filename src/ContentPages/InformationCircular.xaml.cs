@@ -183,14 +183,17 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            // The exception is otherwise swallowed, so svcrespo stays "" and the
-                            // call falls through to the "No Record Found" branch. Only a message
-                            // containing "task cancelled" sets a different text, and that text is
-                            // then overwritten at 374.
+                            // A reply that cannot be read is reported as -99, not as "No Record Found".
                             if (ex.Message.ToString().Contains("task cancelled"))
                             {
                                 webRespStr = "Server was not connected!!";
                             }
+                            else
+                            {
+                                webRespStr = "Invalid format of response from Server.";
+                            }
+                            webCallStat = -99;
+                            return webCallStat;
                         }
                         // An empty reply, an empty dataset, or any reply carrying a <MSG> element
                         // is treated as "no records", not as an error.
@@ -327,11 +330,10 @@ namespace TOWNSHIP_APP.ContentPages
                                             }
                                             else
                                             {
-                                                // Rows without DOC show this bundled placeholder.
-                                                // Their Event_ImageValue still carries the DOC of
-                                                // the previous row, because ev_Imagevalue is not
-                                                // reset here.
+                                                // Rows without DOC show this bundled placeholder
+                                                // and have no image value to save.
                                                 ev_Image = "BlankImg.png";
+                                                ev_Imagevalue = "";
                                             }
                                             if (commonCls.HasElement(tableNode, "PDF_PATH"))
                                             {
@@ -404,15 +406,23 @@ namespace TOWNSHIP_APP.ContentPages
                 string event_Date = viewmodel.Event_StartDate;
 
                 // The file name is the event number plus the start date with its slashes removed.
-                // The image data passed is the raw base64 value, not the cached file path.
-                if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_Date.Replace("/", "") + ".png", Image_path))
+                // The image data passed is the raw base64 value, not the cached file path. A row
+                // without a picture saves nothing.
+                if (!Image_path.Equals(""))
                 {
-                    XFToast.ShortMessage("Event Image saved in 'TOWNSHIP_DOWNLOADS'");
+                    if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_Date.Replace("/", "") + ".png", Image_path))
+                    {
+                        XFToast.ShortMessage("Event Image saved in 'TOWNSHIP_DOWNLOADS'");
+                    }
+                    else
+                    {
+                        XFToast.ShortMessage("Unable to save Event Image");
+                    }
                 }
 
                 var link = viewmodel.Event_PDFLink.ToString();
                 // A blank PDF_PATH means the row has no document to open. A value that is not an
-                // absolute URI makes System.Uri throw, and the catch below silently ignores it.
+                // absolute URI makes System.Uri throw, and the catch below shows its message.
                 if (!link.Equals(""))
                 {
                     Device.OpenUri(new System.Uri(link));
@@ -424,8 +434,9 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception exc)
             {
                 // Every tap failure, such as a missing IFiles implementation or a bad link, is
-                // dropped here without any message to the user.
+                // shown to the user.
                 var eec = exc.Message.ToString();
+                XFToast.ShortMessage(eec);
             }
         }
 

@@ -12,12 +12,12 @@ namespace TownshipService
 
         public string EVENT_INFO_VIEW_MOBILE(Request request)
         {
-            return DataSet(OfSite("circulars", request["SITE_CODE"]).Select(c => Columns(c, EventColumns.Append("PDF_PATH").ToArray())));
+            return DataSet(OfSite("circulars", request["SITE_CODE"]).Select(c => EventRow(c, EventColumns.Append("PDF_PATH").ToArray())));
         }
 
         public string EVENT_INFO_FEEDBACK_VIEW_MOBILE(Request request)
         {
-            return DataSet(OfSite("events", request["SITE_CODE"]).Select(e => Columns(e, EventColumns)));
+            return DataSet(OfSite("events", request["SITE_CODE"]).Select(e => EventRow(e, EventColumns)));
         }
 
         public string EVENT_INFO_FEEDBACK_SAVE_MOBILE(Request request)
@@ -47,6 +47,15 @@ namespace TownshipService
                 ["LOGUSER"] = request["LOGUSER"],
             });
             return "Success";
+        }
+
+        /// <summary>The named columns of a circular or event; one without a picture is sent without DOC.</summary>
+        static JsonObject EventRow(JsonObject row, params string[] columns)
+        {
+            JsonObject result = Columns(row, columns);
+            if (Text(row, "DOC") == "")
+                result.Remove("DOC");
+            return result;
         }
 
         /// <summary>The rows of a list that belong to the site the app names (the first three letters of its name).</summary>

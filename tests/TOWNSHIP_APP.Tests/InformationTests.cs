@@ -22,6 +22,11 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("toast: Event Image saved in 'TOWNSHIP_DOWNLOADS'", output);
                 Assert.Contains("open: http://127.0.0.1:8085/circulars/101.pdf", output);
                 Assert.Equal(73, new FileInfo(Path.Combine(session.Home, "TOWNSHIP_DOWNLOADS", "101_05062024.png")).Length);
+
+                // A circular without a picture, after one with a picture, saves none.
+                session.Do("tap " + session.Row(3));
+                Assert.DoesNotContain("Event Image saved", session.NewOutput());
+                Assert.False(File.Exists(Path.Combine(session.Home, "TOWNSHIP_DOWNLOADS", "103_15062024.png")));
             }
         }
 
