@@ -200,6 +200,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // A fresh list is created for every search, so rows from a previous search never
                 // mix with the new ones.
                 passreq_listModel = new List<PassRequestList_Model>();
+                // Find waits for this search, so no second search adds into the same list.
+                btn_find.IsEnabled = false;
                 waitCyclePassReq.IsVisible = true;
                 waitCyclePassReq.IsRunning = true;
 
@@ -211,6 +213,7 @@ namespace TOWNSHIP_APP.ContentPages
 
                 });
 
+                btn_find.IsEnabled = true;
                 waitCyclePassReq.IsVisible = false;
                 waitCyclePassReq.IsRunning = false;
 
@@ -335,9 +338,8 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            // Only an exception whose message contains this text becomes -99. Any
-                            // other parse or decrypt failure is swallowed and leaves strOutput
-                            // empty, so the check below reports it as "No Record Found" (-11).
+                            // A reply that does not parse is a server problem (-99), not "No
+                            // Record Found".
                             if (ex.Message.ToString().Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
@@ -345,6 +347,9 @@ namespace TOWNSHIP_APP.ContentPages
                                 return -99;
 
                             }
+                            webResponse = "Invalid response from Server.";
+                            webcallstat = -99;
+                            return -99;
                         }
 
                         // An empty decrypted string or a bare <NewDataSet /> both mean there are
@@ -560,8 +565,8 @@ namespace TOWNSHIP_APP.ContentPages
                     else
                     {
                         // A fresh four-slot array is filled by CallasyncFindDOMPass: S_CODE, staff
-                        // name, gender and mobile number, in that order. That method sets it to
-                        // null when the returned S_CODE is empty.
+                        // name, gender and mobile number, in that order. That method clears its
+                        // first slot when the returned S_CODE is empty.
                         PassData = new string[4];
 
                         string passno = edt_passno.Text;
@@ -569,10 +574,12 @@ namespace TOWNSHIP_APP.ContentPages
                         // A blank or missing pass number is not sent to the server.
                         if (passno != null && !passno.Equals(""))
                         {
+                            btn_find.IsEnabled = false;
                             await Task.Run(() =>
                             {
                                 return CallasyncFindDOMPass(commonCls.GetServiceLink(), passno);
                             });
+                            btn_find.IsEnabled = true;
 
                             if (webcallstat == 0)
                             {
@@ -847,6 +854,9 @@ namespace TOWNSHIP_APP.ContentPages
                                 return -99;
 
                             }
+                            webResponse = "Invalid response from Server.";
+                            webcallstat = -99;
+                            return -99;
                         }
 
                         if (strOutput.Equals("") || strOutput.Equals("<NewDataSet />"))
@@ -913,8 +923,8 @@ namespace TOWNSHIP_APP.ContentPages
                                             staffmobnoP = "";
                                         }
 
-                                        // An empty S_CODE marks the row as not found, which nulls
-                                        // PassData.
+                                        // An empty S_CODE marks the row as not found, which clears
+                                        // PassData's first slot.
                                         if (!scodeP.Equals(""))
                                         {
                                             PassData[0]= scodeP;
@@ -924,7 +934,7 @@ namespace TOWNSHIP_APP.ContentPages
                                         }
                                         else
                                         {
-                                            PassData = null;
+                                            PassData[0] = null;
                                         }
                                      }
                                     continue;
@@ -1000,7 +1010,8 @@ namespace TOWNSHIP_APP.ContentPages
 
                     int PassReC = 0;
                     var listS = PSlistView.BindingContext as ObservableCollection<PassRequestList_Model>;
-                    var listQ = listS.ToArray<PassRequestList_Model>();
+                    // Before any search has loaded rows the cast gives null: no row is selected then.
+                    var listQ = listS == null ? new PassRequestList_Model[0] : listS.ToArray<PassRequestList_Model>();
 
                     //Req XML
                     string xmlStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
@@ -1179,6 +1190,9 @@ namespace TOWNSHIP_APP.ContentPages
                                 return -99;
 
                             }
+                            webResponse = "Invalid response from Server.";
+                            webcallstat = -99;
+                            return -99;
                         }
 
                         // An empty or empty-dataset reply is reported as -11. Both the delete and

@@ -117,8 +117,14 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 VehicleAddUpdate_List = new List<VehicleAddUpdate_Model>();
 
-                // SelectedItem is null when the picker has never been touched. ToString then
-                // throws, the catch below swallows it, and nothing is saved or shown.
+                // A picker never touched (-1) or left on its placeholder (0), or an entry never typed
+                // into (null) or cleared, is asked for instead of being saved.
+                if (pick_VehicleType.SelectedIndex <= 0 || pick_Vehiclecompny.SelectedIndex <= 0 || string.IsNullOrEmpty(edt_vehicleNO.Text) || string.IsNullOrEmpty(edt_vehicleModel.Text) || string.IsNullOrEmpty(edt_vehicleColor.Text))
+                {
+                    XFToast.ShortMessage("Please enter all vehicle details !");
+                    return;
+                }
+
                 string VehicleType = pick_VehicleType.SelectedItem.ToString();
                 string CompanyName = pick_Vehiclecompny.SelectedItem.ToString();
                 string Vehicle_No = edt_vehicleNO.Text.ToString();
@@ -130,7 +136,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // this vehicle.
                 VehicleAddUpdate_List.Add(new VehicleAddUpdate_Model
                 {
-                    Usercode_V = "130",
+                    Usercode_V = Settings.EMPCODE,
                     VehicleType_V = VehicleType,
                     VehicleCompany_V = CompanyName,
                     VehicleNo_V = Vehicle_No,

@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TOWNSHIP_APP.ContentPages;
+using TownshipService;
 using Xunit;
 
 namespace TOWNSHIP_APP.Tests
@@ -66,6 +69,21 @@ namespace TOWNSHIP_APP.Tests
                 session.Tap("btn_find");
                 Assert.Contains("edt_status: Approved", RowOf(session, "Meena Patel"));
                 Assert.Contains("edt_status: --", RowOf(session, "Rohan Patel"));
+            }
+            // The phone was offline when the page opened, so no search loaded rows.
+            using (var session = new AppSession())
+            {
+                session.StartSignedIn();
+                session.Service.Dispose();
+                session.OpenMenuItem(2);
+                Assert.Contains("toast: No Internet Connection!", session.NewOutput());
+                using (var service = new TownshipServer(session.Service.Url, Path.Combine(AppContext.BaseDirectory, "data.json"), TextWriter.Null))
+                {
+                    service.Start();
+                    session.Pick("pick_Reqtype", 0);
+                    session.Tap("btn_submit");
+                    Assert.Contains("toast: Please select Data first !", session.NewOutput());
+                }
             }
         }
 
