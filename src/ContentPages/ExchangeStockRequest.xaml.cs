@@ -24,7 +24,7 @@ namespace TOWNSHIP_APP.ContentPages
         private Commons commonCls = new Commons();
         private List<ExchangeStockReq_Model> ExstockData;
         /// <summary>
-        /// Status of the last Find: 0 on success, -99 on some failures.
+        /// Status of the last Find: 0 on success, -11 no records, -99 on failures.
         /// </summary>
         private int webcallsts = -1;
         string Sitename = "";
@@ -205,15 +205,16 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            // Only a failure whose message contains "task cancelled" returns here.
-                            // Any other parse or decrypt failure falls through with res still "",
-                            // and is reported as no records.
+                            // A failure whose message contains "task cancelled" returns here. Any
+                            // other parse failure goes on to the catch at the bottom of this method.
                             if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;
+                                webcallsts = -99;
                                 return -99;
                             }
+                            throw;
                         }
 
                         // An empty decrypt result or an empty dataset such as "<NewDataSet />" is
@@ -231,7 +232,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 {
                                     XmlNodeList nodeListTable = ((XmlElement)datasetNode).GetElementsByTagName("Table");
 
-                                    if (nodeListTable.Count >= 0)
+                                    if (nodeListTable.Count > 0)
                                     {
                                         foreach (XmlNode tableNode in nodeListTable)
                                         {
@@ -321,6 +322,7 @@ namespace TOWNSHIP_APP.ContentPages
                                     {
                                         ReturnValue = "Invalid response from Server.";
                                         webCallStat = -99;
+                                        webcallsts = -99;
                                         return -99;
                                     }
                                 }
@@ -331,6 +333,7 @@ namespace TOWNSHIP_APP.ContentPages
                             else
                             {
                                 ReturnValue = "Invalid format of response from Server.";
+                                webCallStat = -99;
                                 webcallsts = -99;
                                 return -99;
                             }
@@ -338,6 +341,7 @@ namespace TOWNSHIP_APP.ContentPages
                         else
                         {
                             webCallStat = -11;
+                            webcallsts = -11;
                             ReturnValue = "No Record Found!!";
                             return -11;
                         }
@@ -347,6 +351,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 ReturnValue = ex.Message;
+                webCallStat = -99;
                 webcallsts = -99;
                 return -99;
             }
@@ -403,19 +408,20 @@ namespace TOWNSHIP_APP.ContentPages
 
                             // RequiredTown is the row picker's SelectedIndex, so 0 and 1 follow
                             // the order of the two items in the XAML picker; reordering those
-                            // items changes which SITE_CODE is sent. This also overwrites the
-                            // page-level Sitename, so a later Find sends the township picked here.
+                            // items changes which SITE_CODE is sent. The page-level Sitename that
+                            // Find sends is left as it is.
+                            string reqSitename = Sitename;
                             if (temp_.RequiredTown == 0)
                             {
-                                Sitename = "SHANTIVAN";
+                                reqSitename = "SHANTIVAN";
                             }
                             else if (temp_.RequiredTown == 1)
                             {
-                                Sitename = "SAMUNDRA";
+                                reqSitename = "SAMUNDRA";
                             }
 
                             xmlStr += "<SITE_CODE>";
-                            xmlStr += Sitename;
+                            xmlStr += reqSitename;
                             xmlStr += "</SITE_CODE>";
                             xmlStr += "<REQ_TYPE>";
                             xmlStr += "E";
@@ -491,8 +497,11 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                // Any exception in submit is swallowed, and the user sees no message.
-                ex.Message.ToString();
+                // Any exception in submit (a failed call included) hides the spinner and shows its
+                // message.
+                waitCycleExStockreq.IsVisible = false;
+                waitCycleExStockreq.IsRunning = false;
+                XFToast.LongMessage(ex.Message);
             }
         }
 
@@ -532,14 +541,15 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                     catch (Exception ex)
                     {
-                        // Only a failure whose message contains "task cancelled" returns here. Any
-                        // other failure falls through with res still "", giving -11.
+                        // A failure whose message contains "task cancelled" returns here. Any other
+                        // failure goes on to the catch in OnSubmit.
                         if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
                         {
                             ReturnValue = "Server was not connected!!";
                             webCallStat = -99;
                             return -99;
                         }
+                        throw;
                     }
 
                     if (!res.Equals(""))

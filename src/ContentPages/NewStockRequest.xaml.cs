@@ -86,6 +86,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             waitCycleNewStockReq.IsVisible = true;
                             waitCycleNewStockReq.IsRunning = true;
+                            btn_NSR_submit.IsEnabled = false;
                             // Runs the call off the UI thread so the spinner keeps turning; the
                             // await resumes on the UI thread, where the toasts and the spinner are
                             // updated.
@@ -95,6 +96,7 @@ namespace TOWNSHIP_APP.ContentPages
                             });
                             waitCycleNewStockReq.IsVisible = false;
                             waitCycleNewStockReq.IsRunning = false;
+                            btn_NSR_submit.IsEnabled = true;
 
                             if (webCallStat == 0)
                             {
@@ -186,14 +188,15 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            // Any other parse or decrypt failure is swallowed here, leaving
-                            // return_value empty, so it also ends up as -11.
+                            // Any other parse failure goes on to the catch at the bottom, -99
+                            // with its message.
                             if (ex.Message.ToString().Contains("task cancelled"))
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;
                                 return -99;
                             }
+                            throw;
                         }
 
                         // "<NewDataSet />" is the empty dataset a reply can carry, and it counts

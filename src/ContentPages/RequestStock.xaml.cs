@@ -168,10 +168,9 @@ namespace TOWNSHIP_APP.ContentPages
                                 foreach (XmlNode rootNode in nodelist)
                                 {
                                     XmlNodeList tableNodelist = ((XmlElement)rootNode).GetElementsByTagName("Table");
-                                    // Count is never negative, so this is always true and the -99
-                                    // branch below is unreachable; a dataset with no Table rows
-                                    // returns 0 with an empty list.
-                                    if (tableNodelist.Count >= 0)
+                                    // A dataset with no Table rows goes to the -99 branch below,
+                                    // so the page shows a message rather than an empty list.
+                                    if (tableNodelist.Count > 0)
                                     {
                                         foreach (XmlNode node in tableNodelist)
                                         {

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using TOWNSHIP_APP.ContentPages;
 using TownshipService;
 using Xamarin.Forms;
@@ -48,7 +50,7 @@ namespace TOWNSHIP_APP.Tests
         }
 
         [Fact]
-        public void ExchangeStockRequestListsTheResidentsItemsAndSendsTheSwitchedOnRowOnce()
+        public void ExchangeStockRequestListsTheResidentsItemsAndSendsTheSwitchedOnRowOnceThenFindsTheSameTownship()
         {
             using (var session = new AppSession())
             {
@@ -73,6 +75,37 @@ namespace TOWNSHIP_APP.Tests
                 session.Tap("Submit_ESR");
                 Assert.Contains("toast: Your Request Already Sent For Stock Code ST102", session.NewOutput());
                 Assert.Contains("<ExNonMov>1</ExNonMov>", PendingCounts(session));
+
+                // The row's township is not the one Find searches: the list is filled afresh.
+                session.Tap("Find_Btn");
+                Assert.Contains("Label edt_stockcode: ST101", session.Screen);
+                Assert.DoesNotContain("New geyser", session.Screen);
+            }
+        }
+
+        [Fact]
+        public void ExchangeStockRequestShowsWhyASubmitOrFindFailsWhenTheServiceIsDown()
+        {
+            using (var session = new AppSession())
+            {
+                session.StartSignedIn();
+                // The page's service goes down after a Find; the connection check still answers.
+                var service = new TownshipServer(session.Service.Url.Replace("127.0.0.1", "127.0.0.2"), Path.Combine(AppContext.BaseDirectory, "data.json"), TextWriter.Null);
+                service.Start();
+                Environment.SetEnvironmentVariable("TOWNSHIP_SERVICE_URL", service.ServiceUrl);
+                session.OpenMenuItem(5);
+                session.Tap("Find_Btn");
+                session.Toggle("switch_check");
+                session.Type("edt_requirment", "New fan");
+                session.Type("edt_remark", "Noisy");
+                service.Dispose();
+                session.NewOutput();
+
+                session.Tap("Submit_ESR");
+                Assert.Contains("toast: Connection refused", session.NewOutput());
+                Assert.DoesNotContain("waitCycleExStockreq: running", session.Screen);
+                session.Tap("Find_Btn");
+                Assert.Contains("toast: Connection refused", session.NewOutput());
             }
         }
 
