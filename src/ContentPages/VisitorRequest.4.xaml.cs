@@ -46,8 +46,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
                 if (Edt_age.Text != null) {
-                    int a = Convert.ToInt32(Edt_age.Text);
-                    if (a <= 0 || a > 115) {
+                    int a;
+                    if (!int.TryParse(Edt_age.Text, out a) || a <= 0 || a > 115) {
                         XFToast.ShortMessage("Set Age Between 0 to 115.");
                         AddReqFlag = false;
                         return;
@@ -105,43 +105,44 @@ namespace TOWNSHIP_APP.ContentPages
 
                 if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Resone.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
                 {
-                    if (Settings.Dict_Resone.ContainsKey(Vi_Resone))
+                    if (Settings.Dict_Resone.ContainsKey(Vi_VName))
                     {
-                        if (Vi_VName == Settings.Dict_VName[Vi_Resone])
+                        if (Vi_VName == Settings.Dict_VName[Vi_VName])
                         {
                             XFToast.ShortMessage("Visitor already added under same reason!");
                             AddReqFlag = false;
                             return;
                         }
 
-                        Settings.Dict_Expdate[Vi_Resone] = Vi_Date;
-                        Settings.Dict_Arrtime[Vi_Resone] = Vi_Time;
-                        Settings.Dict_Dday[Vi_Resone] = Vi_DDays;
-                        Settings.Dict_Resone[Vi_Resone] = Vi_Resone;
-                        Settings.Dict_VName[Vi_Resone] = Vi_VName;
-                        Settings.Dict_VMob[Vi_Resone] = Vi_VMobile;
-                        Settings.Dict_Age[Vi_Resone] = Vi_Age;
-                        Settings.Dict_Gender[Vi_Resone] = Vi_Gender;
-                        Settings.Dict_Relation[Vi_Resone] = Vi_Relation;
-                        Settings.Dict_Vehicleno[Vi_Resone] = Vi_VehicleNo.ToUpper();
-                        Settings.Dict_Sitename[Vi_Resone] = Sitename_;
-                        Settings.Dict_Sitecode[Vi_Resone] = Sitecode_;
+                        Settings.Dict_Expdate[Vi_VName] = Vi_Date;
+                        Settings.Dict_Arrtime[Vi_VName] = Vi_Time;
+                        Settings.Dict_Dday[Vi_VName] = Vi_DDays;
+                        Settings.Dict_Resone[Vi_VName] = Vi_Resone;
+                        Settings.Dict_VName[Vi_VName] = Vi_VName;
+                        Settings.Dict_VMob[Vi_VName] = Vi_VMobile;
+                        Settings.Dict_Age[Vi_VName] = Vi_Age;
+                        Settings.Dict_Gender[Vi_VName] = Vi_Gender;
+                        Settings.Dict_Relation[Vi_VName] = Vi_Relation;
+                        Settings.Dict_Vehicleno[Vi_VName] = Vi_VehicleNo.ToUpper();
+                        Settings.Dict_Sitename[Vi_VName] = Sitename_;
+                        Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
                     else
                     {
-                        Settings.Dict_Expdate.Add(Vi_Resone, Vi_Date);
-                        Settings.Dict_Arrtime.Add(Vi_Resone, Vi_Time);
-                        Settings.Dict_Dday.Add(Vi_Resone, Vi_DDays);
-                        Settings.Dict_Resone.Add(Vi_Resone, Vi_Resone);
-                        Settings.Dict_VName.Add(Vi_Resone, Vi_VName);
-                        Settings.Dict_VMob.Add(Vi_Resone, Vi_VMobile);
-                        Settings.Dict_Age.Add(Vi_Resone, Vi_Age);
-                        Settings.Dict_Gender.Add(Vi_Resone, Vi_Gender);
-                        Settings.Dict_Relation.Add(Vi_Resone, Vi_Relation);
-                        Settings.Dict_Vehicleno.Add(Vi_Resone, Vi_VehicleNo.ToUpper());
-                        Settings.Dict_Sitename[Vi_Resone] = Sitename_;
-                        Settings.Dict_Sitecode[Vi_Resone] = Sitecode_;
+                        Settings.Dict_Expdate.Add(Vi_VName, Vi_Date);
+                        Settings.Dict_Arrtime.Add(Vi_VName, Vi_Time);
+                        Settings.Dict_Dday.Add(Vi_VName, Vi_DDays);
+                        Settings.Dict_Resone.Add(Vi_VName, Vi_Resone);
+                        Settings.Dict_VName.Add(Vi_VName, Vi_VName);
+                        Settings.Dict_VMob.Add(Vi_VName, Vi_VMobile);
+                        Settings.Dict_Age.Add(Vi_VName, Vi_Age);
+                        Settings.Dict_Gender.Add(Vi_VName, Vi_Gender);
+                        Settings.Dict_Relation.Add(Vi_VName, Vi_Relation);
+                        Settings.Dict_Vehicleno.Add(Vi_VName, Vi_VehicleNo.ToUpper());
+                        Settings.Dict_Sitename[Vi_VName] = Sitename_;
+                        Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
+                    Settings.AddedVisitorReq_List.Clear();
                     for (int p = 0; p < Settings.Dict_Resone.Keys.Count; p++)
                     {
                         string Rsnname = Settings.Dict_Resone.Keys.ToArray()[p];

@@ -78,9 +78,9 @@ namespace TOWNSHIP_APP.ContentPages
                             Epcode = epcode;
                         }
                 }
-                    // GetSiteInfo runs on a worker thread but calls DisplayAlert, and it reports
-                    // its result through WebCallstat and WebResponse rather than through the
-                    // returned value.
+                    // GetSiteInfo runs on a worker thread and shows its alerts on the main thread,
+                    // and it reports its result through WebCallstat and WebResponse rather than
+                    // through the returned value.
                     await Task.Run(() => GetSiteInfo(commonCls.GetServiceLink(), Epcode, "MOB"));
                     
                 }
@@ -257,7 +257,7 @@ namespace TOWNSHIP_APP.ContentPages
                                             }
                                             else
                                             {
-                                                await DisplayAlert("Alert", "Unable to fetch SiteCode", "OK");
+                                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Alert", "Unable to fetch SiteCode", "OK"));
                                             }
                                             if (commonCls.HasElement(tableNode, "SITE_NAME"))
                                             {
@@ -265,15 +265,12 @@ namespace TOWNSHIP_APP.ContentPages
                                             }
                                             else
                                             {
-                                                await DisplayAlert("Alert", "Unable to fetch SiteName", "OK");
+                                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Alert", "Unable to fetch SiteName", "OK"));
                                             }
                                         }
 
-                                        // township_Code and township_NameList are never filled in
-                                        // this class. While they stay empty, this branch does not
-                                        // return, and the method ends by setting WebCallstat to -1
-                                        // even when a site code and name were read.
-                                        if (township_Code.Count > 0 && township_NameList.Count > 0)
+                                        // Success once a site code and name have been read.
+                                        if (Sitecode_ != "" && Sitename_ != "")
                                         {
                                             WebCallstat = 0;
                                             return 0;
@@ -302,9 +299,9 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                     }
                 }
-                // Reached only when the table loop finished without returning. The result
-                // therefore depends on the two township lists and not on Sitecode_ or Sitename_.
-                if (township_Code.Count > 0 && township_NameList.Count > 0) {
+                // Reached only when the table loop finished without returning, that is when no
+                // site code or name was read.
+                if (Sitecode_ != "" && Sitename_ != "") {
                     WebCallstat = 0;
                     return 0;
                 }
@@ -746,6 +743,8 @@ namespace TOWNSHIP_APP.ContentPages
                         return 0;
                     }
                     else {
+                        WebCallstat = -1;
+                        WebResponse = "Blank Response";
                         return -1;
                     }
                 }

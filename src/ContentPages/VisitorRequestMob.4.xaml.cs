@@ -52,12 +52,11 @@ namespace TOWNSHIP_APP.ContentPages
                         return;
                     }
                 }
-                // Convert.ToInt32 throws on non-numeric text such as "abc"; that lands in the
-                // catch block, which silently resets the flag with no message. Accepted range is 1
-                // to 115 despite the message saying 0.
+                // Empty or non-numeric text such as "abc" gets the same message as an age out of
+                // range. Accepted range is 1 to 115 despite the message saying 0.
                 if (Edt_age.Text != null) {
-                    int a = Convert.ToInt32(Edt_age.Text);
-                    if (a <= 0 || a > 115) {
+                    int a;
+                    if (!int.TryParse(Edt_age.Text, out a) || a <= 0 || a > 115) {
                         XFToast.ShortMessage("Set Age Between 0 to 115.");
                         AddReqFlag = false;
                         return;
@@ -125,53 +124,51 @@ namespace TOWNSHIP_APP.ContentPages
                 // empty in a stored entry.
                 if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Resone.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
                 {
-                    // All entries are keyed by the reason text, so a second visitor with the same
-                    // reason overwrites the first one's date, time, duration and details in every
-                    // dictionary.
-                    if (Settings.Dict_Resone.ContainsKey(Vi_Resone))
+                    // All entries are keyed by the visitor's name; the reason is locked after the
+                    // first add, so every visitor in the group shares it.
+                    if (Settings.Dict_Resone.ContainsKey(Vi_VName))
                     {
-                        // Only an identical name under the same reason is refused; a different
-                        // name under that reason replaces the earlier visitor.
-                        if (Vi_VName == Settings.Dict_VName[Vi_Resone])
+                        // An identical name under the same reason is refused.
+                        if (Vi_VName == Settings.Dict_VName[Vi_VName])
                         {
                             XFToast.ShortMessage("Visitor already added under same reason!");
                             AddReqFlag = false;
                             return;
                         }
 
-                        Settings.Dict_Expdate[Vi_Resone] = Vi_Date;
-                        Settings.Dict_Arrtime[Vi_Resone] = Vi_Time;
-                        Settings.Dict_Dday[Vi_Resone] = Vi_DDays;
-                        Settings.Dict_Resone[Vi_Resone] = Vi_Resone;
-                        Settings.Dict_VName[Vi_Resone] = Vi_VName;
-                        Settings.Dict_VMob[Vi_Resone] = Vi_VMobile;
-                        Settings.Dict_Age[Vi_Resone] = Vi_Age;
-                        Settings.Dict_Gender[Vi_Resone] = Vi_Gender;
-                        Settings.Dict_Relation[Vi_Resone] = Vi_Relation;
-                        Settings.Dict_Vehicleno[Vi_Resone] = Vi_VehicleNo.ToUpper();
-                        Settings.Dict_Sitename[Vi_Resone] = Sitename_;
-                        Settings.Dict_Sitecode[Vi_Resone] = Sitecode_;
+                        Settings.Dict_Expdate[Vi_VName] = Vi_Date;
+                        Settings.Dict_Arrtime[Vi_VName] = Vi_Time;
+                        Settings.Dict_Dday[Vi_VName] = Vi_DDays;
+                        Settings.Dict_Resone[Vi_VName] = Vi_Resone;
+                        Settings.Dict_VName[Vi_VName] = Vi_VName;
+                        Settings.Dict_VMob[Vi_VName] = Vi_VMobile;
+                        Settings.Dict_Age[Vi_VName] = Vi_Age;
+                        Settings.Dict_Gender[Vi_VName] = Vi_Gender;
+                        Settings.Dict_Relation[Vi_VName] = Vi_Relation;
+                        Settings.Dict_Vehicleno[Vi_VName] = Vi_VehicleNo.ToUpper();
+                        Settings.Dict_Sitename[Vi_VName] = Sitename_;
+                        Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
                     else
                     {
-                        Settings.Dict_Expdate.Add(Vi_Resone, Vi_Date);
-                        Settings.Dict_Arrtime.Add(Vi_Resone, Vi_Time);
-                        Settings.Dict_Dday.Add(Vi_Resone, Vi_DDays);
-                        Settings.Dict_Resone.Add(Vi_Resone, Vi_Resone);
-                        Settings.Dict_VName.Add(Vi_Resone, Vi_VName);
-                        Settings.Dict_VMob.Add(Vi_Resone, Vi_VMobile);
-                        Settings.Dict_Age.Add(Vi_Resone, Vi_Age);
-                        Settings.Dict_Gender.Add(Vi_Resone, Vi_Gender);
-                        Settings.Dict_Relation.Add(Vi_Resone, Vi_Relation);
-                        Settings.Dict_Vehicleno.Add(Vi_Resone, Vi_VehicleNo.ToUpper());
+                        Settings.Dict_Expdate.Add(Vi_VName, Vi_Date);
+                        Settings.Dict_Arrtime.Add(Vi_VName, Vi_Time);
+                        Settings.Dict_Dday.Add(Vi_VName, Vi_DDays);
+                        Settings.Dict_Resone.Add(Vi_VName, Vi_Resone);
+                        Settings.Dict_VName.Add(Vi_VName, Vi_VName);
+                        Settings.Dict_VMob.Add(Vi_VName, Vi_VMobile);
+                        Settings.Dict_Age.Add(Vi_VName, Vi_Age);
+                        Settings.Dict_Gender.Add(Vi_VName, Vi_Gender);
+                        Settings.Dict_Relation.Add(Vi_VName, Vi_Relation);
+                        Settings.Dict_Vehicleno.Add(Vi_VName, Vi_VehicleNo.ToUpper());
                         // Indexer assignment rather than Add for site name and code, so these two
                         // never throw if a key already exists there.
-                        Settings.Dict_Sitename[Vi_Resone] = Sitename_;
-                        Settings.Dict_Sitecode[Vi_Resone] = Sitecode_;
+                        Settings.Dict_Sitename[Vi_VName] = Sitename_;
+                        Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
-                    // The loop appends one entry per stored reason on every successful add and
-                    // never clears AddedVisitorReq_List first, so with reasons A and B already
-                    // present, adding C appends A, B and C again.
+                    // The list is rebuilt with one entry per stored visitor on every successful
+                    // add.
+                    Settings.AddedVisitorReq_List.Clear();
                     for (int p = 0; p < Settings.Dict_Resone.Keys.Count; p++)
                     {
                         string Rsnname = Settings.Dict_Resone.Keys.ToArray()[p];

@@ -196,7 +196,7 @@ namespace TOWNSHIP_APP.ContentPages
         }
 
         /// <summary>
-        /// Returns 0 on success, -1 when the township lists are empty, -11 for an empty reply, -99
+        /// Returns 0 on success, -1 when no site code or name was read, -11 for an empty reply, -99
         /// for a malformed one and -999 for any exception. Each code except the early cancel is
         /// also stored in WebCallstat.
         /// </summary>
@@ -287,7 +287,7 @@ namespace TOWNSHIP_APP.ContentPages
                                             }
                                             else
                                             {
-                                                await DisplayAlert("Alert", "Unable to fetch SiteCode", "OK");
+                                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Alert", "Unable to fetch SiteCode", "OK"));
                                             }
                                             #endregion
                                             #region SiteName
@@ -297,14 +297,14 @@ namespace TOWNSHIP_APP.ContentPages
                                             }
                                             else
                                             {
-                                                await DisplayAlert("Alert", "Unable to fetch SiteName", "OK");
+                                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Alert", "Unable to fetch SiteName", "OK"));
                                             }
                                             #endregion
                                         }
-                                        // Returns 0 only when both township lists hold entries.
+                                        // Returns 0 once a site code and name have been read.
                                         // Otherwise it moves to the next dataset node, and after
                                         // the loops the check below gives -1.
-                                        if (township_Code.Count == 0 || township_NameList.Count == 0)
+                                        if (Sitecode_ == "" || Sitename_ == "")
                                         {
                                             continue;
                                         }
@@ -338,9 +338,9 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                     }
                 }
-                // Reached when no dataset node produced a return; the result depends only on the
-                // two township lists, not on the site fields just read.
-                if (township_Code.Count == 0 || township_NameList.Count == 0)
+                // Reached when no dataset node produced a return, that is when no site code or
+                // name was read.
+                if (Sitecode_ == "" || Sitename_ == "")
                 {
                     WebCallstat = -1;
                     return -1;
@@ -792,7 +792,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                     else
                     {
-
+                        WebCallstat = -1;
+                        WebResponse = "Blank Response";
                         return -1;
                     }
                 }

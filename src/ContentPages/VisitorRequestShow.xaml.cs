@@ -19,8 +19,8 @@ namespace TOWNSHIP_APP.ContentPages
 
         Commons commonCls = new Commons();
         /// <summary>
-        /// This flag is static, so it is shared across every instance of this popup. It is only
-        /// ever set to true here.
+        /// This flag is static, so it is shared across every instance of this popup. OnSavebutton
+        /// lowers it before each save and raises it on a success row.
         /// </summary>
         public static bool SaveSucessFlag = false;
         bool SaveFlag;
@@ -247,7 +247,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr += "<EXPETED_DATE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date.ToString() + "</EXPETED_DATE>";
                     xmlStr += "<ARRIVAL_TIME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time.ToString() + "</ARRIVAL_TIME>";
                     xmlStr += "<DURATION_DAYS>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString() + "</DURATION_DAYS>";
-                    xmlStr += "<NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString() + "</NAME>";
+                    xmlStr += "<NAME>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString()) + "</NAME>";
                     xmlStr += "<MOBILENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString() + "</MOBILENO>";
                     xmlStr += "<AGE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_.ToString() + "</AGE>";
                     xmlStr += "<GENDER>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_.ToString() + "</GENDER>";
@@ -260,7 +260,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr += "<FCODE>" + fcode + "</FCODE>";
                     xmlStr += "<LOGINID>" + LOGINID + "</LOGINID>";
 
-                    xmlStr += "<REASONFORVISIT>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString() + "</REASONFORVISIT>";
+                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()) + "</REASONFORVISIT>";
 
                     xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString() + "</SITE_NAME>";
 
@@ -269,7 +269,11 @@ namespace TOWNSHIP_APP.ContentPages
                 xmlStr += "</NewDataSet>";
 
                 // The int returned from Task.Run is discarded, and the result is read from
-                // WebstatCall, WebResponse, Taskval and Mesg instead.
+                // WebstatCall, WebResponse, Taskval and Mesg instead; they are emptied first so
+                // that only this reply's rows count.
+                SaveSucessFlag = false;
+                Taskval.Clear();
+                Mesg.Clear();
                 await Task.Run(() => CallsetVisitorReq(commonCls.GetServiceLink(), xmlStr));
 
                 if (WebstatCall == 0)
@@ -299,7 +303,7 @@ namespace TOWNSHIP_APP.ContentPages
                             XFToast.ShortMessage(Msg);
                         }
 
-                        if (Task_val.Equals("SENDOTP") && Msg.Equals("REQUEST SAVED SUCCESSFULLY"))
+                        if (Task_val.Equals("SENDOTP"))
                         {
                             if (Msg.Equals("REQUEST SAVED SUCCESSFULLY"))
                             {
@@ -317,8 +321,9 @@ namespace TOWNSHIP_APP.ContentPages
                     SaveFlag = false;
 
 
-                    // The queue and its dictionaries are cleared whenever the status is 0,
-                    // whatever the individual rows reported.
+                    // The queue and its dictionaries are cleared, and the popup closed, only when
+                    // a row reported success; otherwise they stay for another try.
+                    if (!SaveSucessFlag) { return; }
                     Settings.AddedVisitorReq_List.Clear();
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
@@ -348,6 +353,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 ex.Message.ToString();
+                SaveFlag = false;
             }
         }
 

@@ -176,16 +176,15 @@ namespace TOWNSHIP_APP.ContentPages
         }
 
         /// <summary>
-        /// Sends every queued request in one SOAP call. On a result of 0 it clears all queued
-        /// requests and their dictionaries and closes; on any other result it keeps them and shows
-        /// WebResponse.
+        /// Sends every queued request in one SOAP call. When a row of the reply reports success it
+        /// clears all queued requests and their dictionaries and closes; otherwise it keeps them,
+        /// showing WebResponse when the call did not give 0.
         /// </summary>
         async void OnSavebutton(object sender, EventArgs e)
         {
 
             // SaveFlag blocks a second tap while a save is in progress. Every path that ends the
-            // save must reset it; an exception caught at the bottom leaves it true, so later taps
-            // do nothing.
+            // save resets it, the exception caught at the bottom too.
             if (SaveFlag) { return; }
             try {
                 SaveFlag = true;
@@ -226,9 +225,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
                 
-                // Builds a NewDataSet with one Table per request. Values are appended without XML
-                // escaping, so a name or reason that holds '<' or '&' goes into the payload as it
-                // stands.
+                // Builds a NewDataSet with one Table per request. The name and the reason are
+                // escaped, so a '<' or '&' in them reaches the service as text.
                 String xmlStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
                 xmlStr = xmlStr + "<NewDataSet>";
                 for (int i = 0;i<Settings.AddedVisitorReq_List.Count;i++) {
@@ -246,7 +244,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString();
                     xmlStr = xmlStr + "</DURATION_DAYS>";
                     xmlStr = xmlStr + "<NAME>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString();
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString());
                     xmlStr = xmlStr + "</NAME>";
                     xmlStr = xmlStr + "<MOBILENO>";
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString(); ;
@@ -278,7 +276,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Action_code;
                     xmlStr = xmlStr + "</LOGINID>";
                     xmlStr = xmlStr + "<REASONFORVISIT>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString(); ;
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()); ;
                     xmlStr = xmlStr + "</REASONFORVISIT>";
                     xmlStr = xmlStr + "<SITE_NAME>";
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString(); ;
@@ -288,7 +286,11 @@ namespace TOWNSHIP_APP.ContentPages
                 xmlStr = xmlStr + "</NewDataSet>";
 
                 // The request runs off the UI thread. Results come back through the WebstatCall,
-                // WebResponse, Taskval and Mesg fields, not through the returned value.
+                // WebResponse, Taskval and Mesg fields, not through the returned value; they are
+                // emptied first so that only this reply's rows count.
+                SaveSucessFlag = false;
+                Taskval.Clear();
+                Mesg.Clear();
                 await Task.Run(() =>
                 {
                     return CallsetVisitorReq(commonCls.GetServiceLink(), xmlStr);
@@ -296,8 +298,7 @@ namespace TOWNSHIP_APP.ContentPages
                 if (WebstatCall == 0)
                 {
                     // Taskval and Mesg are filled in step by the parser, so index i pairs a TASK
-                    // with its MSG. Both lists are never cleared, so a second save on the same
-                    // page still holds rows from the first reply.
+                    // with its MSG.
                     for (int i = 0; i < Taskval.Count; i++)
                     {
                         string taskval = Taskval.ElementAt(i).ToString();
@@ -320,9 +321,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             XFToast.ShortMessage(msg);
                         }
-                        // Entered only when msg equals "REQUEST SAVED SUCCESSFULLY", so the inner
-                        // "OTP SENT ON" branch cannot run as written.
-                        if (taskval.Equals("SENDOTP") && msg.Equals("REQUEST SAVED SUCCESSFULLY"))
+                        if (taskval.Equals("SENDOTP"))
                         {
                             
                             if (msg.Equals("REQUEST SAVED SUCCESSFULLY"))
@@ -337,10 +336,10 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                         }
                     }
-                    // All stored requests and their dictionaries are dropped whenever the call
-                    // returns 0, even if no row reported success. SaveSucessFlag then decides
-                    // whether ClosePage clears the caller's group.
+                    // All stored requests and their dictionaries are dropped and the popup closes
+                    // only when a row reported success; otherwise they stay for another try.
                     SaveFlag = false;
+                    if (!SaveSucessFlag) { return; }
                     Settings.AddedVisitorReq_List.Clear();
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
@@ -361,7 +360,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     SaveFlag = false;
                     XFToast.LongMessage(WebResponse);
-                } } catch (Exception ex) { ex.Message.ToString(); }
+                } } catch (Exception ex) { ex.Message.ToString(); SaveFlag = false; }
         }
 
         /// <summary>
@@ -513,8 +512,8 @@ namespace TOWNSHIP_APP.ContentPages
         }
 
         /// <summary>
-        /// Clears the caller's visitor group only after a successful save. SaveSucessFlag is static
-        /// and is never reset here, so once true it also applies to later popups.
+        /// Clears the caller's visitor group only after a successful save. SaveSucessFlag is static;
+        /// OnSavebutton lowers it before each save.
         /// </summary>
         private async void ClosePage()
         {

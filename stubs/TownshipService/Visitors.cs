@@ -1,6 +1,7 @@
 // Stand-in service operations: visitor requests. A saved batch of visitors becomes one group, each
-// visitor a request of its own (status APPROVAL PENDING, today's request date); the status list
-// gives the resident's requests, and a delete marks one visitor's request deleted.
+// visitor a request of its own (status APPROVAL PENDING, today's request date); a batch with a
+// visitor the resident already has a request for on that date is refused whole (CHECK_2). The
+// status list gives the resident's requests, and a delete marks one visitor's request deleted.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,6 +18,9 @@ namespace TownshipService
         {
             if (request.Tables.Count == 0 || Resident(request["EMP_CODE"]) == null)
                 return DataSet(new[] { new JsonObject { ["TASK"] = "CHECK_1", ["MSG"] = "Resident not found" } }, "Table1");
+            if (request.Tables.Any(v => ResidentVisitorRequests(Cell(v, "EMP_CODE")).Any(r => !Same(Text(r, "REQUESTDELETE"), "Y")
+                    && Same(Text(r, "VISITORNAME"), Cell(v, "NAME")) && Same(Text(r, "EXPECTEDDATE"), Cell(v, "EXPETED_DATE")))))
+                return DataSet(new[] { new JsonObject { ["TASK"] = "CHECK_2", ["MSG"] = "Visitor already requested for this date" } }, "Table1");
             string group = NextNumber("visitor_requests", "GROUPNO").ToString();
             string requestDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
             foreach (var visitor in request.Tables)

@@ -47,7 +47,11 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("toast: Please enter visitor's name", session.NewOutput());
 
                 Assert.Contains("toast: Your Data is Added.", AddVisitor(session, "Ramesh Shah", "9123456789"));
+                session.Type("Edt_visitname", "Gopal Shah");
+                session.Tap("ButtunVRAddReq");
+                Assert.Contains("toast: Set Age Between 0 to 115.", session.NewOutput());
                 Assert.Contains("toast: Your Data is Added.", AddVisitor(session, "Sita Shah", ""));
+                Assert.Contains("toast: Visitor already added under same reason!", AddVisitor(session, "Ramesh Shah", "9123456789"));
 
                 Assert.Equal(new[] { "Ramesh Shah", "Sita Shah" }, Settings.AddedVisitorReq_List.Select(v => v.Added_Visitor_Name));
                 var first = Settings.AddedVisitorReq_List[0];
@@ -94,6 +98,41 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Equal(2, saved.Split("Edt_StatusVR: APPROVAL PENDING\n").Length - 1);
                 Assert.Matches("RAMESH SHAH(.*\n)*.*GOPAL SHAH", saved);
                 Assert.DoesNotContain("SITA SHAH", saved);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, typeof(VisitorRequestShowMob))]
+        [InlineData(true, typeof(VisitorRequestShow))]
+        public void SaveSendsMarkupAsTextAndKeepsTheQueueWhenTheServiceRefusesIt(bool tablet, Type popup)
+        {
+            using (var session = new AppSession())
+            {
+                session.StartSignedIn(tablet: tablet);
+                OpenForm(session);
+                session.Type("Edt_Reasonvisit", "Wedding & reception");
+                AddVisitor(session, "Shah & Sons", "9123456789");
+                session.Tap("ButtunVRShowReq");
+                session.Tap("Savebutton_VIshow");
+                Assert.Contains("toast: Request saved successfully!", session.NewOutput());
+
+                session.Do("date " + session.N("VR_date") + " " + Expected);
+                session.Type("Edt_visitdays", "2");
+                session.Type("Edt_Reasonvisit", "Wedding");
+                AddVisitor(session, "Shah & Sons", "9123456789");
+                AddVisitor(session, "Sita Shah", "9123456781");
+                session.Tap("ButtunVRShowReq");
+                session.Tap("Savebutton_VIshow");
+                Assert.Contains("toast: VISITOR ALREADY REQUESTED FOR THIS DATE", session.NewOutput());
+                Assert.IsType(popup, session.Phone.Page);
+                Assert.Equal(2, Settings.AddedVisitorReq_List.Count);
+
+                session.Tap("Del_VIReq", 1);
+                session.Tap("Savebutton_VIshow");
+                Assert.Contains("toast: Request saved successfully!", session.NewOutput());
+                session.Toggle("ViewReq_switch");
+                Assert.Single(session.Screen.Split("Edt_nameVR: SHAH & SONS\n").Skip(1));
+                Assert.Contains("Edt_nameVR: SITA SHAH", session.Screen);
             }
         }
 
