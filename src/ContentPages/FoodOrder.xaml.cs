@@ -71,13 +71,14 @@ namespace TOWNSHIP_APP.ContentPages
 
             InitsiteNcanten();
 
-            // The cart lives in shared Settings, not in this page, so its count comes back when
-            // the page is opened again.
+            // The cart lives in shared Settings, not in this page, so its count and its canteen
+            // come back when the page is opened again.
             if (TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList != null)
             {
                 if (TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count > 0)
                 {
                     cart_val.IsVisible = true; cart_val.Text = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count.ToString();
+                    Used_cantenNO_INcart = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList[0].SelectedFood_CanteenCode;
                 }
                 else { cart_val.IsVisible = false; }
             }
@@ -198,8 +199,8 @@ namespace TOWNSHIP_APP.ContentPages
                     // The cart holds items from a single canteen. Choosing a different canteen
                     // than the one last added from empties the shared cart and replaces every
                     // per-item dictionary, so no item keeps a price or code from the old canteen.
-                    // The first pick after start leaves the cart alone because the used canteen is
-                    // still empty.
+                    // The first pick leaves the cart alone while the used canteen is still empty,
+                    // which it is only when the page opened on an empty cart.
                     if (!Used_cantenNO_INcart.Equals("") && !Used_cantenNO_INcart.Equals(CanteenNO_) )
                     {
                         TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Clear();
@@ -793,13 +794,20 @@ namespace TOWNSHIP_APP.ContentPages
                     // quantities the user typed through the Food_Qty binding.
                     FoodOrder_Model[] selectLIst = ((ObservableCollection<FoodOrder_Model>)FoodOrderlistView.BindingContext).ToArray();
 
+                    // Every quantity and the price of each row being added are converted before
+                    // the cart is touched. Text that is not a whole number throws here and ends up
+                    // in the catch below, which clears the busy flag, so no row is stored twice.
+                    foreach (FoodOrder_Model item in selectLIst)
+                    {
+                        if (Convert.ToInt32(item.Food_Qty) > 0) Convert.ToInt32(item.Food_Price);
+                    }
+
                     int selectedItems = 0;
                     for (int i = 0; i < selectLIst.Length; i++)
                     {
                         FoodOrder_Model item = selectLIst[i];
                         // A blank quantity becomes 0 through Convert.ToInt32, so untouched rows
-                        // are skipped. Text that is not a number throws and ends up in the catch
-                        // below, which clears the busy flag.
+                        // are skipped.
                         int qty = Convert.ToInt32(item.Food_Qty);
                         if (qty > 0)
                         {
@@ -810,7 +818,7 @@ namespace TOWNSHIP_APP.ContentPages
                             String foodname = item.Food_Name.ToString();
                             String foodprice = item.Food_Price.ToString();
                             // The line amount is whole units only. For example, a quantity of 3 at
-                            // a price of "25" gives 75. A price with decimals throws here.
+                            // a price of "25" gives 75. A price with decimals was refused above.
                             int amt = qty * (Convert.ToInt32(foodprice));
 
                             // The food code is the key in every cart dictionary. Adding an item
@@ -889,14 +897,18 @@ namespace TOWNSHIP_APP.ContentPages
                             this.BindingContext = reslist;
 
                             TOWNSHIP_APP.Helpers.XFToast.ShortMessage("Your item added in cart.");
-                            
-                            cart_val.IsVisible = true;
-                            cart_val.Text = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count.ToString();
-
-                            // AddFlag is cleared here only when the reload succeeds. If the reload
-                            // fails, it stays set and later Add To Cart presses return at once.
-                            AddFlag = false;
                         }
+                        else
+                        {
+                            // The items are in the cart, but the menu still shows the quantities
+                            // typed, so it is hidden until List is pressed again rather than let a
+                            // second press add them twice.
+                            FoodOrderlistView.IsVisible = false; Addtocart_FO.IsVisible = false;
+                            XFToast.LongMessage(webResponse);
+                        }
+                        cart_val.IsVisible = true;
+                        cart_val.Text = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count.ToString();
+                        AddFlag = false;
                         waitCycleFooDorder.IsVisible = false; waitCycleFooDorder.IsRunning = false;
 
                     }

@@ -44,8 +44,8 @@ namespace TOWNSHIP_APP.ContentPages
         String Sitecode_ = "";
 
         /// <summary>
-        /// Guards against a second tap starting another navigation. It is reset only after a detail
-        /// popup has been pushed.
+        /// Guards against a second tap starting another navigation. It is reset once a detail popup
+        /// has been pushed, or at once when the row has no order to show.
         /// </summary>
         bool OrderItemFlag;
         /// <summary>
@@ -558,7 +558,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
 
             // Cancel and detail both need the canteen and order numbers. A row with any of them
-            // empty opens nothing, and OrderItemFlag then stays set, so later taps are ignored.
+            // empty opens nothing.
             OrderHistory_Model events = (OrderHistory_Model)e.Item;
             string canteenno = events.Canteen_No.ToString();
             string Orderno = events.Order_No.ToString();
@@ -572,8 +572,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // The popup receives exactly three values in a fixed order: employee code, canteen
                 // number, order number.
                 await PopupNavigation.Instance.PushAsync(new OrderHistoryDetails(CPassingParams), true);
-                OrderItemFlag = false;
             }
+            OrderItemFlag = false;
         }
 
         /// <summary>
@@ -598,8 +598,8 @@ namespace TOWNSHIP_APP.ContentPages
                     OrderHistory_Model Order_History = ((sender as Image).BindingContext as OrderHistory_Model);
                     string del_ = Order_History.Deliver_.ToString();
 
-                    // Only placed orders can be cancelled. Statuses other than the three checked
-                    // here fall through without a message, and DeleteFlag is left set.
+                    // Only placed orders can be cancelled. Any other status is refused with a
+                    // message, and DeleteFlag is cleared.
                     if (del_.Equals("ORDERPLACED"))
                     {
                         String Orderno = Order_History.Order_No.ToString();
@@ -698,6 +698,11 @@ namespace TOWNSHIP_APP.ContentPages
                     else if (del_.Equals("ORDERCANCELED"))
                     {
                         XFToast.LongMessage("Your Order Is Already Canceled");
+                        DeleteFlag = false;
+                    }
+                    else
+                    {
+                        XFToast.LongMessage("You Can't Cancel this Order!");
                         DeleteFlag = false;
                     }
                 }

@@ -229,7 +229,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 foreach (var NewDataSet in NewDataSetList)
                                 {
                                     var TableList = ((XmlElement)NewDataSet).GetElementsByTagName("TABLE");
-                                    if (TableList.Count >= 0)
+                                    if (TableList.Count > 0)
                                     {
                                         foreach (XmlNode TABLE in TableList)
                                         {
@@ -315,8 +315,8 @@ namespace TOWNSHIP_APP.ContentPages
 
                                 }
 
-                                // Success is reported once every NEWDATASET has been read, even if
-                                // none of them held a TABLE row.
+                                // Success is reported once every NEWDATASET has been read; one
+                                // without a TABLE row is an invalid response.
                                 webCallStat = 0;
                                 return 0;
                             }

@@ -129,7 +129,7 @@ namespace TOWNSHIP_APP.DataModel
                 }
                 
                 // Only when the remaining quantity reaches exactly 0 is the food code dropped from
-                // every shared dictionary and the F_ lists emptied before the rebuild below.
+                // every shared dictionary.
                 if (Helpers.Settings.dictQty.ContainsKey(SelectedFood_code_tmp) && Helpers.Settings.dictQty[SelectedFood_code_tmp] == 0)
                 {
                     Helpers.Settings.dictQty.Remove(SelectedFood_code_tmp);
@@ -139,14 +139,16 @@ namespace TOWNSHIP_APP.DataModel
                     Helpers.Settings.dictCanttencode.Remove(SelectedFood_code_tmp);
                     Helpers.Settings.dictSitecode.Remove(SelectedFood_code_tmp);
                     Helpers.Settings.dictcartitem.Remove(SelectedFood_code_tmp);
-                    F_Code = new List<string>();
-                    F_Name = new List<string>();
-                    F_Price = new List<string>();
-                    F_Qty = new List<string>();
-                    F_Tamt = new List<string>();
-                    F_Twnshipcode = new List<string>();
-                    F_Canteencode = new List<string>();
                 }
+                // The F_ lists are emptied before the rebuild below, so they keep one entry per
+                // remaining row at the same index as the order list.
+                F_Code = new List<string>();
+                F_Name = new List<string>();
+                F_Price = new List<string>();
+                F_Qty = new List<string>();
+                F_Tamt = new List<string>();
+                F_Twnshipcode = new List<string>();
+                F_Canteencode = new List<string>();
 
                 // The row is removed from the shared order list before the rebuild, so the loop
                 // below no longer sees it.
@@ -258,7 +260,7 @@ namespace TOWNSHIP_APP.DataModel
                         xmlStr += F_Code.ElementAt(i).ToString();
                         xmlStr += "</FOOD_CODE>";
                         xmlStr += "<FOODNAME>";
-                        xmlStr += F_Name.ElementAt(i).ToString();
+                        xmlStr += System.Security.SecurityElement.Escape(F_Name.ElementAt(i).ToString());
                         xmlStr += "</FOODNAME>";
                         xmlStr += "<FOOD_PRICE>";
                         xmlStr += F_Price.ElementAt(i).ToString();
@@ -392,9 +394,17 @@ namespace TOWNSHIP_APP.DataModel
                     Edt_Remarks.IsVisible = false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                orderflag = false;
 
+                waitCycleOpencart.IsVisible = false;
+                waitCycleOpencart.IsEnabled = false;
+                waitCycleOpencart.IsRunning = false;
+
+                lbl_wait.IsVisible = false;
+
+                XFToast.LongMessage(ex.Message.ToString());
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in service operations: the canteens of the resident's site, their food types and menus,
 // food orders placed from the cart, the resident's order history with its lines, and cancelling a
-// placed order. A canteen confirms an order outside this app (status ORDERCONFIRMED in the data file).
+// placed order. A canteen confirms or delivers an order outside this app (status ORDERCONFIRMED or
+// ORDERDELIVERED in the data file).
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
 using TOWNSHIP_APP.ContentPages;
+using TownshipService;
 using Xunit;
 
 namespace TOWNSHIP_APP.Tests
@@ -101,6 +105,50 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("toast: Your Cart is Empty !", session.NewOutput());
                 session.Tap("PlaceorderButton");
                 Assert.Contains("toast: Can't Order Your Cart is Empty !", session.NewOutput());
+
+                // A food name with an ampersand.
+                session.Do("back");
+                ListMenu(session, 1, 0);
+                AddToCart(session, "0", "2");
+                session.Tap("Cartyour_button");
+                Assert.Contains("Lbl_foodnameOC: Bread & Butter", session.Screen);
+                session.Tap("PlaceorderButton");
+                Assert.Contains("toast: Order Placed Success.", session.NewOutput());
+            }
+        }
+
+        [Fact]
+        public void AnAddWithABadQuantityStoresNothingAndAFailedMenuReloadLeavesAddWorking()
+        {
+            using (var session = OnFoodOrder())
+            {
+                ListMenu(session, 0, 0);
+                AddToCart(session, "2", "x");
+                AddToCart(session, "2", "1");
+                session.Tap("Cartyour_button");
+                Assert.Contains("Lbl_subtotal_OC: 80", session.Screen);
+                session.Do("back");
+
+                // The canteen withdraws its menus while the page shows one.
+                string dataFile = Path.Combine(AppContext.BaseDirectory, "data.json");
+                JsonNode data = JsonNode.Parse(File.ReadAllText(dataFile));
+                data["food_menu"] = new JsonArray();
+                string noMenus = Path.Combine(Directory.CreateDirectory(session.Home).FullName, "data.json");
+                File.WriteAllText(noMenus, data.ToJsonString());
+                session.Service.Dispose();
+                using (var service = new TownshipServer(session.Service.Url, noMenus, TextWriter.Null))
+                {
+                    service.Start();
+                    AddToCart(session, "1");
+                    Assert.Contains("toast: No Record Found.Pls Try again!!", session.NewOutput());
+                }
+                using (var service = new TownshipServer(session.Service.Url, dataFile, TextWriter.Null))
+                {
+                    service.Start();
+                    session.Tap("FindButton_FO");
+                    AddToCart(session, "1");
+                    Assert.Contains("toast: Your item added in cart.", session.NewOutput());
+                }
             }
         }
 
@@ -122,7 +170,7 @@ namespace TOWNSHIP_APP.Tests
         }
 
         [Fact]
-        public void APlacedOrderIsCancelledWithRemarksAndAConfirmedOneIsNot()
+        public void APlacedOrderIsCancelledWithRemarksAndAConfirmedOrDeliveredOneIsNot()
         {
             using (var session = OnFoodOrder())
             {
@@ -142,11 +190,18 @@ namespace TOWNSHIP_APP.Tests
                 session.Do("type " + session.N("cancel_remarks", 2) + " too late");
                 session.Tap("DelOrder_", 2);
                 Assert.Contains("toast: Your Order Is Active. You Can't Cancel it!", session.NewOutput());
+
+                session.Pick("pic_canteen_OH", 1);
+                session.Tap("ListButton_OH");
+                Assert.Contains("Lbl_Deliver: ORDERDELIVERED", session.Screen);
+                session.Tap("DelOrder_", 1);
+                session.Tap("DelOrder_", 1);
+                Assert.Matches("(toast: You Can't Cancel this Order!\\s.*){2}", session.NewOutput().Replace("\n", " "));
             }
         }
 
         [Fact]
-        public void ItemsAddedTwiceAddUpAndAnotherCanteenEmptiesTheCart()
+        public void ItemsAddedTwiceAddUpAndAnotherCanteenEmptiesTheCartOnThisVisitOrALaterOne()
         {
             using (var session = OnFoodOrder())
             {
@@ -162,6 +217,16 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Contains("Lbl_foodname: Samosa", session.Screen);
                 session.Tap("Cartyour_button");
                 Assert.Contains("toast: Your Cart is Empty !", session.NewOutput());
+
+                session.Do("back");
+                AddToCart(session, "1");
+                session.Do("back");
+                session.Tap("foodorderimg");
+                ListMenu(session, 0, 0);
+                AddToCart(session, "1");
+                session.Tap("Cartyour_button");
+                Assert.Contains("List OpenCartlistView: 1 row", session.Screen);
+                Assert.DoesNotContain("Samosa", session.Screen);
             }
         }
 
