@@ -43,7 +43,14 @@ namespace TownshipPhone
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            queue.Add(() => d(state));
+            try
+            {
+                queue.Add(() => d(state));
+            }
+            catch (InvalidOperationException)
+            {
+                // A reply that comes back after the phone stopped has no UI thread left to run on.
+            }
         }
 
         public override void Send(SendOrPostCallback d, object state)

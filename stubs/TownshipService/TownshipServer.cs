@@ -75,7 +75,10 @@ namespace TownshipService
                 }
                 catch (Exception e)
                 {
+                    // A request that cannot be read gets an answer too, as a server error.
                     log.WriteLine("error: " + e.Message);
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
                 }
             }
         }
