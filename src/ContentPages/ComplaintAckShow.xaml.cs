@@ -166,6 +166,7 @@ namespace TOWNSHIP_APP.ContentPages {
             catch(Exception ex)
             {
                 String str = ex.Message.ToString();
+                AckFlag = false;
             }
         }
 

@@ -137,6 +137,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception w)
             {
                 w.Message.ToString();
+                AckFlag = false;
             }
         }
 

@@ -363,9 +363,11 @@ namespace TOWNSHIP_APP.ContentPages
                     serviceCode = ServiceCodeList.ElementAt(pickIdx);
 
                     // New lists are created, not cleared ones, so a response that fails partway
-                    // never leaves an earlier picker source half changed.
+                    // never leaves an earlier picker source half changed. The picker is emptied
+                    // meanwhile, so a failed load leaves no category of the previous group to send.
                     CallCategoryList = new List<string>();
                     CallCategoryCodeList = new List<string>();
+                    CallCategoryPicker.ItemsSource = null;
 
                     await Task.Run(() => GetCallCategory(commonCls.GetServiceLink(), sitecode, complaintCategory, serviceCode, "MOB"));
 
@@ -436,6 +438,10 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         Status = "Y";
                     }
+                }
+                else
+                {
+                    Status = "ALL";
                 }
 
                 int pickIdx = Pick_CallCategory.SelectedIndex;
@@ -569,7 +575,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 
                 // Uses the same n - 1 offset between filter names and codes that
-                // OnCallCatFilterChanged uses. With -1, the previous callCatCodeFilter is kept.
+                // OnCallCatFilterChanged uses. With -1, no category filter is sent.
                 int pickIdx = Pick_CallCategory.SelectedIndex;
                 if (pickIdx != -1)
                 {
@@ -581,6 +587,10 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         callCatCodeFilter = "";
                     }
+                }
+                else
+                {
+                    callCatCodeFilter = "";
                 }
 
 
@@ -832,8 +842,10 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                                      
 
-                    // Service groups are appended to ServiceCodeList and ServiceGrpList, which are
-                    // never emptied here, so opening Add again adds the same groups once more.
+                    // Fresh lists are needed because PopulateSrvcGrpAsync appends. Reusing the old
+                    // lists would repeat every group.
+                    ServiceCodeList = new List<string>();
+                    ServiceGrpList = new List<string>();
                     await Task.Run(() => PopulateSrvcGrpAsync(commonCls.GetServiceLink(), sitecode, "MOB"));
 
                     if (WebCallstat == 0)
@@ -910,9 +922,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                         ViewComplaintListView.IsVisible = false;
                         
-                        // Filter names are appended after the "ALL" entry added in the
-                        // constructor. That entry is the reason for the one-step offset used by
-                        // the filter handlers.
+                        // Filter names are appended after the "ALL" entry put first in fresh
+                        // lists. That entry is the reason for the one-step offset used by the
+                        // filter handlers.
+                        CallCategoryFilterCodeList = new List<string>();
+                        CallCategoryFilterList = new List<string>();
+                        CallCategoryFilterList.Add("ALL");
                         await Task.Run(() => GetCallCategoryFilter(commonCls.GetServiceLink(), Epcode, "MOB"));
                         if (WebCallstat == 0)
                         {
@@ -947,10 +962,18 @@ namespace TOWNSHIP_APP.ContentPages
                                 Status = "Y";
                             }
                         }
+                        else
+                        {
+                            Status = "ALL";
+                        }
                         int pickIdx = Pick_CallCategory.SelectedIndex;
                         if (pickIdx != -1 && (Pick_CallCategory.SelectedItem.ToString().ToUpper()!="ALL"))
                         {
-                            callCatCodeFilter = CallCategoryFilterCodeList.ElementAt(pickIdx);
+                            callCatCodeFilter = CallCategoryFilterCodeList.ElementAt(pickIdx - 1);
+                        }
+                        else
+                        {
+                            callCatCodeFilter = "";
                         }
                                             
                         //To check if complaint number is entered......................
@@ -1392,9 +1415,7 @@ namespace TOWNSHIP_APP.ContentPages
                                             else
                                                 CtgName = "";
 
-                                            // These lists are never emptied on this page, so each
-                                            // time View is opened the names and codes are appended
-                                            // again.
+                                            // View replaces these lists before each load.
                                             CallCategoryFilterCodeList.Add(Srv_Ctg);
                                             CallCategoryFilterList.Add(CtgName);
                                         }

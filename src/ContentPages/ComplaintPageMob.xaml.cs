@@ -414,9 +414,11 @@ namespace TOWNSHIP_APP.ContentPages
                     serviceCode = ServiceCodeList.ElementAt(servicegrpstrt_Index);
 
                     // The lists are replaced before the fetch because GetCallCategory appends to
-                    // them.
+                    // them. The picker is emptied meanwhile, so a failed fetch leaves no category
+                    // of the previous group to send.
                     CallCategoryList = new List<string>();
                     CallCategoryCodeList = new List<string>();
+                    CallCategoryPicker.ItemsSource = null;
 
                     // Call FIND_CALL_CTG to get call category
                     await Task.Run(() => GetCallCategory(commonCls.GetServiceLink(), sitecode, complaintCategory, serviceCode,"MOB"));
@@ -465,8 +467,8 @@ namespace TOWNSHIP_APP.ContentPages
         {
             try
             {
-                // Status is refreshed only for indexes 1 to 3. With "ALL" (index 0) or no
-                // selection, the last Status value is kept.
+                // Status is set from indexes 1 to 3. With "ALL" (index 0) or no selection, no
+                // status filter is sent.
                 if (Pick_Status.SelectedIndex != -1 && Pick_Status.SelectedIndex != 0)
                 {
                     if (Pick_Status.SelectedIndex == 1)
@@ -481,6 +483,10 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         Status = "Y";
                     }
+                }
+                else
+                {
+                    Status = "ALL";
                 }
 
                 int filter_Index = Pick_CallCategory.SelectedIndex;
@@ -594,6 +600,7 @@ namespace TOWNSHIP_APP.ContentPages
                     if (Pick_CallCategory.SelectedItem.ToString().ToUpper() != "ALL") { callCatCodeFilter = CallCategoryFilterCodeList.ElementAt(filter_Index - 1); }
                     else { callCatCodeFilter = ""; }
                 }
+                else { callCatCodeFilter = ""; }
 
 
                 string Epcode = Settings.EMPCODE.ToString();
@@ -923,15 +930,23 @@ namespace TOWNSHIP_APP.ContentPages
                                 Status = "Y";
                             }
                         }
+                        else
+                        {
+                            Status = "ALL";
+                        }
 
-                        // Here the filter index is used as-is, while the two filter handlers
-                        // subtract 1 for the leading "ALL" entry.
+                        // As in the two filter handlers, 1 is subtracted for the leading "ALL"
+                        // entry, and "ALL" or no selection sends no category filter.
                         int filter_Index = Pick_CallCategory.SelectedIndex;
                         if (filter_Index != -1)
                         {
                             if (Pick_CallCategory.SelectedItem.ToString().ToUpper() != "ALL")
-                                callCatCodeFilter = CallCategoryFilterCodeList.ElementAt(filter_Index);
+                                callCatCodeFilter = CallCategoryFilterCodeList.ElementAt(filter_Index - 1);
+                            else
+                                callCatCodeFilter = "";
                         }
+                        else
+                            callCatCodeFilter = "";
 
                         string compNumber = "";
                         if (Edt_ComplaintNo.Text != null && Edt_ComplaintNo.Text != "")
@@ -1622,7 +1637,7 @@ namespace TOWNSHIP_APP.ContentPages
                     strCallDetails += CallCategoryCode;
                     strCallDetails += "</CTG_CODE>";
                     strCallDetails += "<RES_REMARKS>";
-                    strCallDetails += compRemarks;
+                    strCallDetails += System.Security.SecurityElement.Escape(compRemarks);
                     strCallDetails += "</RES_REMARKS>";
                     strCallDetails += "<SITE_CODE>";
                     strCallDetails += siteCode;
@@ -1647,7 +1662,7 @@ namespace TOWNSHIP_APP.ContentPages
                     strCallDetails += compCategory;
                     strCallDetails += "</CATEGORY>";                    
                     strCallDetails += "<RES_REMARKS>";
-                    strCallDetails += compRemarks;
+                    strCallDetails += System.Security.SecurityElement.Escape(compRemarks);
                     strCallDetails += "</RES_REMARKS>";
                     strCallDetails += "<SITE_CODE>";
                     strCallDetails += siteCode;

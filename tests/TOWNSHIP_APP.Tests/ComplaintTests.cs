@@ -30,13 +30,21 @@ namespace TOWNSHIP_APP.Tests
         {
             using (var session = OpenComplaints(mobileNo, tablet))
             {
+                // The list's filter is loaded once before a complaint of a new call category.
+                session.Toggle("ViewComplaint_Switch");
                 session.Toggle("AddComplain_Switch");
                 session.Pick("ServiceGroupPicker", 1);
                 session.Pick("CallCategoryPicker", 2);
+                // Gardening has no call categories: Electrical's may not be sent with it.
+                session.Pick("ServiceGroupPicker", 3);
+                session.Tap("ButtonAddComplaint");
+                Assert.Contains("toast: Please select call category!", session.NewOutput());
+                session.Pick("ServiceGroupPicker", 1);
+                session.Pick("CallCategoryPicker", 1);
                 session.Tap("ButtonAddComplaint");
                 Assert.Contains("toast: Please enter complaint details!", session.NewOutput());
 
-                session.Type("Edt_ComplaintDetails", "Fan not working");
+                session.Type("Edt_ComplaintDetails", "Fan & light <not> working");
                 session.Tap("ButtonAddComplaint");
                 Assert.Contains("toast: Complaint Added", session.NewOutput());
 
@@ -48,7 +56,9 @@ namespace TOWNSHIP_APP.Tests
 
                 session.Toggle("ViewComplaint_Switch");
                 Assert.Equal("1 ATTEND, 2 COMPLETED, 4 PENDING, 5 PENDING", Listed(session));
-                Assert.Contains("Label Edt_CallCategory: Street light", session.Screen.Substring(session.Screen.IndexOf("Edt_ComplaintNo: 4")));
+                Assert.Contains("[0 ALL | 1 Street light | 2 Water leakage | 3 Power failure]", session.Screen);
+                Assert.Contains("Label Edt_CallCategory: Power failure", session.Screen.Substring(session.Screen.IndexOf("Edt_ComplaintNo: 4")));
+                Assert.Contains("Label Edt_Remarks: Fan & light <not> working", session.Screen);
                 Assert.Contains("Label Edt_CallCategory: Plumbing", session.Screen.Substring(session.Screen.IndexOf("Edt_ComplaintNo: 5")));
 
                 session.NewOutput();
@@ -70,6 +80,11 @@ namespace TOWNSHIP_APP.Tests
 
                 session.Pick("Pick_CallCategory", 2);
                 Assert.Equal("2 COMPLETED", Listed(session));
+                // Reopened, the list shows no filter, as its pickers do.
+                session.Pick("Pick_Status", 3);
+                session.Toggle("ViewComplaint_Switch");
+                session.Toggle("ViewComplaint_Switch");
+                Assert.Equal("1 ATTEND, 2 COMPLETED", Listed(session));
                 session.Pick("Pick_CallCategory", 0);
                 session.Pick("Pick_Status", 2);
                 Assert.Equal("1 ATTEND", Listed(session));
@@ -77,6 +92,8 @@ namespace TOWNSHIP_APP.Tests
                 session.Type("Edt_ComplaintNo", "2");
                 session.Tap("ReloadImg");
                 Assert.Equal("2 COMPLETED", Listed(session));
+                session.Pick("Pick_CallCategory", 0);
+                Assert.Equal("1 ATTEND, 2 COMPLETED", Listed(session));
 
                 session.Type("Edt_ComplaintNo", "");
                 session.Tap("ReloadImg");
