@@ -366,9 +366,8 @@ namespace TOWNSHIP_APP.ContentPages
                 if (commonCls.IsNetworkAvailable())
                 {
                     // BindingContext holds the collection only after a successful Find. Before
-                    // that the cast fails, and the exception goes to the catch below, so nothing
-                    // is sent.
-                    ExchangeStockReq_Model[] modelData_ = ((ObservableCollection<ExchangeStockReq_Model>)ESRlistView.BindingContext).ToArray();
+                    // that no row is selected, so nothing is sent.
+                    ExchangeStockReq_Model[] modelData_ = ESRlistView.BindingContext == null ? new ExchangeStockReq_Model[0] : ((ObservableCollection<ExchangeStockReq_Model>)ESRlistView.BindingContext).ToArray();
                     xmlStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
                     xmlStr += "<NewDataSet>";
                     int count = 0;

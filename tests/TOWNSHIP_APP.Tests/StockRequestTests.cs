@@ -56,6 +56,8 @@ namespace TOWNSHIP_APP.Tests
             {
                 session.StartSignedIn();
                 session.OpenMenuItem(5);
+                session.Tap("Submit_ESR");
+                Assert.Contains("toast: Please select First!!", session.NewOutput());
                 session.Tap("Find_Btn");
                 Assert.Contains("Label edt_stockcode: ST101", session.Screen);
                 Assert.Contains("Label edt_inventry: Water Heater", session.Screen);
