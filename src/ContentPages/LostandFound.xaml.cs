@@ -454,7 +454,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				// The invariant culture keeps "/" as the separator whatever the device culture, for
 				// example 05/03/2024.
-				newslected_Date = datepicker.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).Replace("-", "/");
+				newslected_Date = datepicker.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
 				// TimeSpan prints as "hh:mm:ss"; parsing it as a DateTime and formatting "HH:mm"
 				// keeps hours and minutes, for example "14:30:00" becomes "14:30".
