@@ -24,13 +24,16 @@ namespace TOWNSHIP_APP.Tests
         StringWriter phoneOutput;
         int outputRead;
 
+        /// <summary>The service stand-in's data file, as the build copies it beside the tests.</summary>
+        public static readonly string DataFile = Path.Combine(AppContext.BaseDirectory, "data.json");
+
         public AppSession(string storeVersion = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Service = new TownshipServer("http://127.0.0.1:" + port + "/", Path.Combine(AppContext.BaseDirectory, "data.json"), TextWriter.Synchronized(serviceLog));
+            Service = new TownshipServer("http://127.0.0.1:" + port + "/", DataFile, TextWriter.Synchronized(serviceLog));
             Service.Start();
             Home = Path.Combine(Path.GetTempPath(), "township-phone-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("TOWNSHIP_SERVICE_URL", Service.ServiceUrl);

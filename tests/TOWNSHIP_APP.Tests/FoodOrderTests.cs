@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text.Json.Nodes;
 using TOWNSHIP_APP.ContentPages;
@@ -130,8 +129,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Do("back");
 
                 // The canteen withdraws its menus while the page shows one.
-                string dataFile = Path.Combine(AppContext.BaseDirectory, "data.json");
-                JsonNode data = JsonNode.Parse(File.ReadAllText(dataFile));
+                JsonNode data = JsonNode.Parse(File.ReadAllText(AppSession.DataFile));
                 data["food_menu"] = new JsonArray();
                 string noMenus = Path.Combine(Directory.CreateDirectory(session.Home).FullName, "data.json");
                 File.WriteAllText(noMenus, data.ToJsonString());
@@ -142,7 +140,7 @@ namespace TOWNSHIP_APP.Tests
                     AddToCart(session, "1");
                     Assert.Contains("toast: No Record Found.Pls Try again!!", session.NewOutput());
                 }
-                using (var service = new TownshipServer(session.Service.Url, dataFile, TextWriter.Null))
+                using (var service = new TownshipServer(session.Service.Url, AppSession.DataFile, TextWriter.Null))
                 {
                     service.Start();
                     session.Tap("FindButton_FO");

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -77,7 +76,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Service.Dispose();
                 session.OpenMenuItem(2);
                 Assert.Contains("toast: No Internet Connection!", session.NewOutput());
-                using (var service = new TownshipServer(session.Service.Url, Path.Combine(AppContext.BaseDirectory, "data.json"), TextWriter.Null))
+                using (var service = new TownshipServer(session.Service.Url, AppSession.DataFile, TextWriter.Null))
                 {
                     service.Start();
                     session.Pick("pick_Reqtype", 0);

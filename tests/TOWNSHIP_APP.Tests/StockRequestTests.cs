@@ -92,7 +92,7 @@ namespace TOWNSHIP_APP.Tests
             {
                 session.StartSignedIn();
                 // The page's service goes down after a Find; the connection check still answers.
-                var service = new TownshipServer(session.Service.Url.Replace("127.0.0.1", "127.0.0.2"), Path.Combine(AppContext.BaseDirectory, "data.json"), TextWriter.Null);
+                var service = new TownshipServer(session.Service.Url.Replace("127.0.0.1", "127.0.0.2"), AppSession.DataFile, TextWriter.Null);
                 service.Start();
                 Environment.SetEnvironmentVariable("TOWNSHIP_SERVICE_URL", service.ServiceUrl);
                 session.OpenMenuItem(5);
