@@ -57,6 +57,7 @@ namespace TOWNSHIP_APP.Helpers
             try
             {
                 var keyBytes = Encoding.UTF8.GetBytes(keyEncStr);
+                // AES-128-ECB/PKCS7 is the township service's own format for DATA, both ways: another mode would not read its replies.
                 var provider = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesEcbPkcs7);
                 ICryptographicKey symetricKey = provider.CreateSymmetricKey(keyBytes);
 
