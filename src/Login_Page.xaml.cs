@@ -81,9 +81,9 @@ namespace TOWNSHIP_APP
             {
                 // The number must be exactly 10 characters after trimming. " 9876543210 " passes
                 // and is sent as "9876543210".
-                if (txtMobNo.Text != null && !txtMobNo.Text.ToString().Trim().Equals("") && txtMobNo.Text.ToString().Trim().Length == 10)
+                if (txtMobNo.Text != null && !txtMobNo.Text.Trim().Equals("") && txtMobNo.Text.Trim().Length == 10)
                 {
-                    mobileNo = txtMobNo.Text.ToString().Trim();
+                    mobileNo = txtMobNo.Text.Trim();
 
                     waitCycle.IsVisible = true;
                     waitCycle.IsRunning = true;
@@ -129,7 +129,7 @@ namespace TOWNSHIP_APP
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString());
+                XFToast.ShortMessage(ex.Message);
                
             }
         }
@@ -139,10 +139,10 @@ namespace TOWNSHIP_APP
             try
             {
                 // The code must be exactly 6 characters after trimming.
-                if (txtOTP.Text != null && !txtOTP.Text.ToString().Trim().Equals("") && txtOTP.Text.Trim().Length == 6)
+                if (txtOTP.Text != null && !txtOTP.Text.Trim().Equals("") && txtOTP.Text.Trim().Length == 6)
                 {
                     string otpStr;
-                    otpStr = txtOTP.Text.ToString().Trim();
+                    otpStr = txtOTP.Text.Trim();
 
                     waitCycle.IsVisible = true;
                     waitCycle.IsRunning = true;

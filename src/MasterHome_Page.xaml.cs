@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP
                 xmlAsString = xmlAsString + "<Table><CONTACT_NO>" + System.Security.SecurityElement.Escape(argMobileNo) + "</CONTACT_NO></Table>";
                 xmlAsString += "</NewDataSet>";
 
-                string Envelope = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:GET_EMP_DETAILS_MOBILE>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlAsString) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:GET_EMP_DETAILS_MOBILE>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+                string Envelope = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:GET_EMP_DETAILS_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(xmlAsString) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" + "</tem:GET_EMP_DETAILS_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
 
                 using (var httpClient = new System.Net.Http.HttpClient())
                 {

@@ -127,7 +127,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // The bytes are read from the file path before the preview is set up, so AdImg_1
                 // does not depend on the stream handed to the image view.
-                AdImg_1 = ReadImageFile(file.Path.ToString());
+                AdImg_1 = ReadImageFile(file.Path);
                 // The factory runs when the view loads the image. The media file is disposed once
                 // its stream is taken, and the view then owns that stream.
                 Imageview1.Source = ImageSource.FromStream(() =>
@@ -141,7 +141,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             else
             {
-                AdImg_2 = ReadImageFile(file.Path.ToString());
+                AdImg_2 = ReadImageFile(file.Path);
                 Imageview2.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -179,7 +179,7 @@ namespace TOWNSHIP_APP.ContentPages
             // Same slot rule as the gallery picker. Both buttons share OneImgselected.
             if (!OneImgselected)
             {
-                AdImg_1 = ReadImageFile(file.Path.ToString());
+                AdImg_1 = ReadImageFile(file.Path);
                 Imageview1.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -191,7 +191,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             else
             {
-                AdImg_2 = ReadImageFile(file.Path.ToString());
+                AdImg_2 = ReadImageFile(file.Path);
                 Imageview2.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -212,11 +212,11 @@ namespace TOWNSHIP_APP.ContentPages
                 // this check, and if any field is null, nothing is copied.
                 if (Edt_addfor.Text != null && Edt_qty.Text != null && Edt_Descrip.Text != null && Edt_price.Text != null && Edt_Contact.Text != null)
                 {
-                    AdFor = Edt_addfor.Text.ToString();
-                    AdQty = Edt_qty.Text.ToString();
-                    AdDescription = Edt_Descrip.Text.ToString();
-                    AdPrice_fees = Edt_price.Text.ToString();
-                    AdContactno = Edt_Contact.Text.ToString();
+                    AdFor = Edt_addfor.Text;
+                    AdQty = Edt_qty.Text;
+                    AdDescription = Edt_Descrip.Text;
+                    AdPrice_fees = Edt_price.Text;
+                    AdContactno = Edt_Contact.Text;
                 }
             }
             catch (Exception ex)

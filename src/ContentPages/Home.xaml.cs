@@ -223,9 +223,8 @@ namespace TOWNSHIP_APP.ContentPages
         private void MyItemTapped(object sender, ItemTappedEventArgs e)
         {
             var item = (Eventinfo_Model)e.Item;
-            string url_path = item.Event_PDFLink.ToString();
-            // An empty link opens nothing. A null Event_PDFLink would throw on ToString before
-            // this check is reached.
+            string url_path = item.Event_PDFLink;
+            // An empty link opens nothing. A null Event_PDFLink would throw at this check.
             if (!(url_path.Equals("")))
             {
                 Device.OpenUri(new Uri(url_path));
@@ -369,7 +368,7 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // DEVICE_ID is always sent empty. The namespace and the SOAPAction prefix both
                 // come from Commons, so they must match the service definition.
-                string Envelope = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:GET_PENDINGCOUNT>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlAsString) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:GET_PENDINGCOUNT>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+                string Envelope = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:GET_PENDINGCOUNT>" + "<tem:DATA>" + commonCls.EncryptString(xmlAsString) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" + "</tem:GET_PENDINGCOUNT>" + "</soapenv:Body>" + "</soapenv:Envelope>";
 
                 using (var httpClient = new System.Net.Http.HttpClient())
                 {
@@ -399,7 +398,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a message containing "task cancelled" is turned into a -99
                             // result here. Any other parse or decrypt failure leaves output empty,
                             // which then falls through to the -11 "No Record Found" branch.
-                            if (wex.Message.ToString().Contains("task cancelled")) { webRespStr = "Server was not connected!!"; webCallStat = -99; return -99; }
+                            if (wex.Message.Contains("task cancelled")) { webRespStr = "Server was not connected!!"; webCallStat = -99; return -99; }
                         }
 
                         // The decrypted payload must be non-empty and not the bare empty-dataset
