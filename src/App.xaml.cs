@@ -26,14 +26,11 @@ namespace TOWNSHIP_APP
                 // mobile number also sends a verified user to login.
                 if (Helpers.Settings.IsOtpVerifyKeySettings.Trim() == "TRUE" && Helpers.Settings.mobileNoKeySettings.Trim() != "")
                 {
-                    string status = Helpers.Settings.IsOtpVerifyKeySettings.Trim();
-                    string mobileno = Helpers.Settings.mobileNoKeySettings.Trim();
                     MainPage = new MasterHome_Page();
                     // Push handlers are attached only on this branch, never for users sent to
                     // login.
                     CrossFirebasePushNotification.Current.OnTokenRefresh += (s, p) =>
                     {
-                        string token = p.Token;
                     };
                     CrossFirebasePushNotification.Current.OnNotificationReceived += (s, p) =>
                     {

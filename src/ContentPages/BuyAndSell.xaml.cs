@@ -219,9 +219,8 @@ namespace TOWNSHIP_APP.ContentPages
                     AdContactno = Edt_Contact.Text;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
 
         }

@@ -31,9 +31,8 @@ namespace TOWNSHIP_APP.Helpers
                 // leaves RootDirectory null.
                 RootDirectory = DependencyService.Get<IFiles>().RootDirectory();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var mesg = ex.Message.ToString();
             }
         }
         public static bool WriteFileCommand(string Filename, string Imageval)

@@ -101,9 +101,8 @@ namespace TOWNSHIP_APP.Helpers
                 response.Close();
                 return true;
             }
-            catch (WebException e)
+            catch (WebException)
             {
-                e.Message.ToString();
                 return false;
             }
         }

@@ -11,9 +11,8 @@ namespace TOWNSHIP_APP.Helpers
             try
             {
                 DependencyService.Get<IMessage>().ShortAlert(message);
-            }catch(Exception e)
+            }catch(Exception)
             {
-                e.Message.ToString();;
             }
            
            
@@ -23,9 +22,8 @@ namespace TOWNSHIP_APP.Helpers
             try
             {
                 DependencyService.Get<IMessage>().LongAlert(message);
-            }catch(Exception e)
+            }catch(Exception)
             {
-                e.Message.ToString();
             }
           
         }
