@@ -30,10 +30,10 @@ namespace TOWNSHIP_APP.ContentPages
             InitializeComponent();
             Title = "HOME";
 
-            btn_Newallow_Movable.Clicked += Onbtn_Movable_NewAllow;
-            btn_Newallow_nonMovable.Clicked += Onbtn_NON_Movable_NewAllowAsync;
-            btn_Exchange_Movable.Clicked += Onbtn_Movable_EXchangeAsync;
-            btn_Exchange_nonMovable.Clicked += Onbtn_NON_movable_EXchangelAsync;
+            btn_Newallow_Movable.Clicked += OnNewAllowMovableClicked;
+            btn_Newallow_nonMovable.Clicked += OnNewAllowNonMovableClicked;
+            btn_Exchange_Movable.Clicked += OnExchangeMovableClicked;
+            btn_Exchange_nonMovable.Clicked += OnExchangeNonMovableClicked;
             // InitHomepage returns at its first await, so the indicator is off again before the
             // counts arrive.
             waitCycle1.IsRunning = true;
@@ -232,7 +232,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         }
 
-        private async void Onbtn_Movable_NewAllow(object sender, EventArgs e)
+        private async void OnNewAllowMovableClicked(object sender, EventArgs e)
         {
             // "" is the value before any successful fetch and "0" is the value the server reports
             // or the default. Both mean there is nothing to open, so a message is shown instead of
@@ -251,7 +251,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        private async void Onbtn_NON_Movable_NewAllowAsync(object sender, EventArgs e)
+        private async void OnNewAllowNonMovableClicked(object sender, EventArgs e)
         {
             if (!NewAllo_Non_mov.Equals("0") && !NewAllo_Non_mov.Equals(""))
             {
@@ -264,7 +264,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        private async void Onbtn_Movable_EXchangeAsync(object sender, EventArgs e)
+        private async void OnExchangeMovableClicked(object sender, EventArgs e)
         {
             if (!EXchange_mov.Equals("0") && !EXchange_mov.Equals(""))
             {
@@ -277,7 +277,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        private async void Onbtn_NON_movable_EXchangelAsync(object sender, EventArgs e)
+        private async void OnExchangeNonMovableClicked(object sender, EventArgs e)
         {
             if (!EXchange_NON_mov.Equals("0") && !EXchange_NON_mov.Equals(""))
             {
@@ -307,11 +307,11 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     string argEMPCode = Settings.EMPCODE;
                     int checkInfoCount = Settings.CheckInfoCount;
-                    // Task.Run only decides which thread starts GetPandingcount; once its first
+                    // Task.Run only decides which thread starts GetPendingCount; once its first
                     // await resumes, the wrapper task finishes. The await returns before the
                     // counts are set, so the webCallStat check below can see -1 or a stale value
                     // from an earlier call.
-                    await Task.Run(() => GetPandingcount(commonCls.GetServiceLink(), argEMPCode));
+                    await Task.Run(() => GetPendingCount(commonCls.GetServiceLink(), argEMPCode));
 
                     if (webCallStat == 0)
                     {
@@ -354,7 +354,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
         }
 
-        public async Task<int> GetPandingcount(string srvcURL, string argEMPCode)
+        public async Task<int> GetPendingCount(string srvcURL, string argEMPCode)
         {
             try
             {
@@ -410,8 +410,8 @@ namespace TOWNSHIP_APP.ContentPages
                             doc.Load(XmlReader.Create(new StringReader(output)));
 
                             XmlNodeList nodes = doc.GetElementsByTagName("NewDataSet");
-                            int noOfVesselsFound = nodes.Count;
-                            if (noOfVesselsFound > 0)
+                            int dataSetCount = nodes.Count;
+                            if (dataSetCount > 0)
                             {
                                 foreach (XmlElement node in nodes)
                                 {
