@@ -23,23 +23,23 @@ namespace TOWNSHIP_APP.ContentPages
             Title = "Buy & Sell";
             CameraButton.Clicked += CameraButton_Clicked;
             Imagebutton.Clicked += PickImage_clicked;
-            pick_Add.SelectedIndexChanged += AddvertiseVal_change;
+            pick_AdType.SelectedIndexChanged += OnAdTypeChanged;
 
-            // These strings must match the "SERVICE" comparison in AddvertiseVal_change.
-            List<string> Addtype = new List<string>{    "PRODUCT", "SERVICE"
+            // These strings must match the "SERVICE" comparison in OnAdTypeChanged.
+            List<string> adTypes = new List<string>{    "PRODUCT", "SERVICE"
             };
-            pick_Add.ItemsSource = Addtype;
+            pick_AdType.ItemsSource = adTypes;
         }
 
-        private void AddvertiseVal_change(object sender, EventArgs e)
+        private void OnAdTypeChanged(object sender, EventArgs e)
         {
             try
             {
                 // SelectedIndex is -1 when nothing is selected, and then SelectedItem would be
                 // null.
-                if (pick_Add.SelectedIndex >= 0)
+                if (pick_AdType.SelectedIndex >= 0)
                 {
-                    AdType = pick_Add.SelectedItem.ToString();
+                    AdType = pick_AdType.SelectedItem.ToString();
                     if (AdType.Equals("SERVICE"))
                     {
                         // A service has no quantity, so "-NA-" fills the field. That keeps
@@ -210,9 +210,9 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // Values are copied only when all five fields are non-null. Empty strings pass
                 // this check, and if any field is null, nothing is copied.
-                if (Edt_addfor.Text != null && Edt_qty.Text != null && Edt_Descrip.Text != null && Edt_price.Text != null && Edt_Contact.Text != null)
+                if (Edt_AdFor.Text != null && Edt_qty.Text != null && Edt_Descrip.Text != null && Edt_price.Text != null && Edt_Contact.Text != null)
                 {
-                    AdFor = Edt_addfor.Text;
+                    AdFor = Edt_AdFor.Text;
                     AdQty = Edt_qty.Text;
                     AdDescription = Edt_Descrip.Text;
                     AdPrice_fees = Edt_price.Text;
