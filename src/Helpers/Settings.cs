@@ -63,7 +63,7 @@ namespace TOWNSHIP_APP.Helpers
                 AppSettings.AddOrUpdateValue(KEY_InfoCount, value);
             }
         }
-        public static int CheckLostFountCount
+        public static int CheckLostFoundCount
         {
             get
             {
@@ -99,7 +99,7 @@ namespace TOWNSHIP_APP.Helpers
         {
             get
             {
-                return AppSettings.GetValueOrDefault(mobileNoKey, mobileNDefVal);
+                return AppSettings.GetValueOrDefault(mobileNoKey, mobileNoDefVal);
             }
             set
             {
@@ -252,7 +252,7 @@ namespace TOWNSHIP_APP.Helpers
         }
 
         static readonly string isOtpVerifiedDefVal = string.Empty;
-        static readonly string mobileNDefVal = string.Empty;
+        static readonly string mobileNoDefVal = string.Empty;
         static readonly bool Rights_status = false;
         static readonly string EMPCODE_Default = string.Empty;
         static readonly string EMPNAME_Default = string.Empty;
