@@ -18,7 +18,7 @@ namespace TOWNSHIP_APP.ContentPages
     {
         string DADate = "";
         string DATime = "";
-        bool dateFormatFlag;
+        bool datePickedFlag;
 
         public DoctorAppointment()
         {
@@ -46,7 +46,7 @@ namespace TOWNSHIP_APP.ContentPages
             DADate = e.NewDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             // Marks that the user picked a date; DADate stays empty until then.
-            dateFormatFlag = true;
+            datePickedFlag = true;
         }
     }
 }
