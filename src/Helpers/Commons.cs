@@ -118,17 +118,17 @@ namespace TOWNSHIP_APP.Helpers
             return isHasElement;
         }
 
-        public string BforeHyphen(string empc, string hh)
+        public string BforeHyphen(string value, string separator)
         {
             try
             {
-                int index = empc.LastIndexOf(hh);
+                int index = value.LastIndexOf(separator);
               
                 if (index == -1)
                 {
                     return "";
                 }
-                return empc.Substring(0, index);
+                return value.Substring(0, index);
             }
             catch (Exception)
             {
@@ -136,29 +136,29 @@ namespace TOWNSHIP_APP.Helpers
             }
         }
 
-        public string AfterHyphen(String value, String a)
+        public string AfterHyphen(String value, String separator)
         {
             try
             {
                 //Gets the last occurence of the seperator value
-                int posA = value.LastIndexOf(a);
+                int separatorIndex = value.LastIndexOf(separator);
 
                 //No seperator found
-                if (posA == -1)
+                if (separatorIndex == -1)
                 {
                     return "";
                 }
-                int adjustedPosA = posA + a.Length;
+                int afterIndex = separatorIndex + separator.Length;
 
                 //Seperator is last string
-                if (adjustedPosA >= value.Length)
+                if (afterIndex >= value.Length)
                 {
                     return  "";
                 }
                
             
                
-                return value.Substring(adjustedPosA);
+                return value.Substring(afterIndex);
             }
             catch (Exception)
             {
