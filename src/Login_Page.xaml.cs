@@ -17,7 +17,7 @@ namespace TOWNSHIP_APP
         /// Hidden static entry that lets static code hand a received code to the page. Only the
         /// most recently constructed page receives it, because each constructor replaces it.
         /// </summary>
-        public static Entry tmpText = null;
+        public static Entry receivedOTPEntry = null;
 
         public static string otpRecvStr = "";
 
@@ -44,8 +44,8 @@ namespace TOWNSHIP_APP
             btnSend.IsVisible = true;
 
 
-            tmpText = new Entry();
-            tmpText.TextChanged += TextChangedEvent;
+            receivedOTPEntry = new Entry();
+            receivedOTPEntry.TextChanged += OnReceivedOTPChanged;
 
             btnSend.Clicked += OnSendOTP;
             btnVerify.Clicked += OnVerifyOTP;
@@ -56,18 +56,18 @@ namespace TOWNSHIP_APP
         }
 
         /// <summary>
-        /// Setting the text raises TextChangedEvent on the page, which copies the code into the
+        /// Setting the text raises OnReceivedOTPChanged on the page, which copies the code into the
         /// visible box.
         /// </summary>
         public static void SetOTPStr(string argVal) {
-            tmpText.Text = argVal;
+            receivedOTPEntry.Text = argVal;
         }
 
-        protected void TextChangedEvent(object sender, TextChangedEventArgs e)
+        protected void OnReceivedOTPChanged(object sender, TextChangedEventArgs e)
         {
             // A delivered code ends the wait that started after a successful send, so the spinner
             // and the detection label are hidden here.
-            txtOTP.Text = tmpText.Text;
+            txtOTP.Text = receivedOTPEntry.Text;
 
             waitCycle.IsVisible = false;
             waitCycle.IsRunning = false;
@@ -108,7 +108,7 @@ namespace TOWNSHIP_APP
 
                         OTPDetectLbl.IsVisible = true;
                         // The spinner is restarted on purpose to show the page is waiting for the
-                        // code to arrive. It stops in TextChangedEvent.
+                        // code to arrive. It stops in OnReceivedOTPChanged.
                         waitCycle.IsVisible = true;
                         waitCycle.IsRunning = true;
                     }
