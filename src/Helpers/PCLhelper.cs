@@ -27,8 +27,8 @@ namespace TOWNSHIP_APP.Helpers
         public static async Task<IFolder> CreateFolder(this string folderName, IFolder rootFolder = null)
         {
             rootFolder = rootFolder ?? FileSystem.Current.LocalStorage;
-            IFolder notesFolder = await rootFolder.CreateFolderAsync(folderName, CreationCollisionOption.ReplaceExisting);
-            return notesFolder;
+            IFolder folder = await rootFolder.CreateFolderAsync(folderName, CreationCollisionOption.ReplaceExisting);
+            return folder;
 
 
 
