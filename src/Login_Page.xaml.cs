@@ -17,7 +17,7 @@ namespace TOWNSHIP_APP
         /// Hidden static entry that lets static code hand a received code to the page. Only the
         /// most recently constructed page receives it, because each constructor replaces it.
         /// </summary>
-        public static Entry tmpText = null;
+        public static Entry receivedOTPEntry = null;
 
         public static string otpRecvStr = "";
 
@@ -44,8 +44,8 @@ namespace TOWNSHIP_APP
             btnSend.IsVisible = true;
 
 
-            tmpText = new Entry();
-            tmpText.TextChanged += TextChangedEvent;
+            receivedOTPEntry = new Entry();
+            receivedOTPEntry.TextChanged += OnReceivedOTPChanged;
 
             btnSend.Clicked += OnSendOTP;
             btnVerify.Clicked += OnVerifyOTP;
@@ -56,18 +56,18 @@ namespace TOWNSHIP_APP
         }
 
         /// <summary>
-        /// Setting the text raises TextChangedEvent on the page, which copies the code into the
+        /// Setting the text raises OnReceivedOTPChanged on the page, which copies the code into the
         /// visible box.
         /// </summary>
         public static void SetOTPStr(string argVal) {
-            tmpText.Text = argVal;
+            receivedOTPEntry.Text = argVal;
         }
 
-        protected void TextChangedEvent(object sender, TextChangedEventArgs e)
+        protected void OnReceivedOTPChanged(object sender, TextChangedEventArgs e)
         {
             // A delivered code ends the wait that started after a successful send, so the spinner
             // and the detection label are hidden here.
-            txtOTP.Text = tmpText.Text;
+            txtOTP.Text = receivedOTPEntry.Text;
 
             waitCycle.IsVisible = false;
             waitCycle.IsRunning = false;
@@ -81,9 +81,9 @@ namespace TOWNSHIP_APP
             {
                 // The number must be exactly 10 characters after trimming. " 9876543210 " passes
                 // and is sent as "9876543210".
-                if (txtMobNo.Text != null && !txtMobNo.Text.ToString().Trim().Equals("") && txtMobNo.Text.ToString().Trim().Length == 10)
+                if (txtMobNo.Text != null && !txtMobNo.Text.Trim().Equals("") && txtMobNo.Text.Trim().Length == 10)
                 {
-                    mobileNo = txtMobNo.Text.ToString().Trim();
+                    mobileNo = txtMobNo.Text.Trim();
 
                     waitCycle.IsVisible = true;
                     waitCycle.IsRunning = true;
@@ -108,7 +108,7 @@ namespace TOWNSHIP_APP
 
                         OTPDetectLbl.IsVisible = true;
                         // The spinner is restarted on purpose to show the page is waiting for the
-                        // code to arrive. It stops in TextChangedEvent.
+                        // code to arrive. It stops in OnReceivedOTPChanged.
                         waitCycle.IsVisible = true;
                         waitCycle.IsRunning = true;
                     }
@@ -129,7 +129,7 @@ namespace TOWNSHIP_APP
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString());
+                XFToast.ShortMessage(ex.Message);
                
             }
         }
@@ -139,10 +139,10 @@ namespace TOWNSHIP_APP
             try
             {
                 // The code must be exactly 6 characters after trimming.
-                if (txtOTP.Text != null && !txtOTP.Text.ToString().Trim().Equals("") && txtOTP.Text.Trim().Length == 6)
+                if (txtOTP.Text != null && !txtOTP.Text.Trim().Equals("") && txtOTP.Text.Trim().Length == 6)
                 {
                     string otpStr;
-                    otpStr = txtOTP.Text.ToString().Trim();
+                    otpStr = txtOTP.Text.Trim();
 
                     waitCycle.IsVisible = true;
                     waitCycle.IsRunning = true;

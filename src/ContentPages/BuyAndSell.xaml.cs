@@ -23,23 +23,23 @@ namespace TOWNSHIP_APP.ContentPages
             Title = "Buy & Sell";
             CameraButton.Clicked += CameraButton_Clicked;
             Imagebutton.Clicked += PickImage_clicked;
-            pick_Add.SelectedIndexChanged += AddvertiseVal_change;
+            pick_AdType.SelectedIndexChanged += OnAdTypeChanged;
 
-            // These strings must match the "SERVICE" comparison in AddvertiseVal_change.
-            List<string> Addtype = new List<string>{    "PRODUCT", "SERVICE"
+            // These strings must match the "SERVICE" comparison in OnAdTypeChanged.
+            List<string> adTypes = new List<string>{    "PRODUCT", "SERVICE"
             };
-            pick_Add.ItemsSource = Addtype;
+            pick_AdType.ItemsSource = adTypes;
         }
 
-        private void AddvertiseVal_change(object sender, EventArgs e)
+        private void OnAdTypeChanged(object sender, EventArgs e)
         {
             try
             {
                 // SelectedIndex is -1 when nothing is selected, and then SelectedItem would be
                 // null.
-                if (pick_Add.SelectedIndex >= 0)
+                if (pick_AdType.SelectedIndex >= 0)
                 {
-                    AdType = pick_Add.SelectedItem.ToString();
+                    AdType = pick_AdType.SelectedItem.ToString();
                     if (AdType.Equals("SERVICE"))
                     {
                         // A service has no quantity, so "-NA-" fills the field. That keeps
@@ -127,7 +127,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // The bytes are read from the file path before the preview is set up, so AdImg_1
                 // does not depend on the stream handed to the image view.
-                AdImg_1 = ReadImageFile(file.Path.ToString());
+                AdImg_1 = ReadImageFile(file.Path);
                 // The factory runs when the view loads the image. The media file is disposed once
                 // its stream is taken, and the view then owns that stream.
                 Imageview1.Source = ImageSource.FromStream(() =>
@@ -141,7 +141,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             else
             {
-                AdImg_2 = ReadImageFile(file.Path.ToString());
+                AdImg_2 = ReadImageFile(file.Path);
                 Imageview2.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -179,7 +179,7 @@ namespace TOWNSHIP_APP.ContentPages
             // Same slot rule as the gallery picker. Both buttons share OneImgselected.
             if (!OneImgselected)
             {
-                AdImg_1 = ReadImageFile(file.Path.ToString());
+                AdImg_1 = ReadImageFile(file.Path);
                 Imageview1.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -191,7 +191,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             else
             {
-                AdImg_2 = ReadImageFile(file.Path.ToString());
+                AdImg_2 = ReadImageFile(file.Path);
                 Imageview2.Source = ImageSource.FromStream(() =>
                 {
                     var stream = file.GetStream();
@@ -210,18 +210,17 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // Values are copied only when all five fields are non-null. Empty strings pass
                 // this check, and if any field is null, nothing is copied.
-                if (Edt_addfor.Text != null && Edt_qty.Text != null && Edt_Descrip.Text != null && Edt_price.Text != null && Edt_Contact.Text != null)
+                if (Edt_AdFor.Text != null && Edt_qty.Text != null && Edt_Descrip.Text != null && Edt_price.Text != null && Edt_Contact.Text != null)
                 {
-                    AdFor = Edt_addfor.Text.ToString();
-                    AdQty = Edt_qty.Text.ToString();
-                    AdDescription = Edt_Descrip.Text.ToString();
-                    AdPrice_fees = Edt_price.Text.ToString();
-                    AdContactno = Edt_Contact.Text.ToString();
+                    AdFor = Edt_AdFor.Text;
+                    AdQty = Edt_qty.Text;
+                    AdDescription = Edt_Descrip.Text;
+                    AdPrice_fees = Edt_price.Text;
+                    AdContactno = Edt_Contact.Text;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
 
         }
