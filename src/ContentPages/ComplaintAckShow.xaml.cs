@@ -64,9 +64,8 @@ namespace TOWNSHIP_APP.ContentPages {
                 // Settings.IsPopUp keeps its value.
                 Settings.IsPopUp = false;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                String str = ex.Message.ToString();
             }
         }
 
@@ -163,9 +162,8 @@ namespace TOWNSHIP_APP.ContentPages {
 
                 AckFlag = false;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                String str = ex.Message.ToString();
                 AckFlag = false;
             }
         }

@@ -46,9 +46,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // stays set.
                 Helpers.Settings.IsPopUp = false;
             }
-            catch (Exception w)
+            catch (Exception)
             {
-                w.Message.ToString();
             }
 
         }
@@ -134,9 +133,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // error message.
                 AckFlag = false;
             }
-            catch (Exception w)
+            catch (Exception)
             {
-                w.Message.ToString();
                 AckFlag = false;
             }
         }

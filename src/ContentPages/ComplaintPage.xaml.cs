@@ -158,7 +158,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
                 XFToast.ShortMessage(ex.Message.ToString() + "Err");
             }
         }
@@ -315,9 +314,8 @@ namespace TOWNSHIP_APP.ContentPages
                     return -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 WebCallstat = -999;
                 return -999;
             }
@@ -389,9 +387,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryPicker.SelectedIndex = -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -408,9 +405,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryCode = CallCategoryCodeList.ElementAt(pickIdx);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -529,10 +525,8 @@ namespace TOWNSHIP_APP.ContentPages
                     Edt_ComplaintNo.Text = "";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
 
         }
@@ -648,10 +642,8 @@ namespace TOWNSHIP_APP.ContentPages
                     Edt_ComplaintNo.Text = "";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -875,10 +867,8 @@ namespace TOWNSHIP_APP.ContentPages
                     AddComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -1024,10 +1014,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ViewComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -1093,10 +1081,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -1711,9 +1697,8 @@ namespace TOWNSHIP_APP.ContentPages
 
                 AddFlag = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -1972,10 +1957,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_CallCategory.SelectedIndex = -1;
                 Pick_Status.SelectedIndex = -1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-                
             }
         }
 

@@ -137,7 +137,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                string ss = ex.Message.ToString();
                 XFToast.ShortMessage(ex.Message.ToString() + "Err");
             }
         }
@@ -290,16 +289,14 @@ namespace TOWNSHIP_APP.ContentPages
                         return -1;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string ee = ex.Message.ToString();
                     WebCallstat = -999;
                     return -999;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string eee = ex.Message.ToString();
                 WebCallstat = -999;
                 return -999;
             }
@@ -370,9 +367,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         #region "Events"
@@ -436,9 +432,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryPicker.SelectedIndex = -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         private void OnCallCategoryChanged(object sender, EventArgs e)
@@ -453,9 +448,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryCode = CallCategoryCodeList.ElementAt(callcategory_Index);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -554,9 +548,8 @@ namespace TOWNSHIP_APP.ContentPages
                 if(!fromReloadFlag)
                     Edt_ComplaintNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -650,9 +643,8 @@ namespace TOWNSHIP_APP.ContentPages
                 if (!fromReloadFlag)
                     Edt_ComplaintNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         #endregion
@@ -994,9 +986,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ViewComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -1604,9 +1595,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 AddFlag = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -1855,9 +1845,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_CallCategory.SelectedIndex = -1;
                 Pick_Status.SelectedIndex = -1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
     }
