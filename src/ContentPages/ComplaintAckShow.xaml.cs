@@ -209,17 +209,17 @@ namespace TOWNSHIP_APP.ContentPages {
                     "<soapenv:Envelope " +
                     "xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" " +
                     "xmlns:tem=\"" + commonCls.GetNamespace()+"\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:COMPL_RESOLVE_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") +
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:COMPL_RESOLVE_MOBILE>" +
+                    "<tem:DATA>" +
                     commonCls.EncryptString(strXml) +
-                    Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") +
-                    "" + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:COMPL_RESOLVE_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" +
+                    "" + "</tem:DEVICE_ID>" +
+                    "</tem:COMPL_RESOLVE_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {

@@ -161,14 +161,14 @@ namespace TOWNSHIP_APP.ContentPages
                 // The whole table is sent encrypted inside DATA, so the service must decrypt it
                 // before parsing. DEVICE_ID is always sent empty.
                 string _body = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                     + Convert.ToString("<soapenv:Header/>")
-                                     + Convert.ToString("<soapenv:Body>")
-                                        + Convert.ToString("<tem:COMPL_RESOLVE_MOBILE>")
-                                            + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(inputText) + Convert.ToString("</tem:DATA>")
-                                            + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                            + Convert.ToString("</tem:COMPL_RESOLVE_MOBILE>")
-                                     + Convert.ToString("</soapenv:Body>")
-                                     + Convert.ToString("</soapenv:Envelope>");
+                                     + "<soapenv:Header/>"
+                                     + "<soapenv:Body>"
+                                        + "<tem:COMPL_RESOLVE_MOBILE>"
+                                            + "<tem:DATA>" + commonCls.EncryptString(inputText) + "</tem:DATA>"
+                                            + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                            + "</tem:COMPL_RESOLVE_MOBILE>"
+                                     + "</soapenv:Body>"
+                                     + "</soapenv:Envelope>";
 
 
                 using (HttpClient client = new HttpClient())

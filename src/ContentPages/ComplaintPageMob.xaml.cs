@@ -163,9 +163,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:SITE_MST_STOCK_WISE_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:SITE_MST_STOCK_WISE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -677,9 +677,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_CALL_CTG_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_CALL_CTG_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_CALL_CTG_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_CALL_CTG_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1025,9 +1025,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:COMPLINT_ACK_FILL_GRID_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:COMPLINT_ACK_FILL_GRID_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:COMPLINT_ACK_FILL_GRID_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:COMPLINT_ACK_FILL_GRID_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1209,9 +1209,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_CALL_CTG_ACK_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_CALL_CTG_ACK_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_CALL_CTG_ACK_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_CALL_CTG_ACK_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1362,9 +1362,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_SRV_GRP_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_SRV_GRP_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_SRV_GRP_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_SRV_GRP_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1663,9 +1663,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:COMPL_SAVE_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:COMPL_SAVE_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:COMPL_SAVE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:COMPL_SAVE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
