@@ -129,7 +129,7 @@ namespace TOWNSHIP_APP.ContentPages {
                     return;
                 }
 
-                String emp_code = Settings.EMPCODE.ToString();
+                String emp_code = Settings.EMPCODE;
                 // Only the part of the employee code before the first hyphen is sent, for example
                 // "E123-2" becomes "E123". The full code is kept if that part is empty.
                 if (emp_code.Contains("-"))
@@ -252,7 +252,7 @@ namespace TOWNSHIP_APP.ContentPages {
                             // A cancellation during parsing is matched by its message text and
                             // reported as a connection failure. Other parse errors fall through
                             // with an empty result, which gives "Blank response!".
-                            if (exs.Message.ToString().Contains("task cancelled"))
+                            if (exs.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -287,7 +287,7 @@ namespace TOWNSHIP_APP.ContentPages {
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -297,7 +297,7 @@ namespace TOWNSHIP_APP.ContentPages {
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }

@@ -203,7 +203,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -237,7 +237,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (System.Threading.Tasks.TaskCanceledException wme)
             {
-                WebResponse = wme.Message.ToString();
+                WebResponse = wme.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -247,7 +247,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception w)
             {
-                WebResponse = w.Message.ToString();
+                WebResponse = w.Message;
                 WebCallstat = -999;
                 return -999;
             }

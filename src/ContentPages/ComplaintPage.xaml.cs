@@ -120,7 +120,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (commonCls.IsNetworkAvailable())
                 {
-                    epcode = Settings.EMPCODE.ToString();
+                    epcode = Settings.EMPCODE;
 
                     //To strip the suffix from hyphenated employee codes
                     if (epcode.Contains("-"))
@@ -158,7 +158,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
 
@@ -230,7 +230,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception exx)
                         {
-                            if (exx.Message.ToString().Contains("task cancelled"))
+                            if (exx.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
@@ -464,7 +464,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -588,7 +588,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -719,7 +719,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -789,7 +789,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -799,7 +799,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -895,7 +895,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
 
                     //Populate Call Category Dropdown List...................
-                    string Epcode = Settings.EMPCODE.ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -1036,7 +1036,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -1168,7 +1168,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1287,7 +1287,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1297,7 +1297,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1366,7 +1366,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1435,7 +1435,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1445,7 +1445,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1516,7 +1516,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1582,7 +1582,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1592,7 +1592,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1820,7 +1820,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1849,7 +1849,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1859,7 +1859,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1871,9 +1871,9 @@ namespace TOWNSHIP_APP.ContentPages
             // Each icon's BindingContext is the ComplaintDetails row it was drawn for.
             ComplaintDetails data = (sender as Image).BindingContext as ComplaintDetails;
 
-            CompNo = data.Complaint_No.ToString();
-            Remarks = data.Remarks.ToString();
-            Ack_Status = data.Status.ToString();
+            CompNo = data.Complaint_No;
+            Remarks = data.Remarks;
+            Ack_Status = data.Status;
 
             // These are exact matches against the text the service returns. A status spelled or
             // cased differently reaches the popup.
@@ -1905,7 +1905,7 @@ namespace TOWNSHIP_APP.ContentPages
                     await DisplayAlert("Alert", "Please enter complaint no.", "OK");
                     return;
                 }
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");

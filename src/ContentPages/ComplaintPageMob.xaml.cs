@@ -137,7 +137,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
 
@@ -204,7 +204,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 // Only an error whose message contains "task cancelled" returns
                                 // here. Any other read error leaves resasline empty and falls
                                 // through to "No Record Found!!".
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     return -1;
@@ -319,7 +319,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // Clear resets the filter pickers to -1, and their handlers return early, so only
                 // the request below runs.
                 Clear();
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -499,7 +499,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -596,7 +596,7 @@ namespace TOWNSHIP_APP.ContentPages
                 else { callCatCodeFilter = ""; }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -706,7 +706,7 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -779,28 +779,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -861,7 +861,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddComplain_Switch.IsToggled = false;
                     }
 
-                    string Epcode = Settings.EMPCODE.ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -1054,7 +1054,7 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1160,28 +1160,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1238,7 +1238,7 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1313,28 +1313,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1391,7 +1391,7 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1462,28 +1462,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1692,7 +1692,7 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1725,28 +1725,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1759,9 +1759,9 @@ namespace TOWNSHIP_APP.ContentPages
 
             // These statics are filled before ComplaintAckShowMob is pushed, so they hold the row
             // that was tapped.
-            CompNo = inf.Complaint_No.ToString();
-            Remarks = inf.Remarks.ToString();
-            Ack_Status = inf.Status.ToString();
+            CompNo = inf.Complaint_No;
+            Remarks = inf.Remarks;
+            Ack_Status = inf.Status;
 
             // Status is compared against the exact text the server sent for the row. Only
             // "PENDING" and "COMPLETED" are blocked. Any other value, including "--" for a missing
@@ -1791,7 +1791,7 @@ namespace TOWNSHIP_APP.ContentPages
                     await this.DisplayAlert("Alert", "Please enter complaint no.", "OK");
                     return;
                 }
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
