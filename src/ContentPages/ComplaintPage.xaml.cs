@@ -70,10 +70,6 @@ namespace TOWNSHIP_APP.ContentPages
         public static string Ack_Status="";
         // To refresh complaint list from static source
         static ComplaintPage complaintPageObj;
-        string ComplaintCategory;
-        string ServiceGroup;
-        string CallCategory;
-        string ComplaintDetails;
         List<ComplaintDetails> ComplaintList;
         List<string> ServiceCodeList = new List<string>();
         List<string> ServiceGrpList = new List<string>();
@@ -1639,7 +1635,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintCategory = Pick_Category.SelectedItem.ToString();
                 // Index 0 counts as no choice, in the same way OnServiceGroupChanged treats it.
                 if (ServiceGroupPicker.SelectedItem == null || ServiceGroupPicker.SelectedIndex == -1 || ServiceGroupPicker.SelectedIndex == 0)
                 {
@@ -1647,16 +1642,13 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ServiceGroup = ServiceGroupPicker.SelectedItem.ToString();
-                // Only complaints need a call category. Feedback skips this check, and
-                // CallCategory may then be null.
+                // Only complaints need a call category. Feedback skips this check.
                 if (complaintCategory == "C" && (CallCategoryPicker == null || CallCategoryPicker.SelectedIndex == -1 || CallCategoryPicker.SelectedIndex == 0))
                 {
                     XFToast.ShortMessage("Please select call category!");
                     AddFlag = false;
                     return;
                 }
-                CallCategory = CallCategoryPicker.SelectedItem?.ToString();
                 // Only the empty string is rejected. Text made only of whitespace is still sent.
                 if (Edt_ComplaintDetails == null || Edt_ComplaintDetails.Text == "")
                 {
@@ -1664,7 +1656,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintDetails = Edt_ComplaintDetails.Text;
 
                 waitComplaint.IsEnabled = true;
                 waitComplaint.IsRunning = true;

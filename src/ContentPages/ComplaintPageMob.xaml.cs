@@ -33,7 +33,6 @@ namespace TOWNSHIP_APP.ContentPages
         /// </summary>
         List<string> CallCategoryFilterCodeList = new List<string>();
         List<string> CallCategoryFilterList = new List<string>();
-        string ComplaintCategory, ServiceGroup, CallCategory, ComplaintDetails;
         Commons commonCls = new Commons();
         /// <summary>
         /// The result of the last web call, which the UI thread reads after each await. 0 means
@@ -1535,7 +1534,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintCategory = Pick_Category.SelectedItem.ToString();
 
                 // Index 0 of the service group list is rejected, the same way
                 // OnServiceGroupChanged ignores it.
@@ -1545,7 +1543,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ServiceGroup = ServiceGroupPicker.SelectedItem.ToString();
 
                 // A call category is required only for complaints ("C"). Feedback hides that
                 // picker, so its selection is not checked.
@@ -1555,7 +1552,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                CallCategory = CallCategoryPicker.SelectedItem?.ToString();
 
                 if (Edt_ComplaintDetails == null || Edt_ComplaintDetails.Text.Trim() == "")
                 {
@@ -1563,7 +1559,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintDetails = Edt_ComplaintDetails.Text;
 
                 waitComplaint.IsEnabled = true;
                 waitComplaint.IsRunning = true;
