@@ -1264,23 +1264,23 @@ namespace TOWNSHIP_APP.ContentPages
                                         {
                                             foreach (XmlNode rw in RowList)
                                             {
-                                                string ctgName, ctgCode;
+                                                string ctgCode, ctgName;
                                                 if (commonCls.HasElement(rw, "SRV_CTG"))
-                                                    ctgName = ((XmlElement)rw).GetElementsByTagName("SRV_CTG")[0].InnerText.Trim();
-                                                else
-                                                    ctgName = "";
-
-                                                if (commonCls.HasElement(rw, "CTG_NAME"))
-                                                    ctgCode = ((XmlElement)rw).GetElementsByTagName("CTG_NAME")[0].InnerText.Trim();
+                                                    ctgCode = ((XmlElement)rw).GetElementsByTagName("SRV_CTG")[0].InnerText.Trim();
                                                 else
                                                     ctgCode = "";
 
+                                                if (commonCls.HasElement(rw, "CTG_NAME"))
+                                                    ctgName = ((XmlElement)rw).GetElementsByTagName("CTG_NAME")[0].InnerText.Trim();
+                                                else
+                                                    ctgName = "";
+
                                                 // The value read from SRV_CTG goes into the code
                                                 // list and the value read from CTG_NAME goes into
-                                                // the display list, whatever the local names
-                                                // suggest. The codes are what is sent as CONDI1.
-                                                CallCategoryFilterCodeList.Add(ctgName);
-                                                CallCategoryFilterList.Add(ctgCode);
+                                                // the display list. The codes are what is sent as
+                                                // CONDI1.
+                                                CallCategoryFilterCodeList.Add(ctgCode);
+                                                CallCategoryFilterList.Add(ctgName);
                                             }
                                         }
                                         else
