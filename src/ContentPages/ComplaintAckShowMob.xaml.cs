@@ -185,7 +185,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         string returnedData = await responseData.Content.ReadAsStringAsync();
 
-                        String t_plan_data = "";
+                        String result = "";
                         try
                         {
                             using (XmlReader reader = XmlReader.Create(new StringReader(returnedData)))
@@ -197,7 +197,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 reader.ReadToFollowing("COMPL_RESOLVE_MOBILEResult");
 
                                 string innerXml = reader.ReadInnerXml();
-                                t_plan_data = commonCls.DecryptString(innerXml);
+                                result = commonCls.DecryptString(innerXml);
 
                             }
                         }
@@ -211,9 +211,9 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                         }
 
-                        if ((t_plan_data != null) && (!t_plan_data.Equals("")))
+                        if ((result != null) && (!result.Equals("")))
                         {
-                            if (t_plan_data.ToUpper().Equals("SUCCESS"))
+                            if (result.ToUpper().Equals("SUCCESS"))
                             {
                                 WebCallstat = 0;
                                 return 0;
