@@ -405,8 +405,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // instead of fetching.
                 if (ServiceGroupPicker.SelectedIndex > 0)
                 {
-                    int servicegrpstrt_Index = ServiceGroupPicker.SelectedIndex;
-                    serviceCode = ServiceCodeList.ElementAt(servicegrpstrt_Index);
+                    int servicegrp_Index = ServiceGroupPicker.SelectedIndex;
+                    serviceCode = ServiceCodeList.ElementAt(servicegrp_Index);
 
                     // The lists are replaced before the fetch because GetCallCategory appends to
                     // them. The picker is emptied meanwhile, so a failed fetch leaves no category
