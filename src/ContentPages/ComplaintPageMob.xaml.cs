@@ -191,11 +191,11 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("SITE_MST_STOCK_WISE_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
+                                    string innerXml = reader.ReadInnerXml();
                                     // Only this call upper-cases the decrypted reply. Element
                                     // names and the site values read from it are therefore in
                                     // upper case.
-                                    resasline = (commonCls.DecryptString(receiveReq)).ToUpper();
+                                    resasline = (commonCls.DecryptString(innerXml)).ToUpper();
                                 }
                             }
                             catch (Exception exx)
@@ -699,8 +699,8 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_CALL_CTG_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
@@ -1047,8 +1047,8 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("COMPLINT_ACK_FILL_GRID_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
@@ -1231,8 +1231,8 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_CALL_CTG_ACK_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
@@ -1384,8 +1384,8 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_SRV_GRP_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
@@ -1681,8 +1681,8 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("COMPL_SAVE_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
