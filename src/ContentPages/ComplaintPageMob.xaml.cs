@@ -213,11 +213,11 @@ namespace TOWNSHIP_APP.ContentPages
                             // lookups below use NEWDATASET and TABLE.
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NEWDATASET />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NEWDATASET");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NEWDATASET");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -718,12 +718,12 @@ namespace TOWNSHIP_APP.ContentPages
                             // "NewDataSet" and "Table" in their original case.
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1063,12 +1063,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1248,12 +1248,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1401,12 +1401,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
