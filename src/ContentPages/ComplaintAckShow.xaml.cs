@@ -130,7 +130,7 @@ namespace TOWNSHIP_APP.ContentPages {
                 }
 
                 String emp_code = Settings.EMPCODE;
-                // Only the part of the employee code before the first hyphen is sent, for example
+                // Only the part of the employee code before the last hyphen is sent, for example
                 // "E123-2" becomes "E123". The full code is kept if that part is empty.
                 if (emp_code.Contains("-"))
                 {

@@ -59,7 +59,7 @@ namespace TOWNSHIP_APP.ContentPages
             AddComplain_Layout.IsVisible = false;
         }
 
-        //--------Locel Fields------------------------
+        //--------Local Fields------------------------
         public static string sitecode = "";
         /// <summary>
         /// These are published as statics when the acknowledge icon is tapped, just before the
