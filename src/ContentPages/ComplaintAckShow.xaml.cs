@@ -64,9 +64,8 @@ namespace TOWNSHIP_APP.ContentPages {
                 // Settings.IsPopUp keeps its value.
                 Settings.IsPopUp = false;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                String str = ex.Message.ToString();
             }
         }
 
@@ -130,8 +129,8 @@ namespace TOWNSHIP_APP.ContentPages {
                     return;
                 }
 
-                String emp_code = Settings.EMPCODE.ToString();
-                // Only the part of the employee code before the first hyphen is sent, for example
+                String emp_code = Settings.EMPCODE;
+                // Only the part of the employee code before the last hyphen is sent, for example
                 // "E123-2" becomes "E123". The full code is kept if that part is empty.
                 if (emp_code.Contains("-"))
                 {
@@ -163,9 +162,8 @@ namespace TOWNSHIP_APP.ContentPages {
 
                 AckFlag = false;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                String str = ex.Message.ToString();
                 AckFlag = false;
             }
         }
@@ -211,17 +209,17 @@ namespace TOWNSHIP_APP.ContentPages {
                     "<soapenv:Envelope " +
                     "xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" " +
                     "xmlns:tem=\"" + commonCls.GetNamespace()+"\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:COMPL_RESOLVE_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") +
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:COMPL_RESOLVE_MOBILE>" +
+                    "<tem:DATA>" +
                     commonCls.EncryptString(strXml) +
-                    Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") +
-                    "" + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:COMPL_RESOLVE_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" +
+                    "" + "</tem:DEVICE_ID>" +
+                    "</tem:COMPL_RESOLVE_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -254,7 +252,7 @@ namespace TOWNSHIP_APP.ContentPages {
                             // A cancellation during parsing is matched by its message text and
                             // reported as a connection failure. Other parse errors fall through
                             // with an empty result, which gives "Blank response!".
-                            if (exs.Message.ToString().Contains("task cancelled"))
+                            if (exs.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -289,7 +287,7 @@ namespace TOWNSHIP_APP.ContentPages {
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -299,7 +297,7 @@ namespace TOWNSHIP_APP.ContentPages {
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }

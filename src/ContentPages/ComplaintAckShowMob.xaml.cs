@@ -46,9 +46,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // stays set.
                 Helpers.Settings.IsPopUp = false;
             }
-            catch (Exception w)
+            catch (Exception)
             {
-                w.Message.ToString();
             }
 
         }
@@ -134,9 +133,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // error message.
                 AckFlag = false;
             }
-            catch (Exception w)
+            catch (Exception)
             {
-                w.Message.ToString();
                 AckFlag = false;
             }
         }
@@ -163,14 +161,14 @@ namespace TOWNSHIP_APP.ContentPages
                 // The whole table is sent encrypted inside DATA, so the service must decrypt it
                 // before parsing. DEVICE_ID is always sent empty.
                 string _body = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                     + Convert.ToString("<soapenv:Header/>")
-                                     + Convert.ToString("<soapenv:Body>")
-                                        + Convert.ToString("<tem:COMPL_RESOLVE_MOBILE>")
-                                            + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(inputText) + Convert.ToString("</tem:DATA>")
-                                            + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                            + Convert.ToString("</tem:COMPL_RESOLVE_MOBILE>")
-                                     + Convert.ToString("</soapenv:Body>")
-                                     + Convert.ToString("</soapenv:Envelope>");
+                                     + "<soapenv:Header/>"
+                                     + "<soapenv:Body>"
+                                        + "<tem:COMPL_RESOLVE_MOBILE>"
+                                            + "<tem:DATA>" + commonCls.EncryptString(inputText) + "</tem:DATA>"
+                                            + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                            + "</tem:COMPL_RESOLVE_MOBILE>"
+                                     + "</soapenv:Body>"
+                                     + "</soapenv:Envelope>";
 
 
                 using (HttpClient client = new HttpClient())
@@ -187,7 +185,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         string returnedData = await responseData.Content.ReadAsStringAsync();
 
-                        String t_plan_data = "";
+                        String result = "";
                         try
                         {
                             using (XmlReader reader = XmlReader.Create(new StringReader(returnedData)))
@@ -199,13 +197,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 reader.ReadToFollowing("COMPL_RESOLVE_MOBILEResult");
 
                                 string innerXml = reader.ReadInnerXml();
-                                t_plan_data = commonCls.DecryptString(innerXml);
+                                result = commonCls.DecryptString(innerXml);
 
                             }
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -213,9 +211,9 @@ namespace TOWNSHIP_APP.ContentPages
                             }
                         }
 
-                        if ((t_plan_data != null) && (!t_plan_data.Equals("")))
+                        if ((result != null) && (!result.Equals("")))
                         {
-                            if (t_plan_data.ToUpper().Equals("SUCCESS"))
+                            if (result.ToUpper().Equals("SUCCESS"))
                             {
                                 WebCallstat = 0;
                                 return 0;
@@ -239,7 +237,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (System.Threading.Tasks.TaskCanceledException wme)
             {
-                WebResponse = wme.Message.ToString();
+                WebResponse = wme.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -249,7 +247,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception w)
             {
-                WebResponse = w.Message.ToString();
+                WebResponse = w.Message;
                 WebCallstat = -999;
                 return -999;
             }

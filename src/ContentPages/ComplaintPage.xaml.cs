@@ -59,7 +59,7 @@ namespace TOWNSHIP_APP.ContentPages
             AddComplain_Layout.IsVisible = false;
         }
 
-        //--------Locel Fields------------------------
+        //--------Local Fields------------------------
         public static string sitecode = "";
         /// <summary>
         /// These are published as statics when the acknowledge icon is tapped, just before the
@@ -70,10 +70,6 @@ namespace TOWNSHIP_APP.ContentPages
         public static string Ack_Status="";
         // To refresh complaint list from static source
         static ComplaintPage complaintPageObj;
-        string ComplaintCategory;
-        string ServiceGroup;
-        string CallCategory;
-        string ComplaintDetails;
         List<ComplaintDetails> ComplaintList;
         List<string> ServiceCodeList = new List<string>();
         List<string> ServiceGrpList = new List<string>();
@@ -120,7 +116,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (commonCls.IsNetworkAvailable())
                 {
-                    epcode = Settings.EMPCODE.ToString();
+                    epcode = Settings.EMPCODE;
 
                     //To strip the suffix from hyphenated employee codes
                     if (epcode.Contains("-"))
@@ -158,8 +154,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
 
@@ -231,7 +226,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception exx)
                         {
-                            if (exx.Message.ToString().Contains("task cancelled"))
+                            if (exx.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
@@ -315,9 +310,8 @@ namespace TOWNSHIP_APP.ContentPages
                     return -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 WebCallstat = -999;
                 return -999;
             }
@@ -389,9 +383,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryPicker.SelectedIndex = -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -408,9 +401,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryCode = CallCategoryCodeList.ElementAt(pickIdx);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -468,7 +460,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -529,10 +521,8 @@ namespace TOWNSHIP_APP.ContentPages
                     Edt_ComplaintNo.Text = "";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
 
         }
@@ -594,7 +584,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -648,10 +638,8 @@ namespace TOWNSHIP_APP.ContentPages
                     Edt_ComplaintNo.Text = "";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -727,7 +715,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -797,7 +785,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -807,7 +795,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -875,10 +863,8 @@ namespace TOWNSHIP_APP.ContentPages
                     AddComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -905,7 +891,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
 
                     //Populate Call Category Dropdown List...................
-                    string Epcode = Settings.EMPCODE.ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -1024,10 +1010,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ViewComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -1048,7 +1032,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -1093,10 +1077,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-               
             }
         }
 
@@ -1182,7 +1164,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1301,7 +1283,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1311,7 +1293,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1380,7 +1362,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1449,7 +1431,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1459,7 +1441,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1530,7 +1512,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1596,7 +1578,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1606,7 +1588,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1653,7 +1635,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintCategory = Pick_Category.SelectedItem.ToString();
                 // Index 0 counts as no choice, in the same way OnServiceGroupChanged treats it.
                 if (ServiceGroupPicker.SelectedItem == null || ServiceGroupPicker.SelectedIndex == -1 || ServiceGroupPicker.SelectedIndex == 0)
                 {
@@ -1661,16 +1642,13 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ServiceGroup = ServiceGroupPicker.SelectedItem.ToString();
-                // Only complaints need a call category. Feedback skips this check, and
-                // CallCategory may then be null.
+                // Only complaints need a call category. Feedback skips this check.
                 if (complaintCategory == "C" && (CallCategoryPicker == null || CallCategoryPicker.SelectedIndex == -1 || CallCategoryPicker.SelectedIndex == 0))
                 {
                     XFToast.ShortMessage("Please select call category!");
                     AddFlag = false;
                     return;
                 }
-                CallCategory = CallCategoryPicker.SelectedItem?.ToString();
                 // Only the empty string is rejected. Text made only of whitespace is still sent.
                 if (Edt_ComplaintDetails == null || Edt_ComplaintDetails.Text == "")
                 {
@@ -1678,7 +1656,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintDetails = Edt_ComplaintDetails.Text;
 
                 waitComplaint.IsEnabled = true;
                 waitComplaint.IsRunning = true;
@@ -1711,9 +1688,8 @@ namespace TOWNSHIP_APP.ContentPages
 
                 AddFlag = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -1835,7 +1811,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -1864,7 +1840,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -1874,7 +1850,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1886,9 +1862,9 @@ namespace TOWNSHIP_APP.ContentPages
             // Each icon's BindingContext is the ComplaintDetails row it was drawn for.
             ComplaintDetails data = (sender as Image).BindingContext as ComplaintDetails;
 
-            CompNo = data.Complaint_No.ToString();
-            Remarks = data.Remarks.ToString();
-            Ack_Status = data.Status.ToString();
+            CompNo = data.Complaint_No;
+            Remarks = data.Remarks;
+            Ack_Status = data.Status;
 
             // These are exact matches against the text the service returns. A status spelled or
             // cased differently reaches the popup.
@@ -1920,7 +1896,7 @@ namespace TOWNSHIP_APP.ContentPages
                     await DisplayAlert("Alert", "Please enter complaint no.", "OK");
                     return;
                 }
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string epCode = commonCls.BforeHyphen(Epcode, "-");
@@ -1972,10 +1948,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_CallCategory.SelectedIndex = -1;
                 Pick_Status.SelectedIndex = -1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
-                
             }
         }
 

@@ -33,7 +33,6 @@ namespace TOWNSHIP_APP.ContentPages
         /// </summary>
         List<string> CallCategoryFilterCodeList = new List<string>();
         List<string> CallCategoryFilterList = new List<string>();
-        string ComplaintCategory, ServiceGroup, CallCategory, ComplaintDetails;
         Commons commonCls = new Commons();
         /// <summary>
         /// The result of the last web call, which the UI thread reads after each await. 0 means
@@ -137,8 +136,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                string ss = ex.Message.ToString();
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
 
@@ -164,9 +162,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:SITE_MST_STOCK_WISE_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:SITE_MST_STOCK_WISE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -193,11 +191,11 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("SITE_MST_STOCK_WISE_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
+                                    string innerXml = reader.ReadInnerXml();
                                     // Only this call upper-cases the decrypted reply. Element
                                     // names and the site values read from it are therefore in
                                     // upper case.
-                                    resasline = (commonCls.DecryptString(receiveReq)).ToUpper();
+                                    resasline = (commonCls.DecryptString(innerXml)).ToUpper();
                                 }
                             }
                             catch (Exception exx)
@@ -205,7 +203,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 // Only an error whose message contains "task cancelled" returns
                                 // here. Any other read error leaves resasline empty and falls
                                 // through to "No Record Found!!".
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     return -1;
@@ -215,11 +213,11 @@ namespace TOWNSHIP_APP.ContentPages
                             // lookups below use NEWDATASET and TABLE.
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NEWDATASET />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NEWDATASET");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NEWDATASET");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -290,16 +288,14 @@ namespace TOWNSHIP_APP.ContentPages
                         return -1;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string ee = ex.Message.ToString();
                     WebCallstat = -999;
                     return -999;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string eee = ex.Message.ToString();
                 WebCallstat = -999;
                 return -999;
             }
@@ -322,7 +318,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // Clear resets the filter pickers to -1, and their handlers return early, so only
                 // the request below runs.
                 Clear();
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -370,9 +366,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         #region "Events"
@@ -410,8 +405,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // instead of fetching.
                 if (ServiceGroupPicker.SelectedIndex > 0)
                 {
-                    int servicegrpstrt_Index = ServiceGroupPicker.SelectedIndex;
-                    serviceCode = ServiceCodeList.ElementAt(servicegrpstrt_Index);
+                    int servicegrp_Index = ServiceGroupPicker.SelectedIndex;
+                    serviceCode = ServiceCodeList.ElementAt(servicegrp_Index);
 
                     // The lists are replaced before the fetch because GetCallCategory appends to
                     // them. The picker is emptied meanwhile, so a failed fetch leaves no category
@@ -436,9 +431,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryPicker.SelectedIndex = -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         private void OnCallCategoryChanged(object sender, EventArgs e)
@@ -453,9 +447,8 @@ namespace TOWNSHIP_APP.ContentPages
                     CallCategoryCode = CallCategoryCodeList.ElementAt(callcategory_Index);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -505,7 +498,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -554,9 +547,8 @@ namespace TOWNSHIP_APP.ContentPages
                 if(!fromReloadFlag)
                     Edt_ComplaintNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -603,7 +595,7 @@ namespace TOWNSHIP_APP.ContentPages
                 else { callCatCodeFilter = ""; }
 
 
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -650,9 +642,8 @@ namespace TOWNSHIP_APP.ContentPages
                 if (!fromReloadFlag)
                     Edt_ComplaintNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
         #endregion
@@ -685,9 +676,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_CALL_CTG_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_CALL_CTG_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_CALL_CTG_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_CALL_CTG_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -708,13 +699,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_CALL_CTG_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -727,12 +718,12 @@ namespace TOWNSHIP_APP.ContentPages
                             // "NewDataSet" and "Table" in their original case.
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -787,28 +778,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -869,7 +860,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddComplain_Switch.IsToggled = false;
                     }
 
-                    string Epcode = Settings.EMPCODE.ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -994,9 +985,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ViewComplain_Layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -1034,9 +1024,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:COMPLINT_ACK_FILL_GRID_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:COMPLINT_ACK_FILL_GRID_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:COMPLINT_ACK_FILL_GRID_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:COMPLINT_ACK_FILL_GRID_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1057,13 +1047,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("COMPLINT_ACK_FILL_GRID_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1073,12 +1063,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1169,28 +1159,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1218,9 +1208,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_CALL_CTG_ACK_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_CALL_CTG_ACK_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_CALL_CTG_ACK_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_CALL_CTG_ACK_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1241,13 +1231,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_CALL_CTG_ACK_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1258,12 +1248,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1274,23 +1264,23 @@ namespace TOWNSHIP_APP.ContentPages
                                         {
                                             foreach (XmlNode rw in RowList)
                                             {
-                                                string ctgName, ctgCode;
+                                                string ctgCode, ctgName;
                                                 if (commonCls.HasElement(rw, "SRV_CTG"))
-                                                    ctgName = ((XmlElement)rw).GetElementsByTagName("SRV_CTG")[0].InnerText.Trim();
-                                                else
-                                                    ctgName = "";
-
-                                                if (commonCls.HasElement(rw, "CTG_NAME"))
-                                                    ctgCode = ((XmlElement)rw).GetElementsByTagName("CTG_NAME")[0].InnerText.Trim();
+                                                    ctgCode = ((XmlElement)rw).GetElementsByTagName("SRV_CTG")[0].InnerText.Trim();
                                                 else
                                                     ctgCode = "";
 
+                                                if (commonCls.HasElement(rw, "CTG_NAME"))
+                                                    ctgName = ((XmlElement)rw).GetElementsByTagName("CTG_NAME")[0].InnerText.Trim();
+                                                else
+                                                    ctgName = "";
+
                                                 // The value read from SRV_CTG goes into the code
                                                 // list and the value read from CTG_NAME goes into
-                                                // the display list, whatever the local names
-                                                // suggest. The codes are what is sent as CONDI1.
-                                                CallCategoryFilterCodeList.Add(ctgName);
-                                                CallCategoryFilterList.Add(ctgCode);
+                                                // the display list. The codes are what is sent as
+                                                // CONDI1.
+                                                CallCategoryFilterCodeList.Add(ctgCode);
+                                                CallCategoryFilterList.Add(ctgName);
                                             }
                                         }
                                         else
@@ -1322,28 +1312,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1371,9 +1361,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:FIND_SRV_GRP_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:FIND_SRV_GRP_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:FIND_SRV_GRP_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:FIND_SRV_GRP_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1394,13 +1384,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("FIND_SRV_GRP_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1411,12 +1401,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                             if (resasline != null && !resasline.Equals("") && !resasline.Equals("<NewDataSet />"))
                             {
-                                XmlDocument xmltest = new XmlDocument();
-                                xmltest.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(resasline)));
 
 
                                 //Retrieving Data from XML Node
-                                XmlNodeList nodelist = xmltest.GetElementsByTagName("NewDataSet");
+                                XmlNodeList nodelist = xmlDoc.GetElementsByTagName("NewDataSet");
 
                                 if (nodelist.Count > 0)
                                 {
@@ -1471,28 +1461,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1544,7 +1534,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintCategory = Pick_Category.SelectedItem.ToString();
 
                 // Index 0 of the service group list is rejected, the same way
                 // OnServiceGroupChanged ignores it.
@@ -1554,7 +1543,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ServiceGroup = ServiceGroupPicker.SelectedItem.ToString();
 
                 // A call category is required only for complaints ("C"). Feedback hides that
                 // picker, so its selection is not checked.
@@ -1564,7 +1552,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                CallCategory = CallCategoryPicker.SelectedItem?.ToString();
 
                 if (Edt_ComplaintDetails == null || Edt_ComplaintDetails.Text.Trim() == "")
                 {
@@ -1572,7 +1559,6 @@ namespace TOWNSHIP_APP.ContentPages
                     AddFlag = false;
                     return;
                 }
-                ComplaintDetails = Edt_ComplaintDetails.Text;
 
                 waitComplaint.IsEnabled = true;
                 waitComplaint.IsRunning = true;
@@ -1604,9 +1590,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 AddFlag = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
 
@@ -1673,9 +1658,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string sRequestXML;
 
-                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>") + System.Convert.ToString("<tem:COMPL_SAVE_MOBILE>") + System.Convert.ToString("<tem:DATA>"));
+                sRequestXML = ("<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:COMPL_SAVE_MOBILE>" + "<tem:DATA>");
                 sRequestXML = (sRequestXML + commonCls.EncryptString(strCallDetails));
-                sRequestXML = (sRequestXML + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + System.Convert.ToString(Settings.DEVICE_IM_NO) + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:COMPL_SAVE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>"));
+                sRequestXML = (sRequestXML + "</tem:DATA>" + "<tem:DEVICE_ID>" + Settings.DEVICE_IM_NO + "</tem:DEVICE_ID>" + "</tem:COMPL_SAVE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>");
 
                 try
                 {
@@ -1696,13 +1681,13 @@ namespace TOWNSHIP_APP.ContentPages
                                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(responseBodyAsText)))
                                 {
                                     reader.ReadToFollowing("COMPL_SAVE_MOBILEResult");
-                                    string receiveReq = reader.ReadInnerXml();
-                                    resasline = (commonCls.DecryptString(receiveReq));
+                                    string innerXml = reader.ReadInnerXml();
+                                    resasline = (commonCls.DecryptString(innerXml));
                                 }
                             }
                             catch (Exception exx)
                             {
-                                if (exx.Message.ToString().Contains("task cancelled"))
+                                if (exx.Message.Contains("task cancelled"))
                                 {
                                     WebResponse = "Server was not connected!!";
                                     WebCallstat = -99;
@@ -1735,28 +1720,28 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 catch (System.Threading.Tasks.TaskCanceledException ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                     WebCallstat = -999;
                     return -999;
                 }
                 catch (Exception ex)
                 {
-                    WebResponse = ex.Message.ToString();
+                    WebResponse = ex.Message;
                     WebCallstat = -999;
                     return -999;
                 }
             }
             catch (System.Threading.Tasks.TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled")) { WebResponse = "Not Connect with Server!!"; }
                 WebCallstat = -999;
                 return -999;
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
@@ -1769,9 +1754,9 @@ namespace TOWNSHIP_APP.ContentPages
 
             // These statics are filled before ComplaintAckShowMob is pushed, so they hold the row
             // that was tapped.
-            CompNo = inf.Complaint_No.ToString();
-            Remarks = inf.Remarks.ToString();
-            Ack_Status = inf.Status.ToString();
+            CompNo = inf.Complaint_No;
+            Remarks = inf.Remarks;
+            Ack_Status = inf.Status;
 
             // Status is compared against the exact text the server sent for the row. Only
             // "PENDING" and "COMPLETED" are blocked. Any other value, including "--" for a missing
@@ -1801,7 +1786,7 @@ namespace TOWNSHIP_APP.ContentPages
                     await this.DisplayAlert("Alert", "Please enter complaint no.", "OK");
                     return;
                 }
-                string Epcode = Settings.EMPCODE.ToString();
+                string Epcode = Settings.EMPCODE;
                 if (Epcode.Contains("-"))
                 {
                     string BfStr = commonCls.BforeHyphen(Epcode, "-");
@@ -1855,9 +1840,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_CallCategory.SelectedIndex = -1;
                 Pick_Status.SelectedIndex = -1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message.ToString();
             }
         }
     }
