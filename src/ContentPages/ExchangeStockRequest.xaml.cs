@@ -165,16 +165,16 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // The payload is encrypted and sent as text inside DATA. DEVICE_ID is sent empty.
                 var contents = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                               Convert.ToString("<soapenv:Header/>") +
-                                       Convert.ToString("<soapenv:Body>") +
-                                           Convert.ToString("<tem:GET_STOCK_REQ_SELECT>") +
-                                               Convert.ToString("<tem:DATA>") +
+                               "<soapenv:Header/>" +
+                                       "<soapenv:Body>" +
+                                           "<tem:GET_STOCK_REQ_SELECT>" +
+                                               "<tem:DATA>" +
                                                commonCls.EncryptString(xmlStr) +
-                                               Convert.ToString("</tem:DATA>") +
-                                               Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                           Convert.ToString("</tem:GET_STOCK_REQ_SELECT>") +
-                                       Convert.ToString("</soapenv:Body>") +
-                               Convert.ToString("</soapenv:Envelope>");
+                                               "</tem:DATA>" +
+                                               "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                           "</tem:GET_STOCK_REQ_SELECT>" +
+                                       "</soapenv:Body>" +
+                               "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
@@ -207,7 +207,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // A failure whose message contains "task cancelled" returns here. Any
                             // other parse failure goes on to the catch at the bottom of this method.
-                            if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
+                            if (ex.Message.Contains("task cancelled"))//Timeout 
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;
@@ -507,16 +507,16 @@ namespace TOWNSHIP_APP.ContentPages
         private async Task<int> CallAsyncExStockSubmit(string srvcURL, string Xmlstr_)
         {
             var contents = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                               Convert.ToString("<soapenv:Header/>") +
-                                       Convert.ToString("<soapenv:Body>") +
-                                           Convert.ToString("<tem:SET_STOCK_REQ_SUBMIT>") +
-                                               Convert.ToString("<tem:DATA>") +
+                               "<soapenv:Header/>" +
+                                       "<soapenv:Body>" +
+                                           "<tem:SET_STOCK_REQ_SUBMIT>" +
+                                               "<tem:DATA>" +
                                                commonCls.EncryptString(Xmlstr_) +
-                                               Convert.ToString("</tem:DATA>") +
-                                               Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                           Convert.ToString("</tem:SET_STOCK_REQ_SUBMIT>") +
-                                       Convert.ToString("</soapenv:Body>") +
-                               Convert.ToString("</soapenv:Envelope>");
+                                               "</tem:DATA>" +
+                                               "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                           "</tem:SET_STOCK_REQ_SUBMIT>" +
+                                       "</soapenv:Body>" +
+                               "</soapenv:Envelope>";
 
             using (var client = new HttpClient())
             {
@@ -542,7 +542,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         // A failure whose message contains "task cancelled" returns here. Any other
                         // failure goes on to the catch in OnSubmit.
-                        if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
+                        if (ex.Message.Contains("task cancelled"))//Timeout 
                         {
                             ReturnValue = "Server was not connected!!";
                             webCallStat = -99;

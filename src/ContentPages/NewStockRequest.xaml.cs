@@ -159,7 +159,7 @@ namespace TOWNSHIP_APP.ContentPages
                 string strRequest;
                 // The whole inner document is encrypted and sent as the text of DATA, so the
                 // server sees no readable fields in the SOAP body. DEVICE_ID is always sent empty.
-                strRequest = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:SET_STOCK_REQ_SUBMIT>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(inner) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:SET_STOCK_REQ_SUBMIT>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+                strRequest = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:SET_STOCK_REQ_SUBMIT>" + "<tem:DATA>" + commonCls.EncryptString(inner) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" + "</tem:SET_STOCK_REQ_SUBMIT>" + "</soapenv:Body>" + "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
@@ -190,7 +190,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Any other parse failure goes on to the catch at the bottom, -99
                             // with its message.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;

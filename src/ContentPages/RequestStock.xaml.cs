@@ -125,16 +125,16 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string XMLSoap = "";
                 string soapString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                     + Convert.ToString("<soapenv:Header/>")
-                     + Convert.ToString("<soapenv:Body>")
-                     + Convert.ToString("<tem:GET_STOCK_REQAPPROVE_SELECT>")
-                     + Convert.ToString("<tem:DATA>")
+                     + "<soapenv:Header/>"
+                     + "<soapenv:Body>"
+                     + "<tem:GET_STOCK_REQAPPROVE_SELECT>"
+                     + "<tem:DATA>"
                      + commonCls.EncryptString(dataXML)
-                     + Convert.ToString("</tem:DATA>")
-                     + Convert.ToString("<tem:DEVICE_ID>") + "</tem:DEVICE_ID>"
-                     + Convert.ToString("</tem:GET_STOCK_REQAPPROVE_SELECT>")
-                     + Convert.ToString("</soapenv:Body>")
-                     + Convert.ToString("</soapenv:Envelope>");
+                     + "</tem:DATA>"
+                     + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>"
+                     + "</tem:GET_STOCK_REQAPPROVE_SELECT>"
+                     + "</soapenv:Body>"
+                     + "</soapenv:Envelope>";
 
                 XMLSoap = soapString;
                 using (HttpClient client = new HttpClient())
