@@ -123,7 +123,6 @@ namespace TOWNSHIP_APP.ContentPages
                 dataXML += "</Table>";
                 dataXML += "</NewDataSet>";
 
-                string XMLSoap = "";
                 string soapString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
                      + "<soapenv:Header/>"
                      + "<soapenv:Body>"
@@ -136,14 +135,13 @@ namespace TOWNSHIP_APP.ContentPages
                      + "</soapenv:Body>"
                      + "</soapenv:Envelope>";
 
-                XMLSoap = soapString;
                 using (HttpClient client = new HttpClient())
                 {
                     // 200 seconds allows slow servers; a timeout raises an exception and ends as
                     // -999.
                     client.Timeout = TimeSpan.FromSeconds(200);
                     client.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "GET_STOCK_REQAPPROVE_SELECT" + "\"");
-                    StringContent data = new StringContent(XMLSoap, System.Text.Encoding.UTF8, "text/xml");
+                    StringContent data = new StringContent(soapString, System.Text.Encoding.UTF8, "text/xml");
                     using (var responseData = await client.PostAsync(srvcURL, data))
                     {
                         var responseString = await responseData.Content.ReadAsStringAsync();
