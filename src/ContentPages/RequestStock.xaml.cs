@@ -15,7 +15,7 @@ namespace TOWNSHIP_APP.ContentPages
     public partial class RequestStock : ContentPage
     {
         /// <summary>
-        /// Fields below are shared state: callAsycnForHome writes webCallStat, webRespStr and
+        /// Fields below are shared state: CallAsyncPendingStockReq writes webCallStat, webRespStr and
         /// ReqStock_list on a worker thread, and Initpage reads them only after awaiting that call.
         /// </summary>
         Commons commonCls = new Commons();
@@ -37,21 +37,21 @@ namespace TOWNSHIP_APP.ContentPages
         string type_R = "";
 
         /// <summary>
-        /// Data is the request category sent as REQ_FOR; a null value leaves the page empty with no
+        /// requestFor is the request category sent as REQ_FOR; a null value leaves the page empty with no
         /// message.
         /// </summary>
-        public RequestStock(string Data)
+        public RequestStock(string requestFor)
         {
             InitializeComponent();
             this.Title = "Requested Stock";
-            Initpage(Data);
+            Initpage(requestFor);
         }
 
         /// <summary>
-        /// async void so it can be started from the constructor; exceptions from callAsycnForHome
+        /// async void so it can be started from the constructor; exceptions from CallAsyncPendingStockReq
         /// are already caught inside it, so none reach this method.
         /// </summary>
-        private async void Initpage(string argData)
+        private async void Initpage(string requestFor)
         {
             // With no network, or no stored employee code, nothing is fetched and the label stays
             // blank.
@@ -59,7 +59,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 string empCode = null;
                 empCode = Settings.EMPCODE;
-                if (argData != null && empCode != null)
+                if (requestFor != null && empCode != null)
                 {
                     // The list must be created here, before Task.Run, because the worker adds rows
                     // to it directly.
@@ -70,7 +70,7 @@ namespace TOWNSHIP_APP.ContentPages
                     // the await, which resumes on the UI thread, so the control updates below are
                     // on that thread.
                     await System.Threading.Tasks.Task.Run(() =>
-                    { return callAsycnForHome(commonCls.GetServiceLink(), empCode,argData); });
+                    { return CallAsyncPendingStockReq(commonCls.GetServiceLink(), empCode,requestFor); });
                     waitCycleReqStock.IsVisible = false;
                     waitCycleReqStock.IsRunning = false;
                     // The ListView binds ItemsSource to the page BindingContext, so setting it
@@ -105,7 +105,7 @@ namespace TOWNSHIP_APP.ContentPages
         /// Builds an encrypted SOAP request for GET_STOCK_REQAPPROVE_SELECT and fills ReqStock_list
         /// from the decrypted reply. Returns the same code it stores in webCallStat.
         /// </summary>
-        public async System.Threading.Tasks.Task<int> callAsycnForHome(string srvcURL, string argEMPCode,string requestfor)
+        public async System.Threading.Tasks.Task<int> CallAsyncPendingStockReq(string srvcURL, string argEMPCode,string requestfor)
         {
             try
             {
@@ -146,13 +146,13 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         var responseString = await responseData.Content.ReadAsStringAsync();
                         string resultString = "";
-                        using (XmlReader reqIrder1 = XmlReader.Create(
+                        using (XmlReader reader = XmlReader.Create(
                                                             new StringReader(responseString)))
                         {
                             // Takes the first element with this local name; if none exists,
                             // ReadInnerXml returns an empty string, which is then decrypted.
-                            reqIrder1.ReadToFollowing("GET_STOCK_REQAPPROVE_SELECTResult");
-                            string xmlResult = reqIrder1.ReadInnerXml();
+                            reader.ReadToFollowing("GET_STOCK_REQAPPROVE_SELECTResult");
+                            string xmlResult = reader.ReadInnerXml();
                             resultString = commonCls.DecryptString(xmlResult);
                         }
                         // Both an empty string and the self-closing empty dataset mean no records.
