@@ -33,7 +33,7 @@ namespace TOWNSHIP_APP.ContentPages
         string stockcode_ = "";
         string type_ = "";
         string sector_ = "";
-        string assentnumber_ = "";
+        string assetnumber_ = "";
         string invemtryname_ = "";
         string brand_ = "";
 
@@ -279,11 +279,11 @@ namespace TOWNSHIP_APP.ContentPages
 
                                             if (commonCls.HasElement(tableNode, "ASSETNUMBER"))
                                             {
-                                                assentnumber_ = ((XmlElement)tableNode).GetElementsByTagName("ASSETNUMBER")[0].InnerText.Trim();
+                                                assetnumber_ = ((XmlElement)tableNode).GetElementsByTagName("ASSETNUMBER")[0].InnerText.Trim();
                                             }
                                             else
                                             {
-                                                assentnumber_ = "";
+                                                assetnumber_ = "";
                                             }
 
                                             if (commonCls.HasElement(tableNode, "INVENTORYNAME"))
@@ -311,7 +311,7 @@ namespace TOWNSHIP_APP.ContentPages
 
                                                 Type = type_,
                                                 Sector = sector_,
-                                                Assent_no = assentnumber_,
+                                                Asset_no = assetnumber_,
                                                 Inventry_name = invemtryname_,
                                                 Brand = brand_,
                                             });

@@ -8,7 +8,7 @@ namespace TOWNSHIP_APP.DataModel
         public string Stock_code { set; get; }
         public string Type { set; get; }       
         public string Sector { set; get; }
-        public string Assent_no { set; get; }
+        public string Asset_no { set; get; }
         public string Inventry_name { set; get; }
         public string Brand { set; get; }
         public bool Selected { set; get; }
