@@ -107,17 +107,17 @@ namespace TOWNSHIP_APP.ContentPages
 
                             // Rows are copied into an ObservableCollection because OnSubmit casts
                             // BindingContext back to that exact type.
-                            ObservableCollection<ExchangeStockReq_Model> Inward_models = new ObservableCollection<ExchangeStockReq_Model>();
-                            ExchangeStockReq_Model[] Inward_ = ExstockData.ToArray();
+                            ObservableCollection<ExchangeStockReq_Model> exstockModels = new ObservableCollection<ExchangeStockReq_Model>();
+                            ExchangeStockReq_Model[] exstockArray = ExstockData.ToArray();
 
                             for (int i = 0; i < ExstockData.Count; i++)
                             {
-                                Inward_models.Add(Inward_[i]);
+                                exstockModels.Add(exstockArray[i]);
                             }
                             // The ListView binds ItemsSource to the page BindingContext, so
                             // setting it here fills the list. Switch, picker and Entry edits write
                             // back into these same model objects that OnSubmit reads.
-                            this.BindingContext = Inward_models;
+                            this.BindingContext = exstockModels;
                         }
                         else if (webCallStat == -11)
                         {
