@@ -26,7 +26,7 @@ namespace TOWNSHIP_APP.ContentPages
         /// <summary>
         /// Status of the last Find: 0 on success, -11 no records, -99 on failures.
         /// </summary>
-        private int webcallsts = -1;
+        private int findCallStat = -1;
         string Sitename = "";
 
         string empcode_ = "";
@@ -93,7 +93,7 @@ namespace TOWNSHIP_APP.ContentPages
                         // are not appended to.
                         ExstockData = new List<ExchangeStockReq_Model>();
                         // Task.Run unwraps the async lambda, so this waits for the whole web call.
-                        // Results come back through ExstockData, webcallsts, webCallStat and
+                        // Results come back through ExstockData, findCallStat, webCallStat and
                         // ReturnValue, not the return value.
                         await Task.Run(() => CallAsyncFindExStock(commonCls.GetServiceLink(), Empcode, Sitename, User_Type, Asset_Type));
 
@@ -101,7 +101,7 @@ namespace TOWNSHIP_APP.ContentPages
                         waitCycleExStockreq.IsVisible = false;
                         waitCycleExStockreq.IsRunning = false;
 
-                        if (webcallsts == 0)
+                        if (findCallStat == 0)
                         {
                             ESRlistView.IsVisible = true;
 
@@ -211,7 +211,7 @@ namespace TOWNSHIP_APP.ContentPages
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;
-                                webcallsts = -99;
+                                findCallStat = -99;
                                 return -99;
                             }
                             throw;
@@ -322,26 +322,26 @@ namespace TOWNSHIP_APP.ContentPages
                                     {
                                         ReturnValue = "Invalid response from Server.";
                                         webCallStat = -99;
-                                        webcallsts = -99;
+                                        findCallStat = -99;
                                         return -99;
                                     }
                                 }
 
-                                webcallsts = 0;  //For  success                                 
+                                findCallStat = 0;  //For  success                                 
                                 return 0;
                             }
                             else
                             {
                                 ReturnValue = "Invalid format of response from Server.";
                                 webCallStat = -99;
-                                webcallsts = -99;
+                                findCallStat = -99;
                                 return -99;
                             }
                         }
                         else
                         {
                             webCallStat = -11;
-                            webcallsts = -11;
+                            findCallStat = -11;
                             ReturnValue = "No Record Found!!";
                             return -11;
                         }
@@ -352,7 +352,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 ReturnValue = ex.Message;
                 webCallStat = -99;
-                webcallsts = -99;
+                findCallStat = -99;
                 return -99;
             }
         }
