@@ -374,23 +374,23 @@ namespace TOWNSHIP_APP.ContentPages
 
                     for (int i = 0; i < modelData_.Length; i++)
                     {
-                        ExchangeStockReq_Model temp_ = modelData_[i];
+                        ExchangeStockReq_Model row_ = modelData_[i];
 
-                        if (temp_.Selected == true)
+                        if (row_.Selected == true)
                         {
                             // RequiredTown stays negative until a township is picked for the row,
                             // because it is bound to the picker's SelectedIndex.
-                            if (temp_.RequiredTown < 0)
+                            if (row_.RequiredTown < 0)
                             {
                                 XFToast.ShortMessage("Please select township!");
                                 return;
                             }
-                            else if (temp_.Requirment == null)
+                            else if (row_.Requirment == null)
                             {
                                 XFToast.ShortMessage("Please enter requirement!");
                                 return;
                             }
-                            else if (temp_.Remarks == null)
+                            else if (row_.Remarks == null)
                             {
                                 XFToast.ShortMessage("Please enter remarks!");
                                 return;
@@ -399,10 +399,10 @@ namespace TOWNSHIP_APP.ContentPages
                             count++;
                             xmlStr += "<Table>";
                             xmlStr += "<EMP_CODE>";
-                            xmlStr += temp_.Emp_code;
+                            xmlStr += row_.Emp_code;
                             xmlStr += "</EMP_CODE>";
                             xmlStr += "<STOCK_CODE>";
-                            xmlStr += temp_.Stock_code;
+                            xmlStr += row_.Stock_code;
                             xmlStr += "</STOCK_CODE>";
 
                             // RequiredTown is the row picker's SelectedIndex, so 0 and 1 follow
@@ -410,11 +410,11 @@ namespace TOWNSHIP_APP.ContentPages
                             // items changes which SITE_CODE is sent. The page-level Sitename that
                             // Find sends is left as it is.
                             string reqSitename = Sitename;
-                            if (temp_.RequiredTown == 0)
+                            if (row_.RequiredTown == 0)
                             {
                                 reqSitename = "SHANTIVAN";
                             }
-                            else if (temp_.RequiredTown == 1)
+                            else if (row_.RequiredTown == 1)
                             {
                                 reqSitename = "SAMUNDRA";
                             }
@@ -432,16 +432,16 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only the first character of Type is sent, upper-cased. An empty Type
                             // makes Substring throw, which ends in the catch at the bottom of this
                             // method, and no request is sent.
-                            xmlStr += temp_.Type.Substring(0, 1).ToUpper();//Uppercase first letter
+                            xmlStr += row_.Type.Substring(0, 1).ToUpper();//Uppercase first letter
                             xmlStr += "</ASSET_TYPE>";
                             xmlStr += "<REQUIREMENT>";
                             // Only the two user-typed fields go through SecurityElement.Escape, so
                             // '<' or '&' in them cannot break the XML. The other values are
                             // inserted as received from the server.
-                            xmlStr += System.Security.SecurityElement.Escape(temp_.Requirment);
+                            xmlStr += System.Security.SecurityElement.Escape(row_.Requirment);
                             xmlStr += "</REQUIREMENT>";
                             xmlStr += "<REASON>";
-                            xmlStr += System.Security.SecurityElement.Escape(temp_.Remarks);
+                            xmlStr += System.Security.SecurityElement.Escape(row_.Remarks);
                             xmlStr += "</REASON>";
                             xmlStr += "</Table>";
                         }
