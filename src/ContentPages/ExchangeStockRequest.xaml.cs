@@ -188,12 +188,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                     using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                     {
-                        string d = await responseData.Content.ReadAsStringAsync();
+                        string responseText = await responseData.Content.ReadAsStringAsync();
                         string res = "";
 
                         try
                         {
-                            using (XmlReader reader = XmlReader.Create(new StringReader(d)))
+                            using (XmlReader reader = XmlReader.Create(new StringReader(responseText)))
                             {
                                 // If the result element is missing, the reader reaches end of
                                 // input and ReadInnerXml gives an empty string, which then goes to
@@ -526,12 +526,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                 using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                 {
-                    string d = await responseData.Content.ReadAsStringAsync();
+                    string responseText = await responseData.Content.ReadAsStringAsync();
                     string res = "";
 
                     try
                     {
-                        using (XmlReader reader = XmlReader.Create(new StringReader(d)))
+                        using (XmlReader reader = XmlReader.Create(new StringReader(responseText)))
                         {
                             reader.ReadToFollowing("SET_STOCK_REQ_SUBMITResult");
                             string result = reader.ReadInnerXml(); //read the context of <SET_STOCK_REQ_SUBMITResult>
