@@ -26,14 +26,14 @@ namespace TOWNSHIP_APP.ContentPages
         /// <summary>
         /// Status of the last Find: 0 on success, -11 no records, -99 on failures.
         /// </summary>
-        private int webcallsts = -1;
+        private int findCallStat = -1;
         string Sitename = "";
 
         string empcode_ = "";
         string stockcode_ = "";
         string type_ = "";
         string sector_ = "";
-        string assentnumber_ = "";
+        string assetnumber_ = "";
         string invemtryname_ = "";
         string brand_ = "";
 
@@ -93,7 +93,7 @@ namespace TOWNSHIP_APP.ContentPages
                         // are not appended to.
                         ExstockData = new List<ExchangeStockReq_Model>();
                         // Task.Run unwraps the async lambda, so this waits for the whole web call.
-                        // Results come back through ExstockData, webcallsts, webCallStat and
+                        // Results come back through ExstockData, findCallStat, webCallStat and
                         // ReturnValue, not the return value.
                         await Task.Run(() => CallAsyncFindExStock(commonCls.GetServiceLink(), Empcode, Sitename, User_Type, Asset_Type));
 
@@ -101,23 +101,23 @@ namespace TOWNSHIP_APP.ContentPages
                         waitCycleExStockreq.IsVisible = false;
                         waitCycleExStockreq.IsRunning = false;
 
-                        if (webcallsts == 0)
+                        if (findCallStat == 0)
                         {
                             ESRlistView.IsVisible = true;
 
                             // Rows are copied into an ObservableCollection because OnSubmit casts
                             // BindingContext back to that exact type.
-                            ObservableCollection<ExchangeStockReq_Model> Inward_models = new ObservableCollection<ExchangeStockReq_Model>();
-                            ExchangeStockReq_Model[] Inward_ = ExstockData.ToArray();
+                            ObservableCollection<ExchangeStockReq_Model> exstockModels = new ObservableCollection<ExchangeStockReq_Model>();
+                            ExchangeStockReq_Model[] exstockArray = ExstockData.ToArray();
 
                             for (int i = 0; i < ExstockData.Count; i++)
                             {
-                                Inward_models.Add(Inward_[i]);
+                                exstockModels.Add(exstockArray[i]);
                             }
                             // The ListView binds ItemsSource to the page BindingContext, so
                             // setting it here fills the list. Switch, picker and Entry edits write
                             // back into these same model objects that OnSubmit reads.
-                            this.BindingContext = Inward_models;
+                            this.BindingContext = exstockModels;
                         }
                         else if (webCallStat == -11)
                         {
@@ -165,16 +165,16 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // The payload is encrypted and sent as text inside DATA. DEVICE_ID is sent empty.
                 var contents = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                               Convert.ToString("<soapenv:Header/>") +
-                                       Convert.ToString("<soapenv:Body>") +
-                                           Convert.ToString("<tem:GET_STOCK_REQ_SELECT>") +
-                                               Convert.ToString("<tem:DATA>") +
+                               "<soapenv:Header/>" +
+                                       "<soapenv:Body>" +
+                                           "<tem:GET_STOCK_REQ_SELECT>" +
+                                               "<tem:DATA>" +
                                                commonCls.EncryptString(xmlStr) +
-                                               Convert.ToString("</tem:DATA>") +
-                                               Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                           Convert.ToString("</tem:GET_STOCK_REQ_SELECT>") +
-                                       Convert.ToString("</soapenv:Body>") +
-                               Convert.ToString("</soapenv:Envelope>");
+                                               "</tem:DATA>" +
+                                               "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                           "</tem:GET_STOCK_REQ_SELECT>" +
+                                       "</soapenv:Body>" +
+                               "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
@@ -188,12 +188,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                     using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                     {
-                        string d = await responseData.Content.ReadAsStringAsync();
+                        string responseText = await responseData.Content.ReadAsStringAsync();
                         string res = "";
 
                         try
                         {
-                            using (XmlReader reader = XmlReader.Create(new StringReader(d)))
+                            using (XmlReader reader = XmlReader.Create(new StringReader(responseText)))
                             {
                                 // If the result element is missing, the reader reaches end of
                                 // input and ReadInnerXml gives an empty string, which then goes to
@@ -207,11 +207,11 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // A failure whose message contains "task cancelled" returns here. Any
                             // other parse failure goes on to the catch at the bottom of this method.
-                            if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
+                            if (ex.Message.Contains("task cancelled"))//Timeout 
                             {
                                 ReturnValue = "Server was not connected!!";
                                 webCallStat = -99;
-                                webcallsts = -99;
+                                findCallStat = -99;
                                 return -99;
                             }
                             throw;
@@ -279,11 +279,11 @@ namespace TOWNSHIP_APP.ContentPages
 
                                             if (commonCls.HasElement(tableNode, "ASSETNUMBER"))
                                             {
-                                                assentnumber_ = ((XmlElement)tableNode).GetElementsByTagName("ASSETNUMBER")[0].InnerText.Trim();
+                                                assetnumber_ = ((XmlElement)tableNode).GetElementsByTagName("ASSETNUMBER")[0].InnerText.Trim();
                                             }
                                             else
                                             {
-                                                assentnumber_ = "";
+                                                assetnumber_ = "";
                                             }
 
                                             if (commonCls.HasElement(tableNode, "INVENTORYNAME"))
@@ -311,7 +311,7 @@ namespace TOWNSHIP_APP.ContentPages
 
                                                 Type = type_,
                                                 Sector = sector_,
-                                                Assent_no = assentnumber_,
+                                                Asset_no = assetnumber_,
                                                 Inventry_name = invemtryname_,
                                                 Brand = brand_,
                                             });
@@ -322,26 +322,26 @@ namespace TOWNSHIP_APP.ContentPages
                                     {
                                         ReturnValue = "Invalid response from Server.";
                                         webCallStat = -99;
-                                        webcallsts = -99;
+                                        findCallStat = -99;
                                         return -99;
                                     }
                                 }
 
-                                webcallsts = 0;  //For  success                                 
+                                findCallStat = 0;  //For  success                                 
                                 return 0;
                             }
                             else
                             {
                                 ReturnValue = "Invalid format of response from Server.";
                                 webCallStat = -99;
-                                webcallsts = -99;
+                                findCallStat = -99;
                                 return -99;
                             }
                         }
                         else
                         {
                             webCallStat = -11;
-                            webcallsts = -11;
+                            findCallStat = -11;
                             ReturnValue = "No Record Found!!";
                             return -11;
                         }
@@ -352,7 +352,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 ReturnValue = ex.Message;
                 webCallStat = -99;
-                webcallsts = -99;
+                findCallStat = -99;
                 return -99;
             }
         }
@@ -374,23 +374,23 @@ namespace TOWNSHIP_APP.ContentPages
 
                     for (int i = 0; i < modelData_.Length; i++)
                     {
-                        ExchangeStockReq_Model temp_ = modelData_[i];
+                        ExchangeStockReq_Model row_ = modelData_[i];
 
-                        if (temp_.Selected == true)
+                        if (row_.Selected == true)
                         {
                             // RequiredTown stays negative until a township is picked for the row,
                             // because it is bound to the picker's SelectedIndex.
-                            if (temp_.RequiredTown < 0)
+                            if (row_.RequiredTown < 0)
                             {
                                 XFToast.ShortMessage("Please select township!");
                                 return;
                             }
-                            else if (temp_.Requirment == null)
+                            else if (row_.Requirment == null)
                             {
                                 XFToast.ShortMessage("Please enter requirement!");
                                 return;
                             }
-                            else if (temp_.Remarks == null)
+                            else if (row_.Remarks == null)
                             {
                                 XFToast.ShortMessage("Please enter remarks!");
                                 return;
@@ -399,10 +399,10 @@ namespace TOWNSHIP_APP.ContentPages
                             count++;
                             xmlStr += "<Table>";
                             xmlStr += "<EMP_CODE>";
-                            xmlStr += temp_.Emp_code;
+                            xmlStr += row_.Emp_code;
                             xmlStr += "</EMP_CODE>";
                             xmlStr += "<STOCK_CODE>";
-                            xmlStr += temp_.Stock_code;
+                            xmlStr += row_.Stock_code;
                             xmlStr += "</STOCK_CODE>";
 
                             // RequiredTown is the row picker's SelectedIndex, so 0 and 1 follow
@@ -410,11 +410,11 @@ namespace TOWNSHIP_APP.ContentPages
                             // items changes which SITE_CODE is sent. The page-level Sitename that
                             // Find sends is left as it is.
                             string reqSitename = Sitename;
-                            if (temp_.RequiredTown == 0)
+                            if (row_.RequiredTown == 0)
                             {
                                 reqSitename = "SHANTIVAN";
                             }
-                            else if (temp_.RequiredTown == 1)
+                            else if (row_.RequiredTown == 1)
                             {
                                 reqSitename = "SAMUNDRA";
                             }
@@ -432,16 +432,16 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only the first character of Type is sent, upper-cased. An empty Type
                             // makes Substring throw, which ends in the catch at the bottom of this
                             // method, and no request is sent.
-                            xmlStr += temp_.Type.Substring(0, 1).ToUpper();//Uppercase first letter
+                            xmlStr += row_.Type.Substring(0, 1).ToUpper();//Uppercase first letter
                             xmlStr += "</ASSET_TYPE>";
                             xmlStr += "<REQUIREMENT>";
                             // Only the two user-typed fields go through SecurityElement.Escape, so
                             // '<' or '&' in them cannot break the XML. The other values are
                             // inserted as received from the server.
-                            xmlStr += System.Security.SecurityElement.Escape(temp_.Requirment);
+                            xmlStr += System.Security.SecurityElement.Escape(row_.Requirment);
                             xmlStr += "</REQUIREMENT>";
                             xmlStr += "<REASON>";
-                            xmlStr += System.Security.SecurityElement.Escape(temp_.Remarks);
+                            xmlStr += System.Security.SecurityElement.Escape(row_.Remarks);
                             xmlStr += "</REASON>";
                             xmlStr += "</Table>";
                         }
@@ -507,16 +507,16 @@ namespace TOWNSHIP_APP.ContentPages
         private async Task<int> CallAsyncExStockSubmit(string srvcURL, string Xmlstr_)
         {
             var contents = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                               Convert.ToString("<soapenv:Header/>") +
-                                       Convert.ToString("<soapenv:Body>") +
-                                           Convert.ToString("<tem:SET_STOCK_REQ_SUBMIT>") +
-                                               Convert.ToString("<tem:DATA>") +
+                               "<soapenv:Header/>" +
+                                       "<soapenv:Body>" +
+                                           "<tem:SET_STOCK_REQ_SUBMIT>" +
+                                               "<tem:DATA>" +
                                                commonCls.EncryptString(Xmlstr_) +
-                                               Convert.ToString("</tem:DATA>") +
-                                               Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                           Convert.ToString("</tem:SET_STOCK_REQ_SUBMIT>") +
-                                       Convert.ToString("</soapenv:Body>") +
-                               Convert.ToString("</soapenv:Envelope>");
+                                               "</tem:DATA>" +
+                                               "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                           "</tem:SET_STOCK_REQ_SUBMIT>" +
+                                       "</soapenv:Body>" +
+                               "</soapenv:Envelope>";
 
             using (var client = new HttpClient())
             {
@@ -526,12 +526,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                 using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                 {
-                    string d = await responseData.Content.ReadAsStringAsync();
+                    string responseText = await responseData.Content.ReadAsStringAsync();
                     string res = "";
 
                     try
                     {
-                        using (XmlReader reader = XmlReader.Create(new StringReader(d)))
+                        using (XmlReader reader = XmlReader.Create(new StringReader(responseText)))
                         {
                             reader.ReadToFollowing("SET_STOCK_REQ_SUBMITResult");
                             string result = reader.ReadInnerXml(); //read the context of <SET_STOCK_REQ_SUBMITResult>
@@ -542,7 +542,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         // A failure whose message contains "task cancelled" returns here. Any other
                         // failure goes on to the catch in OnSubmit.
-                        if (ex.Message.ToString().Contains("task cancelled"))//Timeout 
+                        if (ex.Message.Contains("task cancelled"))//Timeout 
                         {
                             ReturnValue = "Server was not connected!!";
                             webCallStat = -99;
