@@ -324,14 +324,14 @@ namespace TOWNSHIP_APP.ContentPages
                 Input += "</NewDataSet>";
 
                 String srvcData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\""+commonCls.GetNamespace()+"\">" +
-                          Convert.ToString("<soapenv:Header/>") +
-                          Convert.ToString("<soapenv:Body>") +
-                          Convert.ToString("<tem:FIND_CANTEEN_FOOD_TYPE_MOBILE> ") +
-                          Convert.ToString("<tem:DATA>") + commonCls.EncryptString(Input) + Convert.ToString("</tem:DATA>") +
-                          Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                          Convert.ToString("</tem:FIND_CANTEEN_FOOD_TYPE_MOBILE>") +
-                          Convert.ToString("</soapenv:Body>") +
-                          Convert.ToString("</soapenv:Envelope>");
+                          "<soapenv:Header/>" +
+                          "<soapenv:Body>" +
+                          "<tem:FIND_CANTEEN_FOOD_TYPE_MOBILE> " +
+                          "<tem:DATA>" + commonCls.EncryptString(Input) + "</tem:DATA>" +
+                          "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                          "</tem:FIND_CANTEEN_FOOD_TYPE_MOBILE>" +
+                          "</soapenv:Body>" +
+                          "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -476,14 +476,14 @@ namespace TOWNSHIP_APP.ContentPages
                 Input += "</NewDataSet>";
 
                 String srvcData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                          Convert.ToString("<soapenv:Header/>") +
-                          Convert.ToString("<soapenv:Body>") +
-                          Convert.ToString("<tem:FOOD_MENU_MOBILE>") +
-                          Convert.ToString("<tem:DATA>") + commonCls.EncryptString(Input) + Convert.ToString("</tem:DATA>") +
-                          Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                          Convert.ToString("</tem:FOOD_MENU_MOBILE>") +
-                          Convert.ToString("</soapenv:Body>") +
-                          Convert.ToString("</soapenv:Envelope>");
+                          "<soapenv:Header/>" +
+                          "<soapenv:Body>" +
+                          "<tem:FOOD_MENU_MOBILE>" +
+                          "<tem:DATA>" + commonCls.EncryptString(Input) + "</tem:DATA>" +
+                          "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                          "</tem:FOOD_MENU_MOBILE>" +
+                          "</soapenv:Body>" +
+                          "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -624,14 +624,14 @@ namespace TOWNSHIP_APP.ContentPages
                 Input += "</NewDataSet>";
 
                 String srvcData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                          Convert.ToString("<soapenv:Header/>") +
-                          Convert.ToString("<soapenv:Body>") +
-                          Convert.ToString("<tem:FIND_CANTEEN_MOBILE>") +
-                          Convert.ToString("<tem:DATA>") + commonCls.EncryptString(Input) + Convert.ToString("</tem:DATA>") +
-                          Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                          Convert.ToString("</tem:FIND_CANTEEN_MOBILE>") +
-                          Convert.ToString("</soapenv:Body>") +
-                          Convert.ToString("</soapenv:Envelope>");
+                          "<soapenv:Header/>" +
+                          "<soapenv:Body>" +
+                          "<tem:FIND_CANTEEN_MOBILE>" +
+                          "<tem:DATA>" + commonCls.EncryptString(Input) + "</tem:DATA>" +
+                          "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                          "</tem:FIND_CANTEEN_MOBILE>" +
+                          "</soapenv:Body>" +
+                          "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {

@@ -153,14 +153,14 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:FIND_CANTEEN_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:FIND_CANTEEN_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:FIND_CANTEEN_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:FIND_CANTEEN_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {
@@ -402,14 +402,14 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {
@@ -747,14 +747,14 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {

@@ -165,14 +165,14 @@ namespace TOWNSHIP_APP.ContentPages
 
                  "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"" +
                  " xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                 Convert.ToString("<soapenv:Header/>") +
-                 Convert.ToString("<soapenv:Body>") +
-                 Convert.ToString("<tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> ") +
-                 Convert.ToString("<tem:DATA>") + commonCls.EncryptString(strreqaddetails) + Convert.ToString("</tem:DATA>") +
-                 Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                 Convert.ToString("</tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> ") +
-                 Convert.ToString("</soapenv:Body>") +
-                 Convert.ToString("</soapenv:Envelope>");
+                 "<soapenv:Header/>" +
+                 "<soapenv:Body>" +
+                 "<tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> " +
+                 "<tem:DATA>" + commonCls.EncryptString(strreqaddetails) + "</tem:DATA>" +
+                 "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                 "</tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> " +
+                 "</soapenv:Body>" +
+                 "</soapenv:Envelope>";
 
 
 

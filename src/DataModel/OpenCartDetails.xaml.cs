@@ -423,16 +423,16 @@ namespace TOWNSHIP_APP.DataModel
                 // The DATA element carries the whole order data set encrypted by EncryptString.
                 // DEVICE_ID is sent as an empty element.
                 SoapReq = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                           Convert.ToString("<soapenv:Header/>") +
-                           Convert.ToString("<soapenv:Body>") +
-                           Convert.ToString("<tem:FOOD_ORDER_SAVE_MOBILE>") +
-                           Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlStr) +
-                           Convert.ToString("</tem:DATA>") +
-                           Convert.ToString("<tem:DEVICE_ID>") +
-                           Convert.ToString("</tem:DEVICE_ID>") +
-                           Convert.ToString("</tem:FOOD_ORDER_SAVE_MOBILE>") +
-                           Convert.ToString("</soapenv:Body>") +
-                           Convert.ToString("</soapenv:Envelope>");
+                           "<soapenv:Header/>" +
+                           "<soapenv:Body>" +
+                           "<tem:FOOD_ORDER_SAVE_MOBILE>" +
+                           "<tem:DATA>" + commonCls.EncryptString(xmlStr) +
+                           "</tem:DATA>" +
+                           "<tem:DEVICE_ID>" +
+                           "</tem:DEVICE_ID>" +
+                           "</tem:FOOD_ORDER_SAVE_MOBILE>" +
+                           "</soapenv:Body>" +
+                           "</soapenv:Envelope>";
 
 
                 using (var client = new HttpClient())
