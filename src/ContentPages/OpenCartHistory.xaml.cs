@@ -129,7 +129,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                String sdf = ex.Message.ToString();
             }
         }
 
@@ -307,7 +306,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception exx)
             {
-                String fereff = exx.Message.ToString();
             }
         }
 
@@ -374,7 +372,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception exa)
             {
-                String ere = exa.Message.ToString();
             }
         }
 
@@ -716,7 +713,6 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // On an exception, DeleteFlag is not cleared, so later delete taps are ignored
                 // until the page is recreated.
-                String eree = ex.Message.ToString();
             }
         }
 

@@ -199,7 +199,6 @@ namespace TOWNSHIP_APP.DataModel
             }
             catch (Exception ex)
             {
-                string msg = ex.Message.ToString();
             }
         }
 
