@@ -375,7 +375,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a parse failure whose message contains "task cancelled" is
                             // reported as no connection. Any other failure here leaves outData
                             // empty, and the check below reports it as no record.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webCallStat = -99;
@@ -519,7 +519,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webCallStat = -99;
@@ -602,7 +602,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                webResponse = ex.Message.ToString();
+                webResponse = ex.Message;
                 webCallStat = -999;
                 return -999;
             }
@@ -667,7 +667,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webCallStat = -99;
@@ -755,7 +755,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                webResponse = ex.Message.ToString();
+                webResponse = ex.Message;
                 if (webResponse.Contains("canceled"))
                 { webResponse = "Not Connect with Server!!"; }
                 webCallStat = -999;
@@ -763,7 +763,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                webResponse = ex.Message.ToString();
+                webResponse = ex.Message;
                 webCallStat = -999;
                 return -999;
             }
@@ -814,9 +814,9 @@ namespace TOWNSHIP_APP.ContentPages
                             waitCycleFooDorder.IsVisible = true; waitCycleFooDorder.IsRunning = true;
 
                             selectedItems++;
-                            String foodcode = item.Food_Code.ToString();
-                            String foodname = item.Food_Name.ToString();
-                            String foodprice = item.Food_Price.ToString();
+                            String foodcode = item.Food_Code;
+                            String foodname = item.Food_Name;
+                            String foodprice = item.Food_Price;
                             // The line amount is whole units only. For example, a quantity of 3 at
                             // a price of "25" gives 75. A price with decimals was refused above.
                             int amt = qty * (Convert.ToInt32(foodprice));
@@ -869,8 +869,8 @@ namespace TOWNSHIP_APP.ContentPages
                             SelectedFood_Price = TOWNSHIP_APP.Helpers.Settings.dictPrice[key],
                             SelectedFood_Qty = (TOWNSHIP_APP.Helpers.Settings.dictQty[key]).ToString(),
                             SelectedFood_Amount = (TOWNSHIP_APP.Helpers.Settings.dictTAmount[key]).ToString(),
-                            SelectedFood_CanteenCode = (TOWNSHIP_APP.Helpers.Settings.dictCanttencode[key]).ToString(),
-                            SelectedFood_TownshipCode = (TOWNSHIP_APP.Helpers.Settings.dictSitecode[key]).ToString(),
+                            SelectedFood_CanteenCode = TOWNSHIP_APP.Helpers.Settings.dictCanttencode[key],
+                            SelectedFood_TownshipCode = TOWNSHIP_APP.Helpers.Settings.dictSitecode[key],
                         }
                         );
                     }

@@ -190,7 +190,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Other parse or decrypt failures are swallowed here. strRslt stays
                             // empty, so the result is reported as no records (-11).
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webCallstat = -99;
@@ -268,7 +268,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }
@@ -325,7 +325,7 @@ namespace TOWNSHIP_APP.ContentPages
                         // A fresh list is created because GetOrederHistoryAsync appends to the
                         // field. Reusing the old one would repeat earlier rows.
                         OrderHistoryList = new List<OrderHistory_Model>();
-                        String empcode = Settings.EMPCODE.ToString();
+                        String empcode = Settings.EMPCODE;
                         if (empcode.Contains("-"))
                         {
                             String empcode_nhypn = commonCls.BforeHyphen(empcode, "-");
@@ -437,7 +437,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Unlike the canteen call, any decrypt or parse failure here is
                             // reported as -999, and the raw SOAP response text is shown to the
                             // user.
-                            webResponse = webData.ToString();
+                            webResponse = webData;
                             webCallstat = -999;
                             return -999;
                         }
@@ -522,7 +522,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }
@@ -544,7 +544,7 @@ namespace TOWNSHIP_APP.ContentPages
             OrderItemFlag = true;
             string[] CPassingParams = new string[3];
 
-            string EMPCODE = Settings.EMPCODE.ToString();
+            string EMPCODE = Settings.EMPCODE;
             if (EMPCODE.Contains("-"))
             {
                 string _beforehypn = commonCls.BforeHyphen(EMPCODE, "-");
@@ -557,8 +557,8 @@ namespace TOWNSHIP_APP.ContentPages
             // Cancel and detail both need the canteen and order numbers. A row with any of them
             // empty opens nothing.
             OrderHistory_Model events = (OrderHistory_Model)e.Item;
-            string canteenno = events.Canteen_No.ToString();
-            string Orderno = events.Order_No.ToString();
+            string canteenno = events.Canteen_No;
+            string Orderno = events.Order_No;
 
             if (!EMPCODE.Equals("") && !canteenno.Equals("") && !Orderno.Equals(""))
             {
@@ -593,15 +593,15 @@ namespace TOWNSHIP_APP.ContentPages
                     // The tapped Image inherits the row's model as its BindingContext. Remarks_
                     // holds whatever the Entry in the same row has bound to it.
                     OrderHistory_Model Order_History = ((sender as Image).BindingContext as OrderHistory_Model);
-                    string del_ = Order_History.Deliver_.ToString();
+                    string del_ = Order_History.Deliver_;
 
                     // Only placed orders can be cancelled. Any other status is refused with a
                     // message, and DeleteFlag is cleared.
                     if (del_.Equals("ORDERPLACED"))
                     {
-                        String Orderno = Order_History.Order_No.ToString();
-                        String CtnNo = Order_History.Canteen_No.ToString();
-                        String empcode = Settings.EMPCODE.ToString();
+                        String Orderno = Order_History.Order_No;
+                        String CtnNo = Order_History.Canteen_No;
+                        String empcode = Settings.EMPCODE;
                         if (empcode.Contains("-"))
                         {
                             String empcode_nhypn = commonCls.BforeHyphen(empcode, "-");
@@ -642,7 +642,7 @@ namespace TOWNSHIP_APP.ContentPages
                                     // the row shows its new status. The list is replaced first,
                                     // for the same reason as on the List button.
                                     OrderHistoryList = new List<OrderHistory_Model>();
-                                    empcode = Settings.EMPCODE.ToString();
+                                    empcode = Settings.EMPCODE;
                                     if (empcode.Contains("-"))
                                     {
                                         String empcode_nhypn1 = commonCls.BforeHyphen(empcode, "-");
@@ -781,7 +781,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            webResponse = webData.ToString();
+                            webResponse = webData;
                             webCallstat = -999;
                             return -999;
                         }
@@ -790,7 +790,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }

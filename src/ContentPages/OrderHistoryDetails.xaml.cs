@@ -82,9 +82,9 @@ namespace TOWNSHIP_APP.ContentPages
                            
                             // The canteen, date and bill values come from every row and overwrite
                             // one another, so the header labels show the last row's values.
-                            C_name = (string)p[i].CanteenName.ToString();
-                            O_date = (string)p[i].OrderDate.ToString();
-                            Bill_amt = (string)p[i].BillAmount.ToString();
+                            C_name = p[i].CanteenName;
+                            O_date = p[i].OrderDate;
+                            Bill_amt = p[i].BillAmount;
 
 
                             // These dictionaries hold each distinct value once, keyed by itself,
@@ -110,9 +110,9 @@ namespace TOWNSHIP_APP.ContentPages
                         // The ListView's ItemsSource is "{Binding}", so the collection itself
                         // becomes the list of rows.
                         this.BindingContext = Historydetails_obser;
-                        lbl_can_name.Text = (string)CanteenName_list[C_name].ToString();
-                        lbl_orderdate.Text = (string)OrderDate_list[O_date].ToString(); 
-                        lbl_Billamt.Text = (string)BillAmount_list[Bill_amt].ToString();
+                        lbl_can_name.Text = CanteenName_list[C_name];
+                        lbl_orderdate.Text = OrderDate_list[O_date]; 
+                        lbl_Billamt.Text = BillAmount_list[Bill_amt];
 
                     }
                     else if (webCallStat == -99 || webCallStat == -11)
@@ -205,7 +205,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only an exception whose message contains "task cancelled" returns
                             // early. Any other read or decrypt failure leaves response empty and
                             // ends up as -11 "No Record Found".
-                            if (ex1.Message.ToString().Contains("task cancelled"))
+                            if (ex1.Message.Contains("task cancelled"))
                             {
                                 webRespStr = "Server was not connected!!";
                                 webCallStat = -99;

@@ -44,7 +44,7 @@ namespace TOWNSHIP_APP.DataModel
 
             if (Helpers.Settings.SelectedfoodOrderList.Count != 0)
             {
-                Emp_code = Helpers.Settings.EMPCODE.ToString();
+                Emp_code = Helpers.Settings.EMPCODE;
 
                 // An employee code with a hyphen is cut down to what BforeHyphen returns, but only
                 // when that result is non-empty; otherwise the full code is kept and sent as
@@ -113,9 +113,9 @@ namespace TOWNSHIP_APP.DataModel
             try
             {
                 var del_element = (sender as Image).BindingContext as SelectedFoodOrder_Model;
-                string SelectedFood_code_tmp = del_element.SelectedFood_Code.ToString();
-                string SelectedFood_qty_tmp = del_element.SelectedFood_Qty.ToString();
-                string SelectedFood_amount_tmp = del_element.SelectedFood_Amount.ToString();
+                string SelectedFood_code_tmp = del_element.SelectedFood_Code;
+                string SelectedFood_qty_tmp = del_element.SelectedFood_Qty;
+                string SelectedFood_amount_tmp = del_element.SelectedFood_Amount;
 
                 // The shared per-food totals are reduced by this row's quantity and amount, so a
                 // food code ordered in several rows keeps the counts of the rows that remain.
@@ -234,7 +234,7 @@ namespace TOWNSHIP_APP.DataModel
                         // The remark goes into XML element text, so SecurityElement.Escape
                         // replaces the characters <, >, &, " and ' with entities. A null remark is
                         // sent as an empty element.
-                        remarks_value = System.Security.SecurityElement.Escape(Edt_Remarks.Text.ToString());
+                        remarks_value = System.Security.SecurityElement.Escape(Edt_Remarks.Text);
                     }
 
 
@@ -250,28 +250,28 @@ namespace TOWNSHIP_APP.DataModel
                         xmlStr += Emp_code;
                         xmlStr += "</EMP_CODE>";
                         xmlStr += "<CANTEEN_NO>";
-                        xmlStr += F_Canteencode.ElementAt(i).ToString();
+                        xmlStr += F_Canteencode.ElementAt(i);
                         xmlStr += "</CANTEEN_NO>";
                         xmlStr += "<SITE_CODE>";
-                        xmlStr += F_Twnshipcode.ElementAt(i).ToString();
+                        xmlStr += F_Twnshipcode.ElementAt(i);
                         xmlStr += "</SITE_CODE>";
                         xmlStr += "<FOOD_CODE>";
-                        xmlStr += F_Code.ElementAt(i).ToString();
+                        xmlStr += F_Code.ElementAt(i);
                         xmlStr += "</FOOD_CODE>";
                         xmlStr += "<FOODNAME>";
-                        xmlStr += System.Security.SecurityElement.Escape(F_Name.ElementAt(i).ToString());
+                        xmlStr += System.Security.SecurityElement.Escape(F_Name.ElementAt(i));
                         xmlStr += "</FOODNAME>";
                         xmlStr += "<FOOD_PRICE>";
-                        xmlStr += F_Price.ElementAt(i).ToString();
+                        xmlStr += F_Price.ElementAt(i);
                         xmlStr += "</FOOD_PRICE>";
                         xmlStr += "<FOOD_REMARKS>";
                         xmlStr += remarks_value;
                         xmlStr += "</FOOD_REMARKS>";
                         xmlStr += "<FOOD_COUNT>";
-                        xmlStr += F_Qty.ElementAt(i).ToString();
+                        xmlStr += F_Qty.ElementAt(i);
                         xmlStr += "</FOOD_COUNT>";
                         xmlStr += "<FOOD_AMOUNT>";
-                        xmlStr += F_Tamt.ElementAt(i).ToString();
+                        xmlStr += F_Tamt.ElementAt(i);
                         xmlStr += "</FOOD_AMOUNT>";
                         xmlStr += "<BILL_AMOUNT>";
                         xmlStr += (Total_amout.ToString());
@@ -403,7 +403,7 @@ namespace TOWNSHIP_APP.DataModel
 
                 lbl_wait.IsVisible = false;
 
-                XFToast.LongMessage(ex.Message.ToString());
+                XFToast.LongMessage(ex.Message);
             }
         }
 
@@ -468,7 +468,7 @@ namespace TOWNSHIP_APP.DataModel
                             // Only an exception message containing "task cancelled" ends the call
                             // here. For any other parse or decrypt failure, respValue stays empty
                             // and the call falls through to the -11 result.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebStatCall = -99;
@@ -505,7 +505,7 @@ namespace TOWNSHIP_APP.DataModel
             catch (Exception ex)
             {
                 WebStatCall = -999;
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 return -999;
             }
         }
