@@ -45,7 +45,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         String SiteCode_ = "";
         String CanteenNO_ = "",FoodType_ = "",
-               Used_cantenNO_INcart = "", Foodcode_ ="" ,Foodtype_ ="", Foodname_ ="",
+               CanteenNO_InCart = "", Foodcode_ ="" ,Foodtype_ ="", Foodname_ ="",
                Foodprice_ = "",FType_Code_ ="",FType_Name_ ="";
         /// <summary>
         /// Busy flags that stop a second tap from running the same handler while its await is still
@@ -69,7 +69,7 @@ namespace TOWNSHIP_APP.ContentPages
             pic_canteen_FO.SelectedIndexChanged += OnCanteenSelect;
             Pic_Foodtype_FO.SelectedIndexChanged += OnFoodtypSelect;
 
-            InitsiteNcanten();
+            InitSitesAndCanteens();
 
             // The cart lives in shared Settings, not in this page, so its count and its canteen
             // come back when the page is opened again.
@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP.ContentPages
                 if (TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count > 0)
                 {
                     cart_val.IsVisible = true; cart_val.Text = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Count.ToString();
-                    Used_cantenNO_INcart = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList[0].SelectedFood_CanteenCode;
+                    CanteenNO_InCart = TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList[0].SelectedFood_CanteenCode;
                 }
                 else { cart_val.IsVisible = false; }
             }
@@ -88,7 +88,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         #region "Start-region-getting siteCode,CanteenNO,FoodType codes and names intially"
 
-        async void InitsiteNcanten()
+        async void InitSitesAndCanteens()
         {
             try
             {
@@ -111,7 +111,7 @@ namespace TOWNSHIP_APP.ContentPages
                     waitCycleFooDorder.IsRunning = true;
                     // The service call runs off the UI thread. Picker and toast updates happen
                     // only after the await, back in this handler.
-                    await Task.Run(() => GetSitename(commonCls.GetServiceLink(), Emp_Code, "MOB"));
+                    await Task.Run(() => GetSitesAndCanteens(commonCls.GetServiceLink(), Emp_Code, "MOB"));
 
                     waitCycleFooDorder.IsVisible = false;
                     waitCycleFooDorder.IsRunning = false;
@@ -201,7 +201,7 @@ namespace TOWNSHIP_APP.ContentPages
                     // per-item dictionary, so no item keeps a price or code from the old canteen.
                     // The first pick leaves the cart alone while the used canteen is still empty,
                     // which it is only when the page opened on an empty cart.
-                    if (!Used_cantenNO_INcart.Equals("") && !Used_cantenNO_INcart.Equals(CanteenNO_) )
+                    if (!CanteenNO_InCart.Equals("") && !CanteenNO_InCart.Equals(CanteenNO_) )
                     {
                         TOWNSHIP_APP.Helpers.Settings.SelectedfoodOrderList.Clear();
                         TOWNSHIP_APP.Helpers.Settings.dictQty = new Dictionary<String, int>();
@@ -611,7 +611,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         #region "Start-region-Dynamic Func call for Township and canteen codes,names  fetch with webservice response "
 
-        private async Task<Int32> GetSitename(String srvcURL, String argEMPCode, String Callfrm)
+        private async Task<Int32> GetSitesAndCanteens(String srvcURL, String argEMPCode, String Callfrm)
         {
             try
             {
@@ -773,7 +773,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         #region "Start-region-Addtocart"
 
-        async void AddtocartButtonClicked_UPDATE(Object sender, EventArgs e)
+        async void AddtocartButtonClicked(Object sender, EventArgs e)
         {
             // Guard against double taps. While one add is running, a second press would otherwise
             // count the same quantities again.
@@ -848,7 +848,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 TOWNSHIP_APP.Helpers.Settings.dictcartitem.Add(foodcode, Cart_item++);
                                 // Remembers which canteen the cart now holds. The canteen picker
                                 // compares against this before it clears the cart.
-                                Used_cantenNO_INcart = CanteenNO_;
+                                CanteenNO_InCart = CanteenNO_;
                             }
                         }
                     }
