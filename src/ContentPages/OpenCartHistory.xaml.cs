@@ -166,8 +166,8 @@ namespace TOWNSHIP_APP.ContentPages
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "FIND_CANTEEN_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
@@ -291,16 +291,16 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                int sindxtrgrd = pic_canteen_OH.SelectedIndex;
+                int selectedIndex = pic_canteen_OH.SelectedIndex;
 
                 // SelectedIndex is -1 when nothing is selected. In that case the previous canteen
                 // and site codes are kept.
-                if (sindxtrgrd > -1)
+                if (selectedIndex > -1)
                 {
                     CanteenNo_ = ""; Sitecode_ = "";
 
-                    CanteenNo_ = canteen_codelist_CH.ElementAt(sindxtrgrd);
-                    Sitecode_ = township_codelist_CH.ElementAt(sindxtrgrd);
+                    CanteenNo_ = canteen_codelist_CH.ElementAt(selectedIndex);
+                    Sitecode_ = township_codelist_CH.ElementAt(selectedIndex);
 
                 }
             }
@@ -413,8 +413,8 @@ namespace TOWNSHIP_APP.ContentPages
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "CANTEEN_FOOD_ORDER_SUMMARY_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
@@ -556,9 +556,9 @@ namespace TOWNSHIP_APP.ContentPages
 
             // Cancel and detail both need the canteen and order numbers. A row with any of them
             // empty opens nothing.
-            OrderHistory_Model events = (OrderHistory_Model)e.Item;
-            string canteenno = events.Canteen_No;
-            string Orderno = events.Order_No;
+            OrderHistory_Model order = (OrderHistory_Model)e.Item;
+            string canteenno = order.Canteen_No;
+            string Orderno = order.Order_No;
 
             if (!EMPCODE.Equals("") && !canteenno.Equals("") && !Orderno.Equals(""))
             {
@@ -593,11 +593,11 @@ namespace TOWNSHIP_APP.ContentPages
                     // The tapped Image inherits the row's model as its BindingContext. Remarks_
                     // holds whatever the Entry in the same row has bound to it.
                     OrderHistory_Model Order_History = ((sender as Image).BindingContext as OrderHistory_Model);
-                    string del_ = Order_History.Deliver_;
+                    string status = Order_History.Deliver_;
 
                     // Only placed orders can be cancelled. Any other status is refused with a
                     // message, and DeleteFlag is cleared.
-                    if (del_.Equals("ORDERPLACED"))
+                    if (status.Equals("ORDERPLACED"))
                     {
                         String Orderno = Order_History.Order_No;
                         String CtnNo = Order_History.Canteen_No;
@@ -687,12 +687,12 @@ namespace TOWNSHIP_APP.ContentPages
                             DeleteFlag = false;
                         }
                     }
-                    else if (del_.Equals("ORDERCONFIRMED"))
+                    else if (status.Equals("ORDERCONFIRMED"))
                     {
                         XFToast.LongMessage("Your Order Is Active. You Can't Cancel it!");
                         DeleteFlag = false;
                     }
-                    else if (del_.Equals("ORDERCANCELED"))
+                    else if (status.Equals("ORDERCANCELED"))
                     {
                         XFToast.LongMessage("Your Order Is Already Canceled");
                         DeleteFlag = false;
@@ -757,8 +757,8 @@ namespace TOWNSHIP_APP.ContentPages
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
