@@ -76,15 +76,15 @@ namespace TOWNSHIP_APP.ContentPages
 
                     {
                         ObservableCollection<HistoryDetails> Historydetails_obser = new ObservableCollection<HistoryDetails>();
-                        HistoryDetails[] p = Historydetails_list.ToArray();
+                        HistoryDetails[] rows = Historydetails_list.ToArray();
                         for (int i = 0; i < Historydetails_list.Count; i++)
                         {
                            
                             // The canteen, date and bill values come from every row and overwrite
                             // one another, so the header labels show the last row's values.
-                            C_name = p[i].CanteenName;
-                            O_date = p[i].OrderDate;
-                            Bill_amt = p[i].BillAmount;
+                            C_name = rows[i].CanteenName;
+                            O_date = rows[i].OrderDate;
+                            Bill_amt = rows[i].BillAmount;
 
 
                             // These dictionaries hold each distinct value once, keyed by itself,
@@ -103,7 +103,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 BillAmount_list.Add(Bill_amt, Bill_amt);
                             }
 
-                            Historydetails_obser.Add(p[i]);
+                            Historydetails_obser.Add(rows[i]);
 
                         }
 
