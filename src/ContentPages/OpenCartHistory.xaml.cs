@@ -129,7 +129,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                String sdf = ex.Message.ToString();
             }
         }
 
@@ -153,22 +152,22 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:FIND_CANTEEN_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:FIND_CANTEEN_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:FIND_CANTEEN_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:FIND_CANTEEN_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "FIND_CANTEEN_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
@@ -191,7 +190,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Other parse or decrypt failures are swallowed here. strRslt stays
                             // empty, so the result is reported as no records (-11).
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webCallstat = -99;
@@ -269,7 +268,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }
@@ -292,22 +291,21 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
 
-                int sindxtrgrd = pic_canteen_OH.SelectedIndex;
+                int selectedIndex = pic_canteen_OH.SelectedIndex;
 
                 // SelectedIndex is -1 when nothing is selected. In that case the previous canteen
                 // and site codes are kept.
-                if (sindxtrgrd > -1)
+                if (selectedIndex > -1)
                 {
                     CanteenNo_ = ""; Sitecode_ = "";
 
-                    CanteenNo_ = canteen_codelist_CH.ElementAt(sindxtrgrd);
-                    Sitecode_ = township_codelist_CH.ElementAt(sindxtrgrd);
+                    CanteenNo_ = canteen_codelist_CH.ElementAt(selectedIndex);
+                    Sitecode_ = township_codelist_CH.ElementAt(selectedIndex);
 
                 }
             }
             catch (Exception exx)
             {
-                String fereff = exx.Message.ToString();
             }
         }
 
@@ -327,7 +325,7 @@ namespace TOWNSHIP_APP.ContentPages
                         // A fresh list is created because GetOrederHistoryAsync appends to the
                         // field. Reusing the old one would repeat earlier rows.
                         OrderHistoryList = new List<OrderHistory_Model>();
-                        String empcode = Settings.EMPCODE.ToString();
+                        String empcode = Settings.EMPCODE;
                         if (empcode.Contains("-"))
                         {
                             String empcode_nhypn = commonCls.BforeHyphen(empcode, "-");
@@ -374,7 +372,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception exa)
             {
-                String ere = exa.Message.ToString();
             }
         }
 
@@ -402,22 +399,22 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:CANTEEN_FOOD_ORDER_SUMMARY_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "CANTEEN_FOOD_ORDER_SUMMARY_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
@@ -440,7 +437,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Unlike the canteen call, any decrypt or parse failure here is
                             // reported as -999, and the raw SOAP response text is shown to the
                             // user.
-                            webResponse = webData.ToString();
+                            webResponse = webData;
                             webCallstat = -999;
                             return -999;
                         }
@@ -525,7 +522,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }
@@ -547,7 +544,7 @@ namespace TOWNSHIP_APP.ContentPages
             OrderItemFlag = true;
             string[] CPassingParams = new string[3];
 
-            string EMPCODE = Settings.EMPCODE.ToString();
+            string EMPCODE = Settings.EMPCODE;
             if (EMPCODE.Contains("-"))
             {
                 string _beforehypn = commonCls.BforeHyphen(EMPCODE, "-");
@@ -559,9 +556,9 @@ namespace TOWNSHIP_APP.ContentPages
 
             // Cancel and detail both need the canteen and order numbers. A row with any of them
             // empty opens nothing.
-            OrderHistory_Model events = (OrderHistory_Model)e.Item;
-            string canteenno = events.Canteen_No.ToString();
-            string Orderno = events.Order_No.ToString();
+            OrderHistory_Model order = (OrderHistory_Model)e.Item;
+            string canteenno = order.Canteen_No;
+            string Orderno = order.Order_No;
 
             if (!EMPCODE.Equals("") && !canteenno.Equals("") && !Orderno.Equals(""))
             {
@@ -596,15 +593,15 @@ namespace TOWNSHIP_APP.ContentPages
                     // The tapped Image inherits the row's model as its BindingContext. Remarks_
                     // holds whatever the Entry in the same row has bound to it.
                     OrderHistory_Model Order_History = ((sender as Image).BindingContext as OrderHistory_Model);
-                    string del_ = Order_History.Deliver_.ToString();
+                    string status = Order_History.Deliver_;
 
                     // Only placed orders can be cancelled. Any other status is refused with a
                     // message, and DeleteFlag is cleared.
-                    if (del_.Equals("ORDERPLACED"))
+                    if (status.Equals("ORDERPLACED"))
                     {
-                        String Orderno = Order_History.Order_No.ToString();
-                        String CtnNo = Order_History.Canteen_No.ToString();
-                        String empcode = Settings.EMPCODE.ToString();
+                        String Orderno = Order_History.Order_No;
+                        String CtnNo = Order_History.Canteen_No;
+                        String empcode = Settings.EMPCODE;
                         if (empcode.Contains("-"))
                         {
                             String empcode_nhypn = commonCls.BforeHyphen(empcode, "-");
@@ -645,7 +642,7 @@ namespace TOWNSHIP_APP.ContentPages
                                     // the row shows its new status. The list is replaced first,
                                     // for the same reason as on the List button.
                                     OrderHistoryList = new List<OrderHistory_Model>();
-                                    empcode = Settings.EMPCODE.ToString();
+                                    empcode = Settings.EMPCODE;
                                     if (empcode.Contains("-"))
                                     {
                                         String empcode_nhypn1 = commonCls.BforeHyphen(empcode, "-");
@@ -690,12 +687,12 @@ namespace TOWNSHIP_APP.ContentPages
                             DeleteFlag = false;
                         }
                     }
-                    else if (del_.Equals("ORDERCONFIRMED"))
+                    else if (status.Equals("ORDERCONFIRMED"))
                     {
                         XFToast.LongMessage("Your Order Is Active. You Can't Cancel it!");
                         DeleteFlag = false;
                     }
-                    else if (del_.Equals("ORDERCANCELED"))
+                    else if (status.Equals("ORDERCANCELED"))
                     {
                         XFToast.LongMessage("Your Order Is Already Canceled");
                         DeleteFlag = false;
@@ -716,7 +713,6 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // On an exception, DeleteFlag is not cleared, so later delete taps are ignored
                 // until the page is recreated.
-                String eree = ex.Message.ToString();
             }
         }
 
@@ -747,22 +743,22 @@ namespace TOWNSHIP_APP.ContentPages
                 callstr += "</NewDataSet>";
 
                 String DataPay = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                    Convert.ToString("<soapenv:Header/>") +
-                    Convert.ToString("<soapenv:Body>") +
-                    Convert.ToString("<tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>") +
-                    Convert.ToString("<tem:DATA>") + commonCls.EncryptString(callstr) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + commonCls.Getdevid() + Convert.ToString("</tem:DEVICE_ID>") +
-                    Convert.ToString("</tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>") +
-                    Convert.ToString("</soapenv:Body>") +
-                    Convert.ToString("</soapenv:Envelope>");
+                    "<soapenv:Header/>" +
+                    "<soapenv:Body>" +
+                    "<tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>" +
+                    "<tem:DATA>" + commonCls.EncryptString(callstr) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + commonCls.Getdevid() + "</tem:DEVICE_ID>" +
+                    "</tem:CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE>" +
+                    "</soapenv:Body>" +
+                    "</soapenv:Envelope>";
 
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(200);
                     httpClient.DefaultRequestHeaders.Add("SOAPAction", "\"" + commonCls.GetSoapAction() + "CANCEL_FOOD_ORDER_BY_RESIDENT_MOBILE\"");
 
-                    var respons = new StringContent(DataPay, Encoding.UTF8, "text/xml");
-                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, respons))
+                    var requestContent = new StringContent(DataPay, Encoding.UTF8, "text/xml");
+                    using (HttpResponseMessage responseData = await httpClient.PostAsync(srvcURL, requestContent))
                     {
                         var webData = await responseData.Content.ReadAsStringAsync();
                         String strRslt = "";
@@ -785,7 +781,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            webResponse = webData.ToString();
+                            webResponse = webData;
                             webCallstat = -999;
                             return -999;
                         }
@@ -794,7 +790,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception e)
             {
-                webResponse = e.Message.ToString();
+                webResponse = e.Message;
                 webCallstat = -999;
                 return -999;
             }

@@ -76,15 +76,15 @@ namespace TOWNSHIP_APP.ContentPages
 
                     {
                         ObservableCollection<HistoryDetails> Historydetails_obser = new ObservableCollection<HistoryDetails>();
-                        HistoryDetails[] p = Historydetails_list.ToArray();
+                        HistoryDetails[] rows = Historydetails_list.ToArray();
                         for (int i = 0; i < Historydetails_list.Count; i++)
                         {
                            
                             // The canteen, date and bill values come from every row and overwrite
                             // one another, so the header labels show the last row's values.
-                            C_name = (string)p[i].CanteenName.ToString();
-                            O_date = (string)p[i].OrderDate.ToString();
-                            Bill_amt = (string)p[i].BillAmount.ToString();
+                            C_name = rows[i].CanteenName;
+                            O_date = rows[i].OrderDate;
+                            Bill_amt = rows[i].BillAmount;
 
 
                             // These dictionaries hold each distinct value once, keyed by itself,
@@ -103,16 +103,16 @@ namespace TOWNSHIP_APP.ContentPages
                                 BillAmount_list.Add(Bill_amt, Bill_amt);
                             }
 
-                            Historydetails_obser.Add(p[i]);
+                            Historydetails_obser.Add(rows[i]);
 
                         }
 
                         // The ListView's ItemsSource is "{Binding}", so the collection itself
                         // becomes the list of rows.
                         this.BindingContext = Historydetails_obser;
-                        lbl_can_name.Text = (string)CanteenName_list[C_name].ToString();
-                        lbl_orderdate.Text = (string)OrderDate_list[O_date].ToString(); 
-                        lbl_Billamt.Text = (string)BillAmount_list[Bill_amt].ToString();
+                        lbl_can_name.Text = CanteenName_list[C_name];
+                        lbl_orderdate.Text = OrderDate_list[O_date]; 
+                        lbl_Billamt.Text = BillAmount_list[Bill_amt];
 
                     }
                     else if (webCallStat == -99 || webCallStat == -11)
@@ -165,14 +165,14 @@ namespace TOWNSHIP_APP.ContentPages
 
                  "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"" +
                  " xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                 Convert.ToString("<soapenv:Header/>") +
-                 Convert.ToString("<soapenv:Body>") +
-                 Convert.ToString("<tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> ") +
-                 Convert.ToString("<tem:DATA>") + commonCls.EncryptString(strreqaddetails) + Convert.ToString("</tem:DATA>") +
-                 Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                 Convert.ToString("</tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> ") +
-                 Convert.ToString("</soapenv:Body>") +
-                 Convert.ToString("</soapenv:Envelope>");
+                 "<soapenv:Header/>" +
+                 "<soapenv:Body>" +
+                 "<tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> " +
+                 "<tem:DATA>" + commonCls.EncryptString(strreqaddetails) + "</tem:DATA>" +
+                 "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                 "</tem:CANTEEN_FOOD_ORDER_DETAIL_MOBILE> " +
+                 "</soapenv:Body>" +
+                 "</soapenv:Envelope>";
 
 
 
@@ -205,7 +205,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only an exception whose message contains "task cancelled" returns
                             // early. Any other read or decrypt failure leaves response empty and
                             // ends up as -11 "No Record Found".
-                            if (ex1.Message.ToString().Contains("task cancelled"))
+                            if (ex1.Message.Contains("task cancelled"))
                             {
                                 webRespStr = "Server was not connected!!";
                                 webCallStat = -99;
