@@ -117,7 +117,7 @@ namespace TOWNSHIP_APP.ContentPages
 				sr += "</NewDataSet>";
 				// Only the inner NewDataSet XML is encrypted; the SOAP envelope around it stays
 				// plain. DEVICE_ID is sent empty.
-				string PostData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(sr) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string PostData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(sr) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					client.Timeout = TimeSpan.FromSeconds(200);

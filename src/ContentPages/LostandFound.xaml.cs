@@ -151,11 +151,11 @@ namespace TOWNSHIP_APP.ContentPages
 				ARMXML += "</Table>";
 				ARMXML += "</NewDataSet>";
 
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:SITE_MST_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(ARMXML) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:SITE_MST_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:SITE_MST_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(ARMXML) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:SITE_MST_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					//timeout
@@ -562,11 +562,11 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			try
 			{
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlval) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(xmlval) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 
 				using (var client = new HttpClient())
 				{
@@ -796,11 +796,11 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			try
 			{
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlval) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(xmlval) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					//timeout
