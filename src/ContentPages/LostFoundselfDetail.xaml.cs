@@ -146,7 +146,7 @@ namespace TOWNSHIP_APP.ContentPages
 							// Any failure to read or decrypt leaves resulval empty, so the flow
 							// still goes to the no-record branch below. That branch replaces this
 							// message.
-							if(E.Message.ToString().Contains("task cancelled"))
+							if(E.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 							}
@@ -277,7 +277,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}

@@ -83,7 +83,7 @@ namespace TOWNSHIP_APP.ContentPages
 			{
 				if (commonCls.IsNetworkAvailable())
 				{
-					string epcode = Helpers.Settings.EMPCODE.ToString();
+					string epcode = Helpers.Settings.EMPCODE;
 					// For employee codes like "ABC-12", only the part before the first hyphen is
 					// sent, and only when that part is not empty.
 					if (epcode.Contains("-"))
@@ -118,9 +118,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-
-				ex.Message.ToString();
-				Helpers.XFToast.ShortMessage(ex.Message.ToString() + "Err");
+				Helpers.XFToast.ShortMessage(ex.Message + "Err");
 			}
 		}
 
@@ -191,7 +189,7 @@ namespace TOWNSHIP_APP.ContentPages
 							// Only a message containing "task cancelled" is turned into an error
 							// here; other parse or decrypt failures leave decodeConString empty
 							// and fall through to the "No Record Found" branch.
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								return -1;
@@ -292,7 +290,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
@@ -348,7 +346,7 @@ namespace TOWNSHIP_APP.ContentPages
 				var selectedIndex = pick_TownShiplostfound.SelectedIndex;
 				slectedTownship = pick_TownShiplostfound.SelectedItem.ToString();
 				// Relies on township_Code having the same order and length as the picker items.
-				slectedSitecode = township_Code.ElementAt(selectedIndex).ToString();
+				slectedSitecode = township_Code.ElementAt(selectedIndex);
 			}
 
 			if (pick_LostFound.SelectedIndex >= 0)
@@ -366,9 +364,8 @@ namespace TOWNSHIP_APP.ContentPages
 				// depends on the device culture's date format.
 				newslected_Date = DateTime.Parse(e.NewDate.ToShortDateString()).ToString("dd/MM/yyyy");
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ex.Message.ToString();
 			}
 		}
 
@@ -419,7 +416,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				if (Edt_Location.Text != null && Edt_Location.Text != "")
 				{
-					location = Edt_Location.Text.ToString();
+					location = Edt_Location.Text;
 				}
 				else
 				{
@@ -432,7 +429,7 @@ namespace TOWNSHIP_APP.ContentPages
 				// this step.
 				if (Edt_MatInfo.Text != null)
 				{
-					materialInfo = Edt_MatInfo.Text.ToString();
+					materialInfo = Edt_MatInfo.Text;
 				}
 				else
 				{
@@ -443,7 +440,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				if (Edt_Remarks.Text != null)
 				{
-					remarks = Edt_Remarks.Text.ToString();
+					remarks = Edt_Remarks.Text;
 				}
 				else
 				{
@@ -465,8 +462,8 @@ namespace TOWNSHIP_APP.ContentPages
 					&& !newslected_Date.Equals("") && !newslected_Time.Equals("") && !remarks.Equals(""))
 				{
 
-					string epcode = Helpers.Settings.EMPCODE.ToString();
-					string mobileno = Helpers.Settings.mobileNoKeySettings.ToString();
+					string epcode = Helpers.Settings.EMPCODE;
+					string mobileno = Helpers.Settings.mobileNoKeySettings;
 
 					// The picker text "Found list" maps to "F"; any other value, including "Lost
 					// list", is sent as "L".
@@ -550,7 +547,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				Helpers.XFToast.ShortMessage(ex.Message.ToString());
+				Helpers.XFToast.ShortMessage(ex.Message);
 			}
 		}
 
@@ -594,7 +591,7 @@ namespace TOWNSHIP_APP.ContentPages
 						}
 						catch (Exception ex)
 						{
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								webCallStat = -999;
@@ -629,7 +626,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
@@ -645,7 +642,7 @@ namespace TOWNSHIP_APP.ContentPages
 			{
 				var selectedIndex = pick_TownShiplostfound_view.SelectedIndex;
 				slectedTownship = pick_TownShiplostfound_view.SelectedItem.ToString();
-				slectedSitecode = township_Code.ElementAt(selectedIndex).ToString();
+				slectedSitecode = township_Code.ElementAt(selectedIndex);
 
 				LostFoundAlllistView.IsVisible = false;
 				allLostfoundlist = new List<DataModel.LostFound_Model>();
@@ -688,12 +685,12 @@ namespace TOWNSHIP_APP.ContentPages
 					// The entry panel shares the selection fields, so this panel's pickers are read
 					// again.
 					slectedTownship = pick_TownShiplostfound_view.SelectedItem.ToString();
-					slectedSitecode = township_Code.ElementAt(pick_TownShiplostfound_view.SelectedIndex).ToString();
+					slectedSitecode = township_Code.ElementAt(pick_TownShiplostfound_view.SelectedIndex);
 					slectedLostfound = pick_LostFound_view.SelectedItem.ToString();
 					if (!slectedTownship.Equals("") && !slectedLostfound.Equals("") && !slectedSitecode.Equals(""))
 					{
 
-						string epcode = Helpers.Settings.EMPCODE.ToString();
+						string epcode = Helpers.Settings.EMPCODE;
 
 						//lostfound
 						if (slectedLostfound.Equals("Found list"))
@@ -784,7 +781,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				Helpers.XFToast.LongMessage(ex.Message.ToString());
+				Helpers.XFToast.LongMessage(ex.Message);
 			}
 		}
 
@@ -827,7 +824,7 @@ namespace TOWNSHIP_APP.ContentPages
 						}
 						catch (Exception ex)
 						{
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								webCallStat = -999;
@@ -995,7 +992,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
