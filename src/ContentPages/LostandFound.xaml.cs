@@ -62,8 +62,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 			LostFoundAlllistView.IsVisible = false;
 			List<String> lostFoundlist = new List<String> { "Lost list", "Found list" };
-			pick_LostFound.ItemsSource = (System.Collections.IList)lostFoundlist;
-			pick_LostFound_view.ItemsSource = (System.Collections.IList)lostFoundlist;
+			pick_LostFound.ItemsSource = lostFoundlist;
+			pick_LostFound_view.ItemsSource = lostFoundlist;
 			InitSiteInfo();
 
 			var device = Device.Idiom;
@@ -103,8 +103,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 					if (webCallStat == 0)
 					{
-						pick_TownShiplostfound.ItemsSource = (System.Collections.IList)township_NameList;
-						pick_TownShiplostfound_view.ItemsSource = (System.Collections.IList)township_NameList;
+						pick_TownShiplostfound.ItemsSource = township_NameList;
+						pick_TownShiplostfound_view.ItemsSource = township_NameList;
 					}
 					else
 					{
