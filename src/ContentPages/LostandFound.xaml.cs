@@ -514,10 +514,9 @@ namespace TOWNSHIP_APP.ContentPages
 					ARMXML += "</Table>";
 					ARMXML += "</NewDataSet>";
 
-					var xmlval = ARMXML.ToString();
 					await Task.Run(() =>
 					{
-						return GetSaveLostFoundInfo(commonCls.GetServiceLink(), xmlval);
+						return GetSaveLostFoundInfo(commonCls.GetServiceLink(), ARMXML);
 					});
 
 					// Success clears the form through Clear(), which also resets both pickers to
@@ -727,7 +726,6 @@ namespace TOWNSHIP_APP.ContentPages
 						ARMXML += "</NewDataSet>";
 
 
-						var xmlval = ARMXML.ToString();
 						// Reset before the call because GetAllLostFoundInfo appends to this list
 						// from the worker thread.
 						allLostfoundlist = new List<DataModel.LostFound_Model>();
@@ -737,7 +735,7 @@ namespace TOWNSHIP_APP.ContentPages
 						waitCycleLostFound.IsRunning = true;
 						await Task.Run(() =>
 						{
-							return GetAllLostFoundInfo(commonCls.GetServiceLink(), xmlval);
+							return GetAllLostFoundInfo(commonCls.GetServiceLink(), ARMXML);
 						});
 
 
