@@ -844,7 +844,7 @@ namespace TOWNSHIP_APP.ContentPages
 									{
 										foreach (XmlNode inrtab in tabNodelst)
 										{
-											string empno_lf = "";
+											string empname_lf = "";
 											string mobileno_lf = "";
 											string reqtype_lf = "";
 											string info_lf = "";
@@ -858,11 +858,11 @@ namespace TOWNSHIP_APP.ContentPages
 											// cells are never blank.
 											if (commonCls.HasElement(inrtab, "USERNAME"))
 											{
-												empno_lf = ((XmlElement)inrtab).GetElementsByTagName("USERNAME")[0].InnerText.Trim();
+												empname_lf = ((XmlElement)inrtab).GetElementsByTagName("USERNAME")[0].InnerText.Trim();
 											}
 											else
 											{
-												empno_lf = "-";
+												empname_lf = "-";
 											}
 
 											if (commonCls.HasElement(inrtab, "USERMOBILENO"))
@@ -940,7 +940,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 											allLostfoundlist.Add(new TOWNSHIP_APP.DataModel.LostFound_Model
 											{
-												EMP_NO_LF = empno_lf,
+												EMP_NAME_LF = empname_lf,
 												MobileNo_LF = mobileno_lf,
 												Request_Type_LF = reqtype_lf,
 												Info_LF = info_lf,

@@ -3,7 +3,7 @@ namespace TOWNSHIP_APP.DataModel
    class LostFound_Model
     {
 
-         public string EMP_NO_LF { get; set; }
+         public string EMP_NAME_LF { get; set; }
         public string MobileNo_LF { get; set; }
         public string Request_Type_LF { get; set; }
         public string Info_LF { get; set; }

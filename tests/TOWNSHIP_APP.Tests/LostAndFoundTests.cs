@@ -79,7 +79,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Pick("pick_LostFound_view", 1);
                 session.Tap("findlist_info");
                 Assert.Contains("List LostFoundAlllistView: 1 row", session.Screen);
-                Assert.Contains("empcode_: ARJUN SHAH", session.Screen);
+                Assert.Contains("empname_: ARJUN SHAH", session.Screen);
                 Assert.Contains("mobileno: 9876543212", session.Screen);
                 Assert.Contains("Info: BLACK UMBRELLA", session.Screen);
                 Assert.Contains("Remarks: KEPT AT THE GATE", session.Screen);
