@@ -455,7 +455,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				// TimeSpan prints as "hh:mm:ss"; parsing it as a DateTime and formatting "HH:mm"
 				// keeps hours and minutes, for example "14:30:00" becomes "14:30".
-				newslected_Time = DateTime.Parse(TPDemo.Time.ToString()).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+				newslected_Time = DateTime.Parse(timepicker.Time.ToString()).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
 				if (!slectedTownship.Equals("") && !slectedLostfound.Equals("")
 					&& !location.Equals("") && !materialInfo.Equals("")
@@ -1009,7 +1009,7 @@ namespace TOWNSHIP_APP.ContentPages
 			Edt_MatInfo.Text = "";
 			datepicker.Date = DateTime.Now;
 			// TimeSpan.Parse("00:00") gives midnight, the default shown after a save.
-			TPDemo.Time = TimeSpan.Parse("00:00");
+			timepicker.Time = TimeSpan.Parse("00:00");
 			Edt_Remarks.Text = "";
 		}
 	}

@@ -27,7 +27,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Type("Edt_Location", "Pool side");
                 session.Type("Edt_MatInfo", "");
                 session.Do("date " + session.N("datepicker") + " 10/03/2024");
-                session.Do("time " + session.N("TPDemo") + " 14:30");
+                session.Do("time " + session.N("timepicker") + " 14:30");
                 session.Type("Edt_Remarks", "At <gate>");
                 session.Tap("ButtunSave");
                 Assert.Contains("toast: Pls enter Valid Fields !!", session.NewOutput());
