@@ -155,9 +155,9 @@ namespace TOWNSHIP_APP.ContentPages
 						// no record.
 						if (resulval != null && !resulval.Equals("") && !resulval.Equals("<NEWDATASET />"))
 						{
-							XmlDocument doctorsdoc = new XmlDocument();
-							doctorsdoc.Load(XmlReader.Create(new StringReader(resulval)));
-							XmlNodeList cdNodes = doctorsdoc.GetElementsByTagName("NEWDATASET");
+							XmlDocument docNode = new XmlDocument();
+							docNode.Load(XmlReader.Create(new StringReader(resulval)));
+							XmlNodeList cdNodes = docNode.GetElementsByTagName("NEWDATASET");
 							if (cdNodes.Count > 0)
 							{
 								foreach (XmlNode node in cdNodes)
