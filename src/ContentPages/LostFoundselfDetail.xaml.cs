@@ -66,10 +66,10 @@ namespace TOWNSHIP_APP.ContentPages
 						ObservableCollection<LostFound_Model> obslostlist = new ObservableCollection<LostFound_Model>();
 						// The rows are copied in server order into an ObservableCollection; the
 						// ListView binds to it through ItemsSource="{Binding}".
-						LostFound_Model[] Tempsclist = selfLostfoundlist.ToArray();
+						LostFound_Model[] selfLostfoundArray = selfLostfoundlist.ToArray();
 						for (int mi = 0; mi < selfLostfoundlist.Count; mi++)
 						{
-							obslostlist.Add(Tempsclist[mi]);
+							obslostlist.Add(selfLostfoundArray[mi]);
 						}
 
 
