@@ -169,14 +169,14 @@ namespace TOWNSHIP_APP.ContentPages
 										{
 											// A field missing from a row is shown as "-", so every
 											// label always has text.
-											String reqfrom = "", inform = "", dated = "", timed = "", location = "", township = "", remarks = "";
+											String reqtype = "", inform = "", dated = "", timed = "", location = "", township = "", remarks = "";
 											if (commonCls.HasElement(ctNode, "REQTYPE"))
 											{
-												reqfrom = ((XmlElement)ctNode).GetElementsByTagName("REQTYPE")[0].InnerText.Trim();
+												reqtype = ((XmlElement)ctNode).GetElementsByTagName("REQTYPE")[0].InnerText.Trim();
 											}                                                                  
 											else
 											{
-												reqfrom = "-";
+												reqtype = "-";
 											}
 											if (commonCls.HasElement(ctNode, "INFORMATION"))
 											{
@@ -229,7 +229,7 @@ namespace TOWNSHIP_APP.ContentPages
 											}
 											selfLostfoundlist.Add(new LostFound_Model()
 											{
-												Request_Type_LF = reqfrom,
+												Request_Type_LF = reqtype,
 												Info_LF = inform,
 												Date_LF = dated,
 												Time_LF = timed,
