@@ -304,8 +304,8 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			if (e.Value == true)
 			{
-				InviewEntryStack.IsVisible = true;
-				InviewStack.IsVisible = false;
+				InfoEntryStack.IsVisible = true;
+				InfoViewStack.IsVisible = false;
 				if (Infoview.IsToggled == true)
 				{
 					Infoview.IsToggled = false;
@@ -314,7 +314,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			else
 			{
-				InviewEntryStack.IsVisible = false;
+				InfoEntryStack.IsVisible = false;
 			}
 		}
 
@@ -322,8 +322,8 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			if (e.Value == true)
 			{
-				InviewStack.IsVisible = true;
-				InviewEntryStack.IsVisible = false;
+				InfoViewStack.IsVisible = true;
+				InfoEntryStack.IsVisible = false;
 				if (Infoentry.IsToggled == true)
 				{
 					Infoentry.IsToggled = false;
@@ -332,7 +332,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			else
 			{
-				InviewStack.IsVisible = false;
+				InfoViewStack.IsVisible = false;
 			}
 		}
 
