@@ -88,10 +88,10 @@ namespace TOWNSHIP_APP.ContentPages
 					// sent, and only when that part is not empty.
 					if (epcode.Contains("-"))
 					{
-						var EmpX = commonCls.BforeHyphen(epcode, "-");
-						if (EmpX != null && !EmpX.Equals(""))
+						var epcd = commonCls.BforeHyphen(epcode, "-");
+						if (epcd != null && !epcd.Equals(""))
 						{
-							epcode = EmpX;
+							epcode = epcd;
 						}
 					}
 					// The SOAP call runs on a worker thread; the picker ItemsSource is set only
