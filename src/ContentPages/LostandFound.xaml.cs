@@ -744,13 +744,13 @@ namespace TOWNSHIP_APP.ContentPages
 							LostFoundAlllistView.IsVisible = true;
 							// Copies into an ObservableCollection for the ListView binding; the
 							// spinner is hidden on every result path.
-							ObservableCollection<DataModel.LostFound_Model> saveallLostfoundlist = new ObservableCollection<DataModel.LostFound_Model>();
+							ObservableCollection<DataModel.LostFound_Model> obsallLostfoundlist = new ObservableCollection<DataModel.LostFound_Model>();
 							var lostfoundlist = allLostfoundlist.ToArray();
 							for (int i = 0; i < allLostfoundlist.Count; i++)
 							{
-								saveallLostfoundlist.Add(lostfoundlist[i]);
+								obsallLostfoundlist.Add(lostfoundlist[i]);
 							}
-							this.BindingContext = saveallLostfoundlist;
+							this.BindingContext = obsallLostfoundlist;
 
 							waitCycleLostFound.IsEnabled = false;
 							waitCycleLostFound.IsVisible = false;
