@@ -66,10 +66,10 @@ namespace TOWNSHIP_APP.ContentPages
 						ObservableCollection<LostFound_Model> obslostlist = new ObservableCollection<LostFound_Model>();
 						// The rows are copied in server order into an ObservableCollection; the
 						// ListView binds to it through ItemsSource="{Binding}".
-						LostFound_Model[] Tempsclist = selfLostfoundlist.ToArray();
+						LostFound_Model[] selfLostfoundArray = selfLostfoundlist.ToArray();
 						for (int mi = 0; mi < selfLostfoundlist.Count; mi++)
 						{
-							obslostlist.Add(Tempsclist[mi]);
+							obslostlist.Add(selfLostfoundArray[mi]);
 						}
 
 
@@ -117,7 +117,7 @@ namespace TOWNSHIP_APP.ContentPages
 				sr += "</NewDataSet>";
 				// Only the inner NewDataSet XML is encrypted; the SOAP envelope around it stays
 				// plain. DEVICE_ID is sent empty.
-				string PostData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>") + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(sr) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>") + Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string PostData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(sr) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_SELF_ENTRY_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					client.Timeout = TimeSpan.FromSeconds(200);
@@ -146,7 +146,7 @@ namespace TOWNSHIP_APP.ContentPages
 							// Any failure to read or decrypt leaves resulval empty, so the flow
 							// still goes to the no-record branch below. That branch replaces this
 							// message.
-							if(E.Message.ToString().Contains("task cancelled"))
+							if(E.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 							}
@@ -155,9 +155,9 @@ namespace TOWNSHIP_APP.ContentPages
 						// no record.
 						if (resulval != null && !resulval.Equals("") && !resulval.Equals("<NEWDATASET />"))
 						{
-							XmlDocument doctorsdoc = new XmlDocument();
-							doctorsdoc.Load(XmlReader.Create(new StringReader(resulval)));
-							XmlNodeList cdNodes = doctorsdoc.GetElementsByTagName("NEWDATASET");
+							XmlDocument docNode = new XmlDocument();
+							docNode.Load(XmlReader.Create(new StringReader(resulval)));
+							XmlNodeList cdNodes = docNode.GetElementsByTagName("NEWDATASET");
 							if (cdNodes.Count > 0)
 							{
 								foreach (XmlNode node in cdNodes)
@@ -169,14 +169,14 @@ namespace TOWNSHIP_APP.ContentPages
 										{
 											// A field missing from a row is shown as "-", so every
 											// label always has text.
-											String reqfrom = "", inform = "", dated = "", timed = "", location = "", township = "", remarks = "";
+											String reqtype = "", inform = "", dated = "", timed = "", location = "", township = "", remarks = "";
 											if (commonCls.HasElement(ctNode, "REQTYPE"))
 											{
-												reqfrom = ((XmlElement)ctNode).GetElementsByTagName("REQTYPE")[0].InnerText.Trim();
+												reqtype = ((XmlElement)ctNode).GetElementsByTagName("REQTYPE")[0].InnerText.Trim();
 											}                                                                  
 											else
 											{
-												reqfrom = "-";
+												reqtype = "-";
 											}
 											if (commonCls.HasElement(ctNode, "INFORMATION"))
 											{
@@ -229,7 +229,7 @@ namespace TOWNSHIP_APP.ContentPages
 											}
 											selfLostfoundlist.Add(new LostFound_Model()
 											{
-												Request_Type_LF = reqfrom,
+												Request_Type_LF = reqtype,
 												Info_LF = inform,
 												Date_LF = dated,
 												Time_LF = timed,
@@ -277,7 +277,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}

@@ -62,8 +62,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 			LostFoundAlllistView.IsVisible = false;
 			List<String> lostFoundlist = new List<String> { "Lost list", "Found list" };
-			pick_LostFound.ItemsSource = (System.Collections.IList)lostFoundlist;
-			pick_LostFound_view.ItemsSource = (System.Collections.IList)lostFoundlist;
+			pick_LostFound.ItemsSource = lostFoundlist;
+			pick_LostFound_view.ItemsSource = lostFoundlist;
 			InitSiteInfo();
 
 			var device = Device.Idiom;
@@ -83,15 +83,15 @@ namespace TOWNSHIP_APP.ContentPages
 			{
 				if (commonCls.IsNetworkAvailable())
 				{
-					string epcode = Helpers.Settings.EMPCODE.ToString();
+					string epcode = Helpers.Settings.EMPCODE;
 					// For employee codes like "ABC-12", only the part before the first hyphen is
 					// sent, and only when that part is not empty.
 					if (epcode.Contains("-"))
 					{
-						var EmpX = commonCls.BforeHyphen(epcode, "-");
-						if (EmpX != null && !EmpX.Equals(""))
+						var epcd = commonCls.BforeHyphen(epcode, "-");
+						if (epcd != null && !epcd.Equals(""))
 						{
-							epcode = EmpX;
+							epcode = epcd;
 						}
 					}
 					// The SOAP call runs on a worker thread; the picker ItemsSource is set only
@@ -103,8 +103,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 					if (webCallStat == 0)
 					{
-						pick_TownShiplostfound.ItemsSource = (System.Collections.IList)township_NameList;
-						pick_TownShiplostfound_view.ItemsSource = (System.Collections.IList)township_NameList;
+						pick_TownShiplostfound.ItemsSource = township_NameList;
+						pick_TownShiplostfound_view.ItemsSource = township_NameList;
 					}
 					else
 					{
@@ -118,9 +118,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-
-				ex.Message.ToString();
-				Helpers.XFToast.ShortMessage(ex.Message.ToString() + "Err");
+				Helpers.XFToast.ShortMessage(ex.Message + "Err");
 			}
 		}
 
@@ -151,11 +149,11 @@ namespace TOWNSHIP_APP.ContentPages
 				ARMXML += "</Table>";
 				ARMXML += "</NewDataSet>";
 
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:SITE_MST_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(ARMXML) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:SITE_MST_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:SITE_MST_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(ARMXML) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:SITE_MST_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					//timeout
@@ -191,7 +189,7 @@ namespace TOWNSHIP_APP.ContentPages
 							// Only a message containing "task cancelled" is turned into an error
 							// here; other parse or decrypt failures leave decodeConString empty
 							// and fall through to the "No Record Found" branch.
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								return -1;
@@ -292,7 +290,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
@@ -306,8 +304,8 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			if (e.Value == true)
 			{
-				InviewEntryStack.IsVisible = true;
-				InviewStack.IsVisible = false;
+				InfoEntryStack.IsVisible = true;
+				InfoViewStack.IsVisible = false;
 				if (Infoview.IsToggled == true)
 				{
 					Infoview.IsToggled = false;
@@ -316,7 +314,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			else
 			{
-				InviewEntryStack.IsVisible = false;
+				InfoEntryStack.IsVisible = false;
 			}
 		}
 
@@ -324,8 +322,8 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			if (e.Value == true)
 			{
-				InviewStack.IsVisible = true;
-				InviewEntryStack.IsVisible = false;
+				InfoViewStack.IsVisible = true;
+				InfoEntryStack.IsVisible = false;
 				if (Infoentry.IsToggled == true)
 				{
 					Infoentry.IsToggled = false;
@@ -334,7 +332,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			else
 			{
-				InviewStack.IsVisible = false;
+				InfoViewStack.IsVisible = false;
 			}
 		}
 
@@ -348,7 +346,7 @@ namespace TOWNSHIP_APP.ContentPages
 				var selectedIndex = pick_TownShiplostfound.SelectedIndex;
 				slectedTownship = pick_TownShiplostfound.SelectedItem.ToString();
 				// Relies on township_Code having the same order and length as the picker items.
-				slectedSitecode = township_Code.ElementAt(selectedIndex).ToString();
+				slectedSitecode = township_Code.ElementAt(selectedIndex);
 			}
 
 			if (pick_LostFound.SelectedIndex >= 0)
@@ -366,9 +364,8 @@ namespace TOWNSHIP_APP.ContentPages
 				// depends on the device culture's date format.
 				newslected_Date = DateTime.Parse(e.NewDate.ToShortDateString()).ToString("dd/MM/yyyy");
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ex.Message.ToString();
 			}
 		}
 
@@ -419,7 +416,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				if (Edt_Location.Text != null && Edt_Location.Text != "")
 				{
-					location = Edt_Location.Text.ToString();
+					location = Edt_Location.Text;
 				}
 				else
 				{
@@ -432,7 +429,7 @@ namespace TOWNSHIP_APP.ContentPages
 				// this step.
 				if (Edt_MatInfo.Text != null)
 				{
-					materialInfo = Edt_MatInfo.Text.ToString();
+					materialInfo = Edt_MatInfo.Text;
 				}
 				else
 				{
@@ -443,7 +440,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 				if (Edt_Remarks.Text != null)
 				{
-					remarks = Edt_Remarks.Text.ToString();
+					remarks = Edt_Remarks.Text;
 				}
 				else
 				{
@@ -458,15 +455,15 @@ namespace TOWNSHIP_APP.ContentPages
 
 				// TimeSpan prints as "hh:mm:ss"; parsing it as a DateTime and formatting "HH:mm"
 				// keeps hours and minutes, for example "14:30:00" becomes "14:30".
-				newslected_Time = DateTime.Parse(TPDemo.Time.ToString()).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+				newslected_Time = DateTime.Parse(timepicker.Time.ToString()).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
 				if (!slectedTownship.Equals("") && !slectedLostfound.Equals("")
 					&& !location.Equals("") && !materialInfo.Equals("")
 					&& !newslected_Date.Equals("") && !newslected_Time.Equals("") && !remarks.Equals(""))
 				{
 
-					string epcode = Helpers.Settings.EMPCODE.ToString();
-					string mobileno = Helpers.Settings.mobileNoKeySettings.ToString();
+					string epcode = Helpers.Settings.EMPCODE;
+					string mobileno = Helpers.Settings.mobileNoKeySettings;
 
 					// The picker text "Found list" maps to "F"; any other value, including "Lost
 					// list", is sent as "L".
@@ -517,10 +514,9 @@ namespace TOWNSHIP_APP.ContentPages
 					ARMXML += "</Table>";
 					ARMXML += "</NewDataSet>";
 
-					var xmlval = ARMXML.ToString();
 					await Task.Run(() =>
 					{
-						return GetSaveLostFoundInfo(commonCls.GetServiceLink(), xmlval);
+						return GetSaveLostFoundInfo(commonCls.GetServiceLink(), ARMXML);
 					});
 
 					// Success clears the form through Clear(), which also resets both pickers to
@@ -550,7 +546,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				Helpers.XFToast.ShortMessage(ex.Message.ToString());
+				Helpers.XFToast.ShortMessage(ex.Message);
 			}
 		}
 
@@ -562,11 +558,11 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			try
 			{
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlval) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(xmlval) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_INFO_ENTRY_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 
 				using (var client = new HttpClient())
 				{
@@ -594,7 +590,7 @@ namespace TOWNSHIP_APP.ContentPages
 						}
 						catch (Exception ex)
 						{
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								webCallStat = -999;
@@ -629,7 +625,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
@@ -645,7 +641,7 @@ namespace TOWNSHIP_APP.ContentPages
 			{
 				var selectedIndex = pick_TownShiplostfound_view.SelectedIndex;
 				slectedTownship = pick_TownShiplostfound_view.SelectedItem.ToString();
-				slectedSitecode = township_Code.ElementAt(selectedIndex).ToString();
+				slectedSitecode = township_Code.ElementAt(selectedIndex);
 
 				LostFoundAlllistView.IsVisible = false;
 				allLostfoundlist = new List<DataModel.LostFound_Model>();
@@ -688,12 +684,12 @@ namespace TOWNSHIP_APP.ContentPages
 					// The entry panel shares the selection fields, so this panel's pickers are read
 					// again.
 					slectedTownship = pick_TownShiplostfound_view.SelectedItem.ToString();
-					slectedSitecode = township_Code.ElementAt(pick_TownShiplostfound_view.SelectedIndex).ToString();
+					slectedSitecode = township_Code.ElementAt(pick_TownShiplostfound_view.SelectedIndex);
 					slectedLostfound = pick_LostFound_view.SelectedItem.ToString();
 					if (!slectedTownship.Equals("") && !slectedLostfound.Equals("") && !slectedSitecode.Equals(""))
 					{
 
-						string epcode = Helpers.Settings.EMPCODE.ToString();
+						string epcode = Helpers.Settings.EMPCODE;
 
 						//lostfound
 						if (slectedLostfound.Equals("Found list"))
@@ -730,7 +726,6 @@ namespace TOWNSHIP_APP.ContentPages
 						ARMXML += "</NewDataSet>";
 
 
-						var xmlval = ARMXML.ToString();
 						// Reset before the call because GetAllLostFoundInfo appends to this list
 						// from the worker thread.
 						allLostfoundlist = new List<DataModel.LostFound_Model>();
@@ -740,7 +735,7 @@ namespace TOWNSHIP_APP.ContentPages
 						waitCycleLostFound.IsRunning = true;
 						await Task.Run(() =>
 						{
-							return GetAllLostFoundInfo(commonCls.GetServiceLink(), xmlval);
+							return GetAllLostFoundInfo(commonCls.GetServiceLink(), ARMXML);
 						});
 
 
@@ -749,13 +744,13 @@ namespace TOWNSHIP_APP.ContentPages
 							LostFoundAlllistView.IsVisible = true;
 							// Copies into an ObservableCollection for the ListView binding; the
 							// spinner is hidden on every result path.
-							ObservableCollection<DataModel.LostFound_Model> saveallLostfoundlist = new ObservableCollection<DataModel.LostFound_Model>();
+							ObservableCollection<DataModel.LostFound_Model> obsallLostfoundlist = new ObservableCollection<DataModel.LostFound_Model>();
 							var lostfoundlist = allLostfoundlist.ToArray();
 							for (int i = 0; i < allLostfoundlist.Count; i++)
 							{
-								saveallLostfoundlist.Add(lostfoundlist[i]);
+								obsallLostfoundlist.Add(lostfoundlist[i]);
 							}
-							this.BindingContext = saveallLostfoundlist;
+							this.BindingContext = obsallLostfoundlist;
 
 							waitCycleLostFound.IsEnabled = false;
 							waitCycleLostFound.IsVisible = false;
@@ -784,7 +779,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				Helpers.XFToast.LongMessage(ex.Message.ToString());
+				Helpers.XFToast.LongMessage(ex.Message);
 			}
 		}
 
@@ -796,11 +791,11 @@ namespace TOWNSHIP_APP.ContentPages
 		{
 			try
 			{
-				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + Convert.ToString("<soapenv:Header/>") +
-					Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>") +
-					Convert.ToString("<tem:DATA>") + commonCls.EncryptString(xmlval) + Convert.ToString("</tem:DATA>") + Convert.ToString("<tem:DEVICE_ID>") +
-					Helpers.Settings.DEVICE_ID + Convert.ToString("</tem:DEVICE_ID>") + Convert.ToString("</tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>") +
-					Convert.ToString("</soapenv:Body>") + Convert.ToString("</soapenv:Envelope>");
+				string strsoapenv = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" + "<soapenv:Header/>" +
+					"<soapenv:Body>" + "<tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>" +
+					"<tem:DATA>" + commonCls.EncryptString(xmlval) + "</tem:DATA>" + "<tem:DEVICE_ID>" +
+					Helpers.Settings.DEVICE_ID + "</tem:DEVICE_ID>" + "</tem:LOST_AND_FOUND_ALL_ENTRY_MOBILE>" +
+					"</soapenv:Body>" + "</soapenv:Envelope>";
 				using (var client = new HttpClient())
 				{
 					//timeout
@@ -827,7 +822,7 @@ namespace TOWNSHIP_APP.ContentPages
 						}
 						catch (Exception ex)
 						{
-							if (ex.Message.ToString().Contains("task cancelled"))
+							if (ex.Message.Contains("task cancelled"))
 							{
 								webResponse = "Server was not connected!!";
 								webCallStat = -999;
@@ -849,7 +844,7 @@ namespace TOWNSHIP_APP.ContentPages
 									{
 										foreach (XmlNode inrtab in tabNodelst)
 										{
-											string empno_lf = "";
+											string empname_lf = "";
 											string mobileno_lf = "";
 											string reqtype_lf = "";
 											string info_lf = "";
@@ -863,11 +858,11 @@ namespace TOWNSHIP_APP.ContentPages
 											// cells are never blank.
 											if (commonCls.HasElement(inrtab, "USERNAME"))
 											{
-												empno_lf = ((XmlElement)inrtab).GetElementsByTagName("USERNAME")[0].InnerText.Trim();
+												empname_lf = ((XmlElement)inrtab).GetElementsByTagName("USERNAME")[0].InnerText.Trim();
 											}
 											else
 											{
-												empno_lf = "-";
+												empname_lf = "-";
 											}
 
 											if (commonCls.HasElement(inrtab, "USERMOBILENO"))
@@ -945,7 +940,7 @@ namespace TOWNSHIP_APP.ContentPages
 
 											allLostfoundlist.Add(new TOWNSHIP_APP.DataModel.LostFound_Model
 											{
-												EMP_NO_LF = empno_lf,
+												EMP_NAME_LF = empname_lf,
 												MobileNo_LF = mobileno_lf,
 												Request_Type_LF = reqtype_lf,
 												Info_LF = info_lf,
@@ -995,7 +990,7 @@ namespace TOWNSHIP_APP.ContentPages
 			}
 			catch (Exception ex)
 			{
-				webResponse = ex.Message.ToString();
+				webResponse = ex.Message;
 				webCallStat = -999;
 				return -999;
 			}
@@ -1014,7 +1009,7 @@ namespace TOWNSHIP_APP.ContentPages
 			Edt_MatInfo.Text = "";
 			datepicker.Date = DateTime.Now;
 			// TimeSpan.Parse("00:00") gives midnight, the default shown after a save.
-			TPDemo.Time = TimeSpan.Parse("00:00");
+			timepicker.Time = TimeSpan.Parse("00:00");
 			Edt_Remarks.Text = "";
 		}
 	}

@@ -27,7 +27,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Type("Edt_Location", "Pool side");
                 session.Type("Edt_MatInfo", "");
                 session.Do("date " + session.N("datepicker") + " 10/03/2024");
-                session.Do("time " + session.N("TPDemo") + " 14:30");
+                session.Do("time " + session.N("timepicker") + " 14:30");
                 session.Type("Edt_Remarks", "At <gate>");
                 session.Tap("ButtunSave");
                 Assert.Contains("toast: Pls enter Valid Fields !!", session.NewOutput());
@@ -79,7 +79,7 @@ namespace TOWNSHIP_APP.Tests
                 session.Pick("pick_LostFound_view", 1);
                 session.Tap("findlist_info");
                 Assert.Contains("List LostFoundAlllistView: 1 row", session.Screen);
-                Assert.Contains("empcode_: ARJUN SHAH", session.Screen);
+                Assert.Contains("empname_: ARJUN SHAH", session.Screen);
                 Assert.Contains("mobileno: 9876543212", session.Screen);
                 Assert.Contains("Info: BLACK UMBRELLA", session.Screen);
                 Assert.Contains("Remarks: KEPT AT THE GATE", session.Screen);
