@@ -1034,8 +1034,8 @@ namespace TOWNSHIP_APP.ContentPages
                             if (reqType.Equals("FAMILY"))
                             {
                                 reqFor = "F";
-                                S_CODE = _pStatus.SrNo_P;
-                                F_CODE = null;
+                                F_CODE = _pStatus.SrNo_P;
+                                S_CODE = null;
 
                                 staff_type = "F";
                             }
@@ -1047,14 +1047,14 @@ namespace TOWNSHIP_APP.ContentPages
                                     staff_type = "D";
                                 }
 
-                                F_CODE = _pStatus.SrNo_P;
-                                S_CODE = "";
+                                S_CODE = _pStatus.SrNo_P;
+                                F_CODE = "";
                             }
 
                             xmlStr += "<Table>";
 
                             xmlStr += "<S_CODE>";
-                            xmlStr += F_CODE;
+                            xmlStr += S_CODE;
                             xmlStr += "</S_CODE>";
 
                             xmlStr += "<PASS_NO>";
@@ -1062,7 +1062,7 @@ namespace TOWNSHIP_APP.ContentPages
                             xmlStr += "</PASS_NO>";
 
                             xmlStr += "<F_CODE>";
-                            xmlStr += S_CODE;
+                            xmlStr += F_CODE;
                             xmlStr += "</F_CODE>";
 
                             xmlStr += "<EMP_CODE>";
