@@ -295,16 +295,16 @@ namespace TOWNSHIP_APP.ContentPages
                 // DEVICE_ID is always sent empty. The envelope namespace and the SOAPAction header
                 // both come from Commons and must agree with the operation name.
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                + Convert.ToString("<soapenv:Header/>")
-                                + Convert.ToString("<soapenv:Body>")
-                                + Convert.ToString("<tem:GET_PASSREQSEARCH>")
-                                + Convert.ToString("<tem:DATA>")
+                                + "<soapenv:Header/>"
+                                + "<soapenv:Body>"
+                                + "<tem:GET_PASSREQSEARCH>"
+                                + "<tem:DATA>"
                                 + commonCls.EncryptString(xmlStr)
-                                + Convert.ToString("</tem:DATA>")
-                                + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                + Convert.ToString("</tem:GET_PASSREQSEARCH>")
-                                + Convert.ToString("</soapenv:Body>")
-                                + Convert.ToString("</soapenv:Envelope>");
+                                + "</tem:DATA>"
+                                + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                + "</tem:GET_PASSREQSEARCH>"
+                                + "</soapenv:Body>"
+                                + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -811,16 +811,16 @@ namespace TOWNSHIP_APP.ContentPages
 
 
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                + Convert.ToString("<soapenv:Header/>")
-                                + Convert.ToString("<soapenv:Body>")
-                                + Convert.ToString("<tem:GET_PASSREQSEARCH_D>")
-                                + Convert.ToString("<tem:DATA>")
+                                + "<soapenv:Header/>"
+                                + "<soapenv:Body>"
+                                + "<tem:GET_PASSREQSEARCH_D>"
+                                + "<tem:DATA>"
                                 + commonCls.EncryptString(xmlStr)
-                                + Convert.ToString("</tem:DATA>")
-                                + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                + Convert.ToString("</tem:GET_PASSREQSEARCH_D>")
-                                + Convert.ToString("</soapenv:Body>")
-                                + Convert.ToString("</soapenv:Envelope>");
+                                + "</tem:DATA>"
+                                + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                + "</tem:GET_PASSREQSEARCH_D>"
+                                + "</soapenv:Body>"
+                                + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -1147,18 +1147,18 @@ namespace TOWNSHIP_APP.ContentPages
             try
             {
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                     + Convert.ToString("<soapenv:Header/>")
-                                     + Convert.ToString("<soapenv:Body>")
-                                     + Convert.ToString("<tem:SET_PASSREQSUBMIT>")
-                                     + Convert.ToString("<tem:DATA>")
+                                     + "<soapenv:Header/>"
+                                     + "<soapenv:Body>"
+                                     + "<tem:SET_PASSREQSUBMIT>"
+                                     + "<tem:DATA>"
                                      + commonCls.EncryptString(Xmlstr_)
-                                     + Convert.ToString("</tem:DATA>")
-                                     + Convert.ToString("<tem:DEVICE_ID>")
+                                     + "</tem:DATA>"
+                                     + "<tem:DEVICE_ID>"
                                      + ""
-                                     + Convert.ToString("</tem:DEVICE_ID>")
-                                     + Convert.ToString("</tem:SET_PASSREQSUBMIT>")
-                                     + Convert.ToString("</soapenv:Body>")
-                                     + Convert.ToString("</soapenv:Envelope>");
+                                     + "</tem:DEVICE_ID>"
+                                     + "</tem:SET_PASSREQSUBMIT>"
+                                     + "</soapenv:Body>"
+                                     + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {

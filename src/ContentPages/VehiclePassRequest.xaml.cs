@@ -242,16 +242,16 @@ namespace TOWNSHIP_APP.ContentPages
                 // The operation element name here must match the name appended to the SOAPAction
                 // header and the "...Result" element read from the reply.
                 string soapMsgTOWNSHIP = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                                    Convert.ToString("<soapenv:Header/>") +
-                                    Convert.ToString("<soapenv:Body>") +
-                                    Convert.ToString("<tem:VEHICLE_PASS_REQ_VIEW_MOBILE>") +
-                                    Convert.ToString("<tem:DATA>") +
+                                    "<soapenv:Header/>" +
+                                    "<soapenv:Body>" +
+                                    "<tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
+                                    "<tem:DATA>" +
                                     commonCls.EncryptString(CardDatamstrinf) +
-                                    Convert.ToString("</tem:DATA>") +
-                                    Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                    Convert.ToString("</tem:VEHICLE_PASS_REQ_VIEW_MOBILE>") +
-                                    Convert.ToString("</soapenv:Body>") +
-                                    Convert.ToString("</soapenv:Envelope>");
+                                    "</tem:DATA>" +
+                                    "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                    "</tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
+                                    "</soapenv:Body>" +
+                                    "</soapenv:Envelope>";
 
 
                 using (var client = new HttpClient())
