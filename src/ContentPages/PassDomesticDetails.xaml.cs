@@ -34,7 +34,7 @@ namespace TOWNSHIP_APP.ContentPages
           }
             catch (Exception e)
             {
-                XFToast.ShortMessage(e.Message.ToString());
+                XFToast.ShortMessage(e.Message);
             }
         }
 

@@ -340,7 +340,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // A reply that does not parse is a server problem (-99), not "No
                             // Record Found".
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;
@@ -847,7 +847,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;
@@ -1183,7 +1183,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;

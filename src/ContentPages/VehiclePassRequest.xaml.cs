@@ -127,9 +127,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string VehicleType = pick_VehicleType.SelectedItem.ToString();
                 string CompanyName = pick_Vehiclecompny.SelectedItem.ToString();
-                string Vehicle_No = edt_vehicleNO.Text.ToString();
-                string Vehicle_Model = edt_vehicleModel.Text.ToString();
-                string Vehicle_Colour = edt_vehicleColor.Text.ToString();
+                string Vehicle_No = edt_vehicleNO.Text;
+                string Vehicle_Model = edt_vehicleModel.Text;
+                string Vehicle_Colour = edt_vehicleColor.Text;
 
 
                 // One entry per save; the list is recreated above, so the collection holds only
@@ -215,7 +215,7 @@ namespace TOWNSHIP_APP.ContentPages
 
         private async void Init()
         {
-            string empcode = Settings.EMPCODE.ToString();
+            string empcode = Settings.EMPCODE;
             // The call runs on a thread-pool thread, so Initpage_VReqAsync must not touch UI
             // controls directly. Its result is 0 when a reply arrived, -99 on a cancellation
             // message, and -999 when the request itself failed.
@@ -281,7 +281,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a failure whose message contains "task cancelled" gives -99.
                             // Any other parse or decrypt failure leaves dataa empty and falls
                             // through to return 0.
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             { return -99; }
                         }
                         if (dataa.EndsWith("") || dataa.Equals("<NewDataSet />"))
