@@ -144,9 +144,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
             }
 
         }
@@ -252,9 +251,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.LongMessage(webResponse);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -637,8 +635,6 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (commonCls.IsNetworkAvailable())
                 {
-                    var pStatus = (sender as Image).BindingContext;
-
                     string ReqP = "D";
                     //Pick
                     string empcode_P = Settings.EMPCODE;
@@ -784,9 +780,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No internet connection !");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 

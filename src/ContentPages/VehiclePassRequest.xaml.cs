@@ -62,9 +62,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 commonCls.IsNetworkAvailable();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -219,7 +218,7 @@ namespace TOWNSHIP_APP.ContentPages
             // The call runs on a thread-pool thread, so Initpage_VReqAsync must not touch UI
             // controls directly. Its result is 0 when a reply arrived, -99 on a cancellation
             // message, and -999 when the request itself failed.
-            int i = await Task.Run<int>(() => Initpage_VReqAsync(commonCls.GetServiceLink(), empcode, "MOBILECALL"));
+            await Task.Run<int>(() => Initpage_VReqAsync(commonCls.GetServiceLink(), empcode, "MOBILECALL"));
 
         }
 
