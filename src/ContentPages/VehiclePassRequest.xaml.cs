@@ -228,13 +228,13 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // This inner XML is encrypted as a whole and sent inside tem:DATA. The service
                 // reads the plain-text fields only after decrypting it.
-                string CardDatamstrinf = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
-                CardDatamstrinf += "<NewDataSet>";
-                CardDatamstrinf += "<Table>";
-                CardDatamstrinf += "<EMP_CODE>" + empcode + "</EMP_CODE>";
-                CardDatamstrinf += "<CALL_FROM>" + Callfrom + "</CALL_FROM>";
-                CardDatamstrinf += "</Table>";
-                CardDatamstrinf += "</NewDataSet>";
+                string xmlStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
+                xmlStr += "<NewDataSet>";
+                xmlStr += "<Table>";
+                xmlStr += "<EMP_CODE>" + empcode + "</EMP_CODE>";
+                xmlStr += "<CALL_FROM>" + Callfrom + "</CALL_FROM>";
+                xmlStr += "</Table>";
+                xmlStr += "</NewDataSet>";
 
 
 
@@ -245,7 +245,7 @@ namespace TOWNSHIP_APP.ContentPages
                                     "<soapenv:Body>" +
                                     "<tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
                                     "<tem:DATA>" +
-                                    commonCls.EncryptString(CardDatamstrinf) +
+                                    commonCls.EncryptString(xmlStr) +
                                     "</tem:DATA>" +
                                     "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
                                     "</tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
@@ -262,28 +262,28 @@ namespace TOWNSHIP_APP.ContentPages
 
                     using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                     {
-                        string strlogindata = await responseData.Content.ReadAsStringAsync();
-                        string dataa = "";
+                        string result = await responseData.Content.ReadAsStringAsync();
+                        string strOutput = "";
                         try
                         {
-                            using (XmlReader reader = XmlReader.Create(new StringReader(strlogindata)))
+                            using (XmlReader reader = XmlReader.Create(new StringReader(result)))
                             {
                                 // The reply payload is the encrypted text inside the operation's
                                 // Result element, and it is decrypted before use.
                                 reader.ReadToFollowing("VEHICLE_PASS_REQ_VIEW_MOBILEResult");
-                                string resultxml_Invc = reader.ReadInnerXml();
-                                dataa = commonCls.DecryptString(resultxml_Invc);
+                                string strResult = reader.ReadInnerXml();
+                                strOutput = commonCls.DecryptString(strResult);
                             }
                         }
                         catch (Exception e)
                         {
                             // Only a failure whose message contains "task cancelled" gives -99.
-                            // Any other parse or decrypt failure leaves dataa empty and falls
+                            // Any other parse or decrypt failure leaves strOutput empty and falls
                             // through to return 0.
                             if (e.Message.Contains("task cancelled"))
                             { return -99; }
                         }
-                        if (dataa.EndsWith("") || dataa.Equals("<NewDataSet />"))
+                        if (strOutput.EndsWith("") || strOutput.Equals("<NewDataSet />"))
                         { }
                         else
                         {
