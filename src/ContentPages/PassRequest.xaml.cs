@@ -56,22 +56,22 @@ namespace TOWNSHIP_APP.ContentPages
             // lookup. Other users can list All or Family.
             if (Settings.USERTYPE.ToUpper().Equals("ADMIN"))
             {
-                List<string> DWneeded = new List<string>
+                List<string> ReqForneed = new List<string>
                 {
                     "All",
                     "Family",
                     "Domestic"
                 };
-                pick_ReqFor.ItemsSource = DWneeded;
+                pick_ReqFor.ItemsSource = ReqForneed;
             }
             else
             {
-                List<string> DWneeded = new List<string>
+                List<string> ReqForneed = new List<string>
                 {
                     "All",
                     "Family"
                 };
-                pick_ReqFor.ItemsSource = DWneeded;
+                pick_ReqFor.ItemsSource = ReqForneed;
             }
             // The selection is set before the handler is attached, so OnselectReqFor does not run
             // for this initial value. The first load is done directly below instead.
