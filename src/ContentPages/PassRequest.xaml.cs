@@ -226,13 +226,13 @@ namespace TOWNSHIP_APP.ContentPages
                     // The delete and submit handlers cast PSlistView.BindingContext back to
                     // ObservableCollection<PassRequestList_Model>, so the bound object must stay
                     // of this type.
-                    ObservableCollection<PassRequestList_Model> samp = new ObservableCollection<PassRequestList_Model>();
+                    ObservableCollection<PassRequestList_Model> passreq_collection = new ObservableCollection<PassRequestList_Model>();
                     var Listrq = passreq_listModel.ToArray();
                     for (int i = 0; i < passreq_listModel.Count; i++)
                     {
-                        samp.Add(Listrq[i]);
+                        passreq_collection.Add(Listrq[i]);
                     }
-                    BindingContext = samp;
+                    BindingContext = passreq_collection;
                 }
 
                 else if (webcallstat == -11)
