@@ -982,23 +982,23 @@ namespace TOWNSHIP_APP.ContentPages
                     //Pick
                     string empcode_P = Settings.EMPCODE;
                     string sitename_P = Settings.SITENAME;
-                    string Item_Type = pick_Reqtype.SelectedItem.ToString();
+                    string pickedReqType = pick_Reqtype.SelectedItem.ToString();
 
                     if (empcode_P.Contains("-"))
                     {
                         empcode_P = commonCls.BforeHyphen(empcode_P, "-");
                     }
 
-                    if (Item_Type.Equals("New"))
+                    if (pickedReqType.Equals("New"))
                     {
                         ReqP = "N";
                     }
-                    else if (Item_Type.Equals("Re-Issue"))
+                    else if (pickedReqType.Equals("Re-Issue"))
                     {
                         ReqP = "I";
 
                     }
-                    else if (Item_Type.Equals("Cancel"))
+                    else if (pickedReqType.Equals("Cancel"))
                     {
                         ReqP = "C";
                     }
