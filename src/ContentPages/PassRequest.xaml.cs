@@ -56,22 +56,22 @@ namespace TOWNSHIP_APP.ContentPages
             // lookup. Other users can list All or Family.
             if (Settings.USERTYPE.ToUpper().Equals("ADMIN"))
             {
-                List<string> DWneeded = new List<string>
+                List<string> ReqForneed = new List<string>
                 {
                     "All",
                     "Family",
                     "Domestic"
                 };
-                pick_ReqFor.ItemsSource = DWneeded;
+                pick_ReqFor.ItemsSource = ReqForneed;
             }
             else
             {
-                List<string> DWneeded = new List<string>
+                List<string> ReqForneed = new List<string>
                 {
                     "All",
                     "Family"
                 };
-                pick_ReqFor.ItemsSource = DWneeded;
+                pick_ReqFor.ItemsSource = ReqForneed;
             }
             // The selection is set before the handler is attached, so OnselectReqFor does not run
             // for this initial value. The first load is done directly below instead.
@@ -144,9 +144,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
             }
 
         }
@@ -227,13 +226,13 @@ namespace TOWNSHIP_APP.ContentPages
                     // The delete and submit handlers cast PSlistView.BindingContext back to
                     // ObservableCollection<PassRequestList_Model>, so the bound object must stay
                     // of this type.
-                    ObservableCollection<PassRequestList_Model> samp = new ObservableCollection<PassRequestList_Model>();
+                    ObservableCollection<PassRequestList_Model> passreq_collection = new ObservableCollection<PassRequestList_Model>();
                     var Listrq = passreq_listModel.ToArray();
                     for (int i = 0; i < passreq_listModel.Count; i++)
                     {
-                        samp.Add(Listrq[i]);
+                        passreq_collection.Add(Listrq[i]);
                     }
-                    BindingContext = samp;
+                    BindingContext = passreq_collection;
                 }
 
                 else if (webcallstat == -11)
@@ -252,9 +251,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.LongMessage(webResponse);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -295,16 +293,16 @@ namespace TOWNSHIP_APP.ContentPages
                 // DEVICE_ID is always sent empty. The envelope namespace and the SOAPAction header
                 // both come from Commons and must agree with the operation name.
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                + Convert.ToString("<soapenv:Header/>")
-                                + Convert.ToString("<soapenv:Body>")
-                                + Convert.ToString("<tem:GET_PASSREQSEARCH>")
-                                + Convert.ToString("<tem:DATA>")
+                                + "<soapenv:Header/>"
+                                + "<soapenv:Body>"
+                                + "<tem:GET_PASSREQSEARCH>"
+                                + "<tem:DATA>"
                                 + commonCls.EncryptString(xmlStr)
-                                + Convert.ToString("</tem:DATA>")
-                                + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                + Convert.ToString("</tem:GET_PASSREQSEARCH>")
-                                + Convert.ToString("</soapenv:Body>")
-                                + Convert.ToString("</soapenv:Envelope>");
+                                + "</tem:DATA>"
+                                + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                + "</tem:GET_PASSREQSEARCH>"
+                                + "</soapenv:Body>"
+                                + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -340,7 +338,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // A reply that does not parse is a server problem (-99), not "No
                             // Record Found".
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;
@@ -637,8 +635,6 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (commonCls.IsNetworkAvailable())
                 {
-                    var pStatus = (sender as Image).BindingContext;
-
                     string ReqP = "D";
                     //Pick
                     string empcode_P = Settings.EMPCODE;
@@ -784,9 +780,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No internet connection !");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -811,16 +806,16 @@ namespace TOWNSHIP_APP.ContentPages
 
 
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                + Convert.ToString("<soapenv:Header/>")
-                                + Convert.ToString("<soapenv:Body>")
-                                + Convert.ToString("<tem:GET_PASSREQSEARCH_D>")
-                                + Convert.ToString("<tem:DATA>")
+                                + "<soapenv:Header/>"
+                                + "<soapenv:Body>"
+                                + "<tem:GET_PASSREQSEARCH_D>"
+                                + "<tem:DATA>"
                                 + commonCls.EncryptString(xmlStr)
-                                + Convert.ToString("</tem:DATA>")
-                                + Convert.ToString("<tem:DEVICE_ID>") + "" + Convert.ToString("</tem:DEVICE_ID>")
-                                + Convert.ToString("</tem:GET_PASSREQSEARCH_D>")
-                                + Convert.ToString("</soapenv:Body>")
-                                + Convert.ToString("</soapenv:Envelope>");
+                                + "</tem:DATA>"
+                                + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>"
+                                + "</tem:GET_PASSREQSEARCH_D>"
+                                + "</soapenv:Body>"
+                                + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -847,7 +842,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;
@@ -987,23 +982,23 @@ namespace TOWNSHIP_APP.ContentPages
                     //Pick
                     string empcode_P = Settings.EMPCODE;
                     string sitename_P = Settings.SITENAME;
-                    string Item_Type = pick_Reqtype.SelectedItem.ToString();
+                    string pickedReqType = pick_Reqtype.SelectedItem.ToString();
 
                     if (empcode_P.Contains("-"))
                     {
                         empcode_P = commonCls.BforeHyphen(empcode_P, "-");
                     }
 
-                    if (Item_Type.Equals("New"))
+                    if (pickedReqType.Equals("New"))
                     {
                         ReqP = "N";
                     }
-                    else if (Item_Type.Equals("Re-Issue"))
+                    else if (pickedReqType.Equals("Re-Issue"))
                     {
                         ReqP = "I";
 
                     }
-                    else if (Item_Type.Equals("Cancel"))
+                    else if (pickedReqType.Equals("Cancel"))
                     {
                         ReqP = "C";
                     }
@@ -1034,8 +1029,8 @@ namespace TOWNSHIP_APP.ContentPages
                             if (reqType.Equals("FAMILY"))
                             {
                                 reqFor = "F";
-                                S_CODE = _pStatus.SrNo_P;
-                                F_CODE = null;
+                                F_CODE = _pStatus.SrNo_P;
+                                S_CODE = null;
 
                                 staff_type = "F";
                             }
@@ -1047,14 +1042,14 @@ namespace TOWNSHIP_APP.ContentPages
                                     staff_type = "D";
                                 }
 
-                                F_CODE = _pStatus.SrNo_P;
-                                S_CODE = "";
+                                S_CODE = _pStatus.SrNo_P;
+                                F_CODE = "";
                             }
 
                             xmlStr += "<Table>";
 
                             xmlStr += "<S_CODE>";
-                            xmlStr += F_CODE;
+                            xmlStr += S_CODE;
                             xmlStr += "</S_CODE>";
 
                             xmlStr += "<PASS_NO>";
@@ -1062,7 +1057,7 @@ namespace TOWNSHIP_APP.ContentPages
                             xmlStr += "</PASS_NO>";
 
                             xmlStr += "<F_CODE>";
-                            xmlStr += S_CODE;
+                            xmlStr += F_CODE;
                             xmlStr += "</F_CODE>";
 
                             xmlStr += "<EMP_CODE>";
@@ -1147,18 +1142,18 @@ namespace TOWNSHIP_APP.ContentPages
             try
             {
                 string requestString = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                                     + Convert.ToString("<soapenv:Header/>")
-                                     + Convert.ToString("<soapenv:Body>")
-                                     + Convert.ToString("<tem:SET_PASSREQSUBMIT>")
-                                     + Convert.ToString("<tem:DATA>")
+                                     + "<soapenv:Header/>"
+                                     + "<soapenv:Body>"
+                                     + "<tem:SET_PASSREQSUBMIT>"
+                                     + "<tem:DATA>"
                                      + commonCls.EncryptString(Xmlstr_)
-                                     + Convert.ToString("</tem:DATA>")
-                                     + Convert.ToString("<tem:DEVICE_ID>")
+                                     + "</tem:DATA>"
+                                     + "<tem:DEVICE_ID>"
                                      + ""
-                                     + Convert.ToString("</tem:DEVICE_ID>")
-                                     + Convert.ToString("</tem:SET_PASSREQSUBMIT>")
-                                     + Convert.ToString("</soapenv:Body>")
-                                     + Convert.ToString("</soapenv:Envelope>");
+                                     + "</tem:DEVICE_ID>"
+                                     + "</tem:SET_PASSREQSUBMIT>"
+                                     + "</soapenv:Body>"
+                                     + "</soapenv:Envelope>";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -1183,7 +1178,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webResponse = "Server was not connected!!";
                                 webcallstat = -99;

@@ -62,9 +62,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 commonCls.IsNetworkAvailable();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -127,9 +126,9 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string VehicleType = pick_VehicleType.SelectedItem.ToString();
                 string CompanyName = pick_Vehiclecompny.SelectedItem.ToString();
-                string Vehicle_No = edt_vehicleNO.Text.ToString();
-                string Vehicle_Model = edt_vehicleModel.Text.ToString();
-                string Vehicle_Colour = edt_vehicleColor.Text.ToString();
+                string Vehicle_No = edt_vehicleNO.Text;
+                string Vehicle_Model = edt_vehicleModel.Text;
+                string Vehicle_Colour = edt_vehicleColor.Text;
 
 
                 // One entry per save; the list is recreated above, so the collection holds only
@@ -215,11 +214,11 @@ namespace TOWNSHIP_APP.ContentPages
 
         private async void Init()
         {
-            string empcode = Settings.EMPCODE.ToString();
+            string empcode = Settings.EMPCODE;
             // The call runs on a thread-pool thread, so Initpage_VReqAsync must not touch UI
             // controls directly. Its result is 0 when a reply arrived, -99 on a cancellation
             // message, and -999 when the request itself failed.
-            int i = await Task.Run<int>(() => Initpage_VReqAsync(commonCls.GetServiceLink(), empcode, "MOBILECALL"));
+            await Task.Run<int>(() => Initpage_VReqAsync(commonCls.GetServiceLink(), empcode, "MOBILECALL"));
 
         }
 
@@ -229,29 +228,29 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // This inner XML is encrypted as a whole and sent inside tem:DATA. The service
                 // reads the plain-text fields only after decrypting it.
-                string CardDatamstrinf = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
-                CardDatamstrinf += "<NewDataSet>";
-                CardDatamstrinf += "<Table>";
-                CardDatamstrinf += "<EMP_CODE>" + empcode + "</EMP_CODE>";
-                CardDatamstrinf += "<CALL_FROM>" + Callfrom + "</CALL_FROM>";
-                CardDatamstrinf += "</Table>";
-                CardDatamstrinf += "</NewDataSet>";
+                string xmlStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>";
+                xmlStr += "<NewDataSet>";
+                xmlStr += "<Table>";
+                xmlStr += "<EMP_CODE>" + empcode + "</EMP_CODE>";
+                xmlStr += "<CALL_FROM>" + Callfrom + "</CALL_FROM>";
+                xmlStr += "</Table>";
+                xmlStr += "</NewDataSet>";
 
 
 
                 // The operation element name here must match the name appended to the SOAPAction
                 // header and the "...Result" element read from the reply.
                 string soapMsgTOWNSHIP = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                                    Convert.ToString("<soapenv:Header/>") +
-                                    Convert.ToString("<soapenv:Body>") +
-                                    Convert.ToString("<tem:VEHICLE_PASS_REQ_VIEW_MOBILE>") +
-                                    Convert.ToString("<tem:DATA>") +
-                                    commonCls.EncryptString(CardDatamstrinf) +
-                                    Convert.ToString("</tem:DATA>") +
-                                    Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                    Convert.ToString("</tem:VEHICLE_PASS_REQ_VIEW_MOBILE>") +
-                                    Convert.ToString("</soapenv:Body>") +
-                                    Convert.ToString("</soapenv:Envelope>");
+                                    "<soapenv:Header/>" +
+                                    "<soapenv:Body>" +
+                                    "<tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
+                                    "<tem:DATA>" +
+                                    commonCls.EncryptString(xmlStr) +
+                                    "</tem:DATA>" +
+                                    "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                    "</tem:VEHICLE_PASS_REQ_VIEW_MOBILE>" +
+                                    "</soapenv:Body>" +
+                                    "</soapenv:Envelope>";
 
 
                 using (var client = new HttpClient())
@@ -263,28 +262,28 @@ namespace TOWNSHIP_APP.ContentPages
 
                     using (HttpResponseMessage responseData = await client.PostAsync(srvcURL, content))
                     {
-                        string strlogindata = await responseData.Content.ReadAsStringAsync();
-                        string dataa = "";
+                        string result = await responseData.Content.ReadAsStringAsync();
+                        string strOutput = "";
                         try
                         {
-                            using (XmlReader reader = XmlReader.Create(new StringReader(strlogindata)))
+                            using (XmlReader reader = XmlReader.Create(new StringReader(result)))
                             {
                                 // The reply payload is the encrypted text inside the operation's
                                 // Result element, and it is decrypted before use.
                                 reader.ReadToFollowing("VEHICLE_PASS_REQ_VIEW_MOBILEResult");
-                                string resultxml_Invc = reader.ReadInnerXml();
-                                dataa = commonCls.DecryptString(resultxml_Invc);
+                                string strResult = reader.ReadInnerXml();
+                                strOutput = commonCls.DecryptString(strResult);
                             }
                         }
                         catch (Exception e)
                         {
                             // Only a failure whose message contains "task cancelled" gives -99.
-                            // Any other parse or decrypt failure leaves dataa empty and falls
+                            // Any other parse or decrypt failure leaves strOutput empty and falls
                             // through to return 0.
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             { return -99; }
                         }
-                        if (dataa.EndsWith("") || dataa.Equals("<NewDataSet />"))
+                        if (strOutput.EndsWith("") || strOutput.Equals("<NewDataSet />"))
                         { }
                         else
                         {
