@@ -70,7 +70,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_Reasonvisit.Text != null && Edt_Reasonvisit.Text != "")
-                    Vi_Resone = Edt_Reasonvisit.Text.ToString();
+                    Vi_Reason = Edt_Reasonvisit.Text.ToString();
                 else
                 {
                     XFToast.ShortMessage("Please enter reason of visit");
@@ -103,9 +103,9 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Resone.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
+                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Reason.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
                 {
-                    if (Settings.Dict_Resone.ContainsKey(Vi_VName))
+                    if (Settings.Dict_Reason.ContainsKey(Vi_VName))
                     {
                         if (Vi_VName == Settings.Dict_VName[Vi_VName])
                         {
@@ -117,7 +117,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate[Vi_VName] = Vi_Date;
                         Settings.Dict_Arrtime[Vi_VName] = Vi_Time;
                         Settings.Dict_Dday[Vi_VName] = Vi_DDays;
-                        Settings.Dict_Resone[Vi_VName] = Vi_Resone;
+                        Settings.Dict_Reason[Vi_VName] = Vi_Reason;
                         Settings.Dict_VName[Vi_VName] = Vi_VName;
                         Settings.Dict_VMob[Vi_VName] = Vi_VMobile;
                         Settings.Dict_Age[Vi_VName] = Vi_Age;
@@ -132,7 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate.Add(Vi_VName, Vi_Date);
                         Settings.Dict_Arrtime.Add(Vi_VName, Vi_Time);
                         Settings.Dict_Dday.Add(Vi_VName, Vi_DDays);
-                        Settings.Dict_Resone.Add(Vi_VName, Vi_Resone);
+                        Settings.Dict_Reason.Add(Vi_VName, Vi_Reason);
                         Settings.Dict_VName.Add(Vi_VName, Vi_VName);
                         Settings.Dict_VMob.Add(Vi_VName, Vi_VMobile);
                         Settings.Dict_Age.Add(Vi_VName, Vi_Age);
@@ -143,16 +143,16 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
                     Settings.AddedVisitorReq_List.Clear();
-                    for (int p = 0; p < Settings.Dict_Resone.Keys.Count; p++)
+                    for (int p = 0; p < Settings.Dict_Reason.Keys.Count; p++)
                     {
-                        string Rsnname = Settings.Dict_Resone.Keys.ToArray()[p];
+                        string Rsnname = Settings.Dict_Reason.Keys.ToArray()[p];
                         Settings.AddedVisitorReq_List.Add(new VisitorRequestAddedList_Model
                         {
                             Added_VisitorCode = Rsnname,
                             Added_Expect_Date = Settings.Dict_Expdate[Rsnname],
                             Added_Arrival_Time = Settings.Dict_Arrtime[Rsnname],
                             Added_Duration_Day = Settings.Dict_Dday[Rsnname],
-                            Added_Resone_ = Settings.Dict_Resone[Rsnname],
+                            Added_Reason_ = Settings.Dict_Reason[Rsnname],
                             Added_Visitor_Name = Settings.Dict_VName[Rsnname],
                             Added_Visitor_MobileNo = Settings.Dict_VMob[Rsnname],
                             Added_Age_ = Settings.Dict_Age[Rsnname],

@@ -22,7 +22,7 @@ namespace TOWNSHIP_APP.ContentPages
         string WebResponse = "";
 
         string Vi_Date = "", Vi_Time = "";
-        string Vi_DDays = "", Vi_Resone = "", Vi_VName = "", Vi_VMobile = "",
+        string Vi_DDays = "", Vi_Reason = "", Vi_VName = "", Vi_VMobile = "",
             Vi_Age = "", Vi_Gender = "", Vi_Relation = "", Vi_VehicleNo = "";
         string Sitename_ = "", Sitecode_ = "";
         bool dateFormatFlag = false;
@@ -51,7 +51,7 @@ namespace TOWNSHIP_APP.ContentPages
                 Settings.Dict_Expdate.Clear();
                 Settings.Dict_Arrtime.Clear();
                 Settings.Dict_Dday.Clear();
-                Settings.Dict_Resone.Clear();
+                Settings.Dict_Reason.Clear();
                 Settings.Dict_VName.Clear();
                 Settings.Dict_VMob.Clear();
                 Settings.Dict_Age.Clear();

@@ -29,7 +29,7 @@ namespace TOWNSHIP_APP.ContentPages
         private String Vi_Date = "";
         private String Vi_Time = "";
         private String Vi_DDays = "";
-        private String Vi_Resone = "";
+        private String Vi_Reason = "";
         private String Vi_VName = "";
         private String Vi_VMobile = "";
         private String Vi_Age = "";
@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP.ContentPages
                 Helpers.Settings.Dict_Expdate.Clear();
                 Helpers.Settings.Dict_Arrtime.Clear();
                 Helpers.Settings.Dict_Dday.Clear();
-                Helpers.Settings.Dict_Resone.Clear();
+                Helpers.Settings.Dict_Reason.Clear();
                 Helpers.Settings.Dict_VName.Clear();
                 Helpers.Settings.Dict_VMob.Clear();
                 Helpers.Settings.Dict_Age.Clear();

@@ -112,15 +112,15 @@ namespace TOWNSHIP_APP.ContentPages
                 string code = layout.Added_VisitorCode.ToString();
 
                 
-                // The presence of the key in Dict_Resone decides whether all ten per-visitor
+                // The presence of the key in Dict_Reason decides whether all ten per-visitor
                 // dictionaries are cleaned. Dict_Sitename and Dict_Sitecode are not touched on
                 // delete.
-                if (Settings.Dict_Resone.ContainsKey(code))
+                if (Settings.Dict_Reason.ContainsKey(code))
                 {
                     Settings.Dict_Expdate.Remove(code);
                     Settings.Dict_Arrtime.Remove(code);
                     Settings.Dict_Dday.Remove(code);
-                    Settings.Dict_Resone.Remove(code);
+                    Settings.Dict_Reason.Remove(code);
                     Settings.Dict_VName.Remove(code);
                     Settings.Dict_VMob.Remove(code);
                     Settings.Dict_Age.Remove(code);
@@ -260,7 +260,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr += "<FCODE>" + fcode + "</FCODE>";
                     xmlStr += "<LOGINID>" + LOGINID + "</LOGINID>";
 
-                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()) + "</REASONFORVISIT>";
+                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_.ToString()) + "</REASONFORVISIT>";
 
                     xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString() + "</SITE_NAME>";
 
@@ -328,7 +328,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
                     Settings.Dict_Dday.Clear();
-                    Settings.Dict_Resone.Clear();
+                    Settings.Dict_Reason.Clear();
                     Settings.Dict_VName.Clear();
                     Settings.Dict_VMob.Clear();
                     Settings.Dict_Age.Clear();

@@ -118,12 +118,12 @@ namespace TOWNSHIP_APP.ContentPages
                 // The per-field dictionaries are keyed by visitor code and are only cleared when
                 // the reason dictionary has that key. Dict_Sitename and Dict_Sitecode are not
                 // touched here, only in the bulk clear after a save.
-                if (Settings.Dict_Resone.ContainsKey(Visitor_key))
+                if (Settings.Dict_Reason.ContainsKey(Visitor_key))
                 {
                     Settings.Dict_Expdate.Remove(Visitor_key);
                     Settings.Dict_Arrtime.Remove(Visitor_key);
                     Settings.Dict_Dday.Remove(Visitor_key);
-                    Settings.Dict_Resone.Remove(Visitor_key);
+                    Settings.Dict_Reason.Remove(Visitor_key);
 
                     Settings.Dict_VName.Remove(Visitor_key);
                     Settings.Dict_VMob.Remove(Visitor_key);
@@ -276,7 +276,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Action_code;
                     xmlStr = xmlStr + "</LOGINID>";
                     xmlStr = xmlStr + "<REASONFORVISIT>";
-                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()); ;
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_.ToString()); ;
                     xmlStr = xmlStr + "</REASONFORVISIT>";
                     xmlStr = xmlStr + "<SITE_NAME>";
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString(); ;
@@ -344,7 +344,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
                     Settings.Dict_Dday.Clear();
-                    Settings.Dict_Resone.Clear();
+                    Settings.Dict_Reason.Clear();
 
                     Settings.Dict_VName.Clear();
                     Settings.Dict_VMob.Clear();

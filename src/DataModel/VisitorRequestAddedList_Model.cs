@@ -6,7 +6,7 @@ namespace TOWNSHIP_APP.DataModel
         public string Added_Expect_Date { set; get; }
         public string Added_Arrival_Time { set; get; }
         public string Added_Duration_Day { set; get; }
-        public string Added_Resone_ { set; get; }
+        public string Added_Reason_ { set; get; }
         public string Added_Visitor_Name { set; get; }
         public string Added_Visitor_MobileNo { set; get; }
         public string Added_Age_ { set; get; }

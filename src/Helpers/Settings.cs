@@ -41,7 +41,7 @@ namespace TOWNSHIP_APP.Helpers
         public static IDictionary<string, string> Dict_Expdate = new Dictionary<string, string>();
         public static IDictionary<string, string> Dict_Arrtime = new Dictionary<string, string>();
         public static IDictionary<string, string> Dict_Dday = new Dictionary<string, string>();
-        public static IDictionary<string, string> Dict_Resone = new Dictionary<string, string>();
+        public static IDictionary<string, string> Dict_Reason = new Dictionary<string, string>();
         public static IDictionary<string, string> Dict_VName = new Dictionary<string, string>();
         public static IDictionary<string, string> Dict_VMob = new Dictionary<string, string>();
         public static IDictionary<string, string> Dict_Age = new Dictionary<string, string>();

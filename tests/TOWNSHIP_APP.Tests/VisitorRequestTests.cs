@@ -56,7 +56,7 @@ namespace TOWNSHIP_APP.Tests
                 Assert.Equal(new[] { "Ramesh Shah", "Sita Shah" }, Settings.AddedVisitorReq_List.Select(v => v.Added_Visitor_Name));
                 var first = Settings.AddedVisitorReq_List[0];
                 Assert.Equal(new[] { Expected, "14:30", "2", "Wedding", "9123456789", "34", "M", "Friends", "GJ01AB1234", "SHA", "SHANTIVAN" },
-                    new[] { first.Added_Expect_Date, first.Added_Arrival_Time, first.Added_Duration_Day, first.Added_Resone_, first.Added_Visitor_MobileNo, first.Added_Age_, first.Added_Gender_, first.Added_Relation_, first.Added_VehicleNo_, first.Added_Sitecode_, first.Added_Sitename_ });
+                    new[] { first.Added_Expect_Date, first.Added_Arrival_Time, first.Added_Duration_Day, first.Added_Reason_, first.Added_Visitor_MobileNo, first.Added_Age_, first.Added_Gender_, first.Added_Relation_, first.Added_VehicleNo_, first.Added_Sitecode_, first.Added_Sitename_ });
                 Assert.Contains("Entry Edt_Reasonvisit: \"Wedding\" (placeholder Enter reason) (disabled)", session.Screen, StringComparison.OrdinalIgnoreCase);
             }
         }
