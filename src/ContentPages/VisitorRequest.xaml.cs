@@ -182,18 +182,18 @@ namespace TOWNSHIP_APP.ContentPages
                 string soapenvelope = (
                     "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\""
                     + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:SITE_MST_STOCK_WISE_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(XML)
-                   + Convert.ToString("</tem:DATA>")
-                   + Convert.ToString("<tem:DEVICE_ID>")
+                   + "</tem:DATA>"
+                   + "<tem:DEVICE_ID>"
                    + ""
-                   + Convert.ToString("</tem:DEVICE_ID>")
-                   + Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>")
-                     + Convert.ToString("</soapenv:Body>")
-                      + Convert.ToString("</soapenv:Envelope>"));
+                   + "</tem:DEVICE_ID>"
+                   + "</tem:SITE_MST_STOCK_WISE_MOBILE>"
+                     + "</soapenv:Body>"
+                      + "</soapenv:Envelope>");
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -506,15 +506,15 @@ namespace TOWNSHIP_APP.ContentPages
                 string soapenvelope = (
                     "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\""
                     + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(XML)
-                   + Convert.ToString("</tem:DATA>")
-                   + Convert.ToString("</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-                     + Convert.ToString("</soapenv:Body>")
-                      + Convert.ToString("</soapenv:Envelope>"));
+                   + "</tem:DATA>"
+                   + "</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+                     + "</soapenv:Body>"
+                      + "</soapenv:Envelope>");
 
                 using (HttpClient client = new HttpClient())
                 {

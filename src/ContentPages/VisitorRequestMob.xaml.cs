@@ -214,12 +214,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // The payload travels encrypted inside the DATA element, with an empty DEVICE_ID
                 // next to it.
-                string soapstring = soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" + Convert.ToString
-                    ("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>")
-                    + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(packet) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>")
-                    + Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>") + Convert.ToString("</soapenv:Body>")
-                    + Convert.ToString("</soapenv:Envelope>");
+                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" +
+                    "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:SITE_MST_STOCK_WISE_MOBILE>"
+                    + "<tem:DATA>" + commonCls.EncryptString(packet) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>"
+                    + "</tem:SITE_MST_STOCK_WISE_MOBILE>" + "</soapenv:Body>"
+                    + "</soapenv:Envelope>";
                 using (HttpClient client = new HttpClient())
                 {
                     // Allows up to 200 seconds before HttpClient cancels. The cancellation
@@ -550,11 +550,11 @@ namespace TOWNSHIP_APP.ContentPages
                 packet += "</Table>";
                 packet += "</NewDataSet>";
 
-                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" + Convert.ToString
-               ("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-               + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(packet) + Convert.ToString("</tem:DATA>")
-               + Convert.ToString("</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>") + Convert.ToString("</soapenv:Body>")
-               + Convert.ToString("</soapenv:Envelope>");
+                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" +
+               "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+               + "<tem:DATA>" + commonCls.EncryptString(packet) + "</tem:DATA>"
+               + "</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>" + "</soapenv:Body>"
+               + "</soapenv:Envelope>";
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(200);

@@ -364,16 +364,16 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string soapstr =
                              "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                             Convert.ToString("<soapenv:Header/>") +
-                             Convert.ToString("<soapenv:Body>") +
-                             Convert.ToString("<tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                             Convert.ToString("<tem:DATA>") +
+                             "<soapenv:Header/>" +
+                             "<soapenv:Body>" +
+                             "<tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                             "<tem:DATA>" +
                                 commonCls.EncryptString(xmlStr) +
-                             Convert.ToString("</tem:DATA>") +
-                             Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                             Convert.ToString("</tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                             Convert.ToString("</soapenv:Body>") +
-                             Convert.ToString("</soapenv:Envelope>");
+                             "</tem:DATA>" +
+                             "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                             "</tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                             "</soapenv:Body>" +
+                             "</soapenv:Envelope>";
 
                 using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
                 {
