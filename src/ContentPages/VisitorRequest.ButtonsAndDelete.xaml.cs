@@ -194,9 +194,8 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 AddReqFlag = false;
                 return;
             }
@@ -207,9 +206,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 return;
             }
         }
@@ -247,9 +245,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ShowReqFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 ShowReqFlag = false;
                 return;
             }
@@ -331,9 +328,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
             }
         }
 

@@ -95,7 +95,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                string ed = ex.Message.ToString();
                 XFToast.ShortMessage(ex.Message.ToString() +"Err");
             }
         }
@@ -110,9 +109,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception en)
+            catch (Exception)
             {
-                string a = en.Message.ToString();
             }
         }
         private void Clear()
@@ -155,9 +153,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_genderVIR.SelectedIndex = -1;
                 Pick_relationVIR.SelectedIndex = -1;
             }
-            catch (Exception en)
+            catch (Exception)
             {
-                string a = en.Message.ToString();
             }
         }
 
@@ -330,9 +327,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception c)
+            catch (Exception)
             {
-                string d = c.Message.ToString();
             }
         }
 
@@ -353,9 +349,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
-                string dd = ex1.Message.ToString();
             }
         }
         private void VRRelationChange(object sender, EventArgs e)
@@ -367,14 +362,12 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Relation = Pick_relationVIR.SelectedItem.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dd = ex.Message.ToString();
             }
         }
         private void VRTimeChange(object sender, TimePicker e)
         {
-            string Timstr = e.Time.ToString();
         }
 
         private void VRDatechange(object sender, DateChangedEventArgs e)
@@ -387,8 +380,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // Records that the user has explicitly picked a date.
                 dateFormatFlag = true;
             }
-            catch (Exception d) {
-                string a = d.Message.ToString();
+            catch (Exception) {
             }
         }
 

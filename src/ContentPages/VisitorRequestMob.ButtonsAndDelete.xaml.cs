@@ -224,10 +224,9 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Exceptions are swallowed; the only effect is re-enabling the button.
-                string str = ex.Message.ToString();
                 AddReqFlag = false;
                 return;
             }
@@ -238,9 +237,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 return;
             }
         }
@@ -283,9 +281,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ShowReqFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 ShowReqFlag = false;
                 return;
             }
@@ -384,9 +381,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
             }
         }
 

@@ -132,7 +132,6 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
                 XFToast.ShortMessage(ex.Message.ToString() + "Err");
             }
         }
@@ -145,9 +144,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
         private void Clear()
@@ -189,9 +187,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_relationVIR.SelectedIndex = -1;
                 Edt_vehicleNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -371,9 +368,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
         private void VRGenderChange(object sender, EventArgs e)
@@ -394,9 +390,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -411,15 +406,13 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Relation = Pick_relationVIR.SelectedItem.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
         private void VRTimeChange(object sender, TimePicker timePicker)
         {
-            var time = timePicker.Time;
         }
 
         private void VRDatechange(object sender, DateChangedEventArgs e)
@@ -432,9 +425,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Vi_Date = Vi_Date.Replace("-", "/");
                 dateFormatFlag = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -526,9 +518,8 @@ namespace TOWNSHIP_APP.ContentPages
                     VisitorViewReq_layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 

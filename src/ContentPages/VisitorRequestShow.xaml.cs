@@ -98,9 +98,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No Internet Connection!!");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -169,9 +168,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -205,7 +203,6 @@ namespace TOWNSHIP_APP.ContentPages
                
                 string LOGINID = Settings.EMPCODE.ToString();
                 string EMPCODE = Settings.EMPCODE.ToString();
-                string SITECODE = Settings.SITENAME.ToString();
 
 
 
@@ -350,9 +347,8 @@ namespace TOWNSHIP_APP.ContentPages
                     SaveFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 SaveFlag = false;
             }
         }
@@ -521,9 +517,8 @@ namespace TOWNSHIP_APP.ContentPages
                 await Navigation.PopPopupAsync();
                 Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
     }

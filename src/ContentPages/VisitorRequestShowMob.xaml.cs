@@ -93,11 +93,10 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No Internet Connection!!");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Exceptions are swallowed here, so a failure part way through leaves the list
                 // hidden or partly bound with no message.
-                ex.Message.ToString();
             }
         }
 
@@ -169,9 +168,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ClosePage();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -200,7 +198,6 @@ namespace TOWNSHIP_APP.ContentPages
                 string UserType = Settings.USERTYPE.ToString();
                 string Action_code = Settings.EMPCODE.ToString();
                 string Empcode = Settings.EMPCODE.ToString();
-                string SiteName = Settings.SITENAME.ToString();
 
                 // Only "FAM" users send an FCODE, taken from the part of EMPCODE after the hyphen.
                 // If AfterHyphen returns null, fcode keeps any value left from an earlier save on
@@ -360,7 +357,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     SaveFlag = false;
                     XFToast.LongMessage(WebResponse);
-                } } catch (Exception ex) { ex.Message.ToString(); SaveFlag = false; }
+                } } catch (Exception) { SaveFlag = false; }
         }
 
         /// <summary>
@@ -524,9 +521,8 @@ namespace TOWNSHIP_APP.ContentPages
             await Navigation.PopPopupAsync(true);
                 Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
            }
     }
