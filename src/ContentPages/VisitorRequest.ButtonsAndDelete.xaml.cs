@@ -34,9 +34,9 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 if (Edt_visitmob.Text != null && !Edt_visitmob.Text.Equals(""))
                 {
-                    if (IsNumeric(Edt_visitmob.Text.ToString()))
+                    if (IsNumeric(Edt_visitmob.Text))
                     {
-                        Vi_VMobile = Edt_visitmob.Text.ToString();
+                        Vi_VMobile = Edt_visitmob.Text;
                     }
                     else
                     {
@@ -52,7 +52,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddReqFlag = false;
                         return;
                     }
-                    Vi_Age = Edt_age.Text.ToString();
+                    Vi_Age = Edt_age.Text;
                 }
 
                 Vi_Time = DateTime.Parse(VR_time.Time.ToString()).ToString("HH:mm");
@@ -62,7 +62,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Date = VR_date.Date.ToString("dd/MM/yyyy").Replace("-", "/");
                 }
                 if (Edt_visitdays.Text != null && Edt_visitdays.Text != "")
-                    Vi_DDays = Edt_visitdays.Text.ToString();
+                    Vi_DDays = Edt_visitdays.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter duration of visit");
@@ -70,7 +70,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_Reasonvisit.Text != null && Edt_Reasonvisit.Text != "")
-                    Vi_Reason = Edt_Reasonvisit.Text.ToString();
+                    Vi_Reason = Edt_Reasonvisit.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter reason of visit");
@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_visitname.Text != null && Edt_visitname.Text != "")
-                    Vi_VName = Edt_visitname.Text.ToString();
+                    Vi_VName = Edt_visitname.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter visitor's name");
@@ -87,7 +87,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 if (Edt_vehicleNo.Text != null)
                 {
-                    Vi_VehicleNo = Edt_vehicleNo.Text.ToString();
+                    Vi_VehicleNo = Edt_vehicleNo.Text;
                 }
                 if (Vi_Gender == null || Vi_Gender == "")
                 {
@@ -392,7 +392,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -424,7 +424,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -434,7 +434,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }

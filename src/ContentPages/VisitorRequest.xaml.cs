@@ -95,7 +95,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString() +"Err");
+                XFToast.ShortMessage(ex.Message +"Err");
             }
         }
 
@@ -224,7 +224,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a cancellation message is turned into an error here. For any
                             // other read or decrypt failure webResult stays "", so the code falls
                             // through to "No Record Found" with -11.
-                            if (ex111.Message.ToString().Contains("task cancelled")) {
+                            if (ex111.Message.Contains("task cancelled")) {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
                             }
@@ -317,7 +317,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (e.NewTextValue != null && !e.NewTextValue.Equals(""))
                 {
-                    int age = Convert.ToInt32(e.NewTextValue.ToString());
+                    int age = Convert.ToInt32(e.NewTextValue);
                     // Values of 1 to 115 are accepted. Zero and negatives are flagged even though
                     // the message says 0 to 115. Non-numeric or overflowing text throws and is
                     // ignored without a message.
@@ -415,7 +415,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                     // Unlike InitSiteInfo, this path does not upper-case the code. If BforeHyphen
                     // returns null, the null check below skips the load silently.
-                    string Epcode = (Settings.EMPCODE).ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-")) {
                         Epcode = commonCls.BforeHyphen(Epcode, "-");
                     }
@@ -536,7 +536,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // A cancellation while reading maps to -99, which differs from
                             // GetSiteInfo's -1. Other failures leave webResult empty, and the
                             // method then returns -1 below.
-                            if (ex111.Message.ToString().Contains("task cancelled"))
+                            if (ex111.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -744,7 +744,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex1)
             {
                 WebCallstat = -999;
-                WebResponse = ex1.Message.ToString();
+                WebResponse = ex1.Message;
                 return -999;
             }
         }

@@ -41,9 +41,9 @@ namespace TOWNSHIP_APP.ContentPages
                 // so "+91 98..." or spaces are rejected.
                 if (Edt_visitmob.Text != null && !Edt_visitmob.Text.Equals(""))
                 {
-                    if (IsNumeric(Edt_visitmob.Text.ToString()))
+                    if (IsNumeric(Edt_visitmob.Text))
                     {
-                        Vi_VMobile = Edt_visitmob.Text.ToString();
+                        Vi_VMobile = Edt_visitmob.Text;
                     }
                     else
                     {
@@ -61,7 +61,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddReqFlag = false;
                         return;
                     }
-                    Vi_Age = Edt_age.Text.ToString();
+                    Vi_Age = Edt_age.Text;
                 }
 
                 // Time is normalised to 24-hour "HH:mm", e.g. 2:05 PM becomes "14:05".
@@ -76,7 +76,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Date = VR_date.Date.ToString("dd/MM/yyyy").Replace("-", "/");
                 }
                 if (Edt_visitdays.Text != null && Edt_visitdays.Text != "")
-                    Vi_DDays = Edt_visitdays.Text.ToString();
+                    Vi_DDays = Edt_visitdays.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter duration of visit");
@@ -84,7 +84,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_Reasonvisit.Text != null && Edt_Reasonvisit.Text != "")
-                    Vi_Reason = Edt_Reasonvisit.Text.ToString();
+                    Vi_Reason = Edt_Reasonvisit.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter reason of visit");
@@ -92,7 +92,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_visitname.Text != null && Edt_visitname.Text != "")
-                    Vi_VName = Edt_visitname.Text.ToString();
+                    Vi_VName = Edt_visitname.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter visitor's name");
@@ -103,7 +103,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // so it must never be null at that point.
                 if (Edt_vehicleNo.Text != null)
                 {
-                    Vi_VehicleNo = Edt_vehicleNo.Text.ToString();
+                    Vi_VehicleNo = Edt_vehicleNo.Text;
                 }
                 if (Vi_Gender == null || Vi_Gender == "")
                 {
@@ -460,7 +460,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -496,7 +496,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -506,7 +506,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }

@@ -132,7 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
         /// <summary>
@@ -251,7 +251,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a message containing "task cancelled" ends the call here. Any
                             // other read or decrypt failure leaves xmlString empty, so the code
                             // below reports -11.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
@@ -358,7 +358,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (e.NewTextValue != null && !e.NewTextValue.Equals(""))
                 {
-                    int age = Convert.ToInt32(e.NewTextValue.ToString());
+                    int age = Convert.ToInt32(e.NewTextValue);
 
                     // Shows a warning only, the text is kept. A non-numeric or too-large entry
                     // makes Convert.ToInt32 throw, and the catch ignores it without any message.
@@ -463,7 +463,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         VisitReq_switch.IsToggled = false;
                     }
-                    string Epcode = Helpers.Settings.EMPCODE.ToString();
+                    string Epcode = Helpers.Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         // Unlike InitSiteInfo, this code is not upper-cased, and an empty part
@@ -570,7 +570,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -793,7 +793,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 WebCallstat = -999;
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 return -999;
             }
         }

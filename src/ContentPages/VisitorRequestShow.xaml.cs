@@ -80,7 +80,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Each entry's mobile number is appended with no separator, so
                             // mobileno ends up empty only when every entry's number is empty.
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                             VIReqList.Add(AddedVisitorReq_List[i]); 
                         }
                         VisitorRequestlistView.BindingContext = VIReqList;
@@ -108,7 +108,7 @@ namespace TOWNSHIP_APP.ContentPages
             try
             {
                 var layout = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
-                string code = layout.Added_VisitorCode.ToString();
+                string code = layout.Added_VisitorCode;
 
                 
                 // The presence of the key in Dict_Reason decides whether all ten per-visitor
@@ -148,7 +148,7 @@ namespace TOWNSHIP_APP.ContentPages
                     mobileno = "";
                     for (int i = 0; i < Settings.AddedVisitorReq_List.Count; i++)
                     {
-                        mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString();
+                        mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                         VIReqList.Add(AddedVisitorReq_List[i]);
 
                     }
@@ -199,10 +199,10 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                string projectCode = Settings.USERTYPE.ToString();
+                string projectCode = Settings.USERTYPE;
                
-                string LOGINID = Settings.EMPCODE.ToString();
-                string EMPCODE = Settings.EMPCODE.ToString();
+                string LOGINID = Settings.EMPCODE;
+                string EMPCODE = Settings.EMPCODE;
 
 
 
@@ -241,25 +241,25 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr += "<Table>";
                     xmlStr += "<EMP_CODE>" + EMPCODE + "</EMP_CODE>";
 
-                    xmlStr += "<EXPETED_DATE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date.ToString() + "</EXPETED_DATE>";
-                    xmlStr += "<ARRIVAL_TIME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time.ToString() + "</ARRIVAL_TIME>";
-                    xmlStr += "<DURATION_DAYS>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString() + "</DURATION_DAYS>";
-                    xmlStr += "<NAME>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString()) + "</NAME>";
-                    xmlStr += "<MOBILENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString() + "</MOBILENO>";
-                    xmlStr += "<AGE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_.ToString() + "</AGE>";
-                    xmlStr += "<GENDER>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_.ToString() + "</GENDER>";
-                    xmlStr += "<RELATION>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_.ToString() + "</RELATION>";
-                    xmlStr += "<VEHICLENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_.ToString() + "</VEHICLENO>";
+                    xmlStr += "<EXPETED_DATE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date + "</EXPETED_DATE>";
+                    xmlStr += "<ARRIVAL_TIME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time + "</ARRIVAL_TIME>";
+                    xmlStr += "<DURATION_DAYS>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day + "</DURATION_DAYS>";
+                    xmlStr += "<NAME>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name) + "</NAME>";
+                    xmlStr += "<MOBILENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo + "</MOBILENO>";
+                    xmlStr += "<AGE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_ + "</AGE>";
+                    xmlStr += "<GENDER>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_ + "</GENDER>";
+                    xmlStr += "<RELATION>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_ + "</RELATION>";
+                    xmlStr += "<VEHICLENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_ + "</VEHICLENO>";
                     // This is the size of the whole batch, repeated in every Table. With three
                     // queued entries, each Table carries 3.
                     xmlStr += "<VISITOR_COUNT>" + Settings.AddedVisitorReq_List.Count.ToString() + "</VISITOR_COUNT>";
-                    xmlStr += "<SITECODE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_.ToString() + "</SITECODE>";
+                    xmlStr += "<SITECODE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_ + "</SITECODE>";
                     xmlStr += "<FCODE>" + fcode + "</FCODE>";
                     xmlStr += "<LOGINID>" + LOGINID + "</LOGINID>";
 
-                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_.ToString()) + "</REASONFORVISIT>";
+                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_) + "</REASONFORVISIT>";
 
-                    xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString() + "</SITE_NAME>";
+                    xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_ + "</SITE_NAME>";
 
                     xmlStr += "</Table>";
                 }
@@ -279,8 +279,8 @@ namespace TOWNSHIP_APP.ContentPages
                     // show several toasts.
                     for (int i = 0; i < Taskval.Count; i++)
                     {
-                        string Task_val = Taskval.ElementAt(i).ToString();
-                        string Msg = Mesg.ElementAt(i).ToString();
+                        string Task_val = Taskval.ElementAt(i);
+                        string Msg = Mesg.ElementAt(i);
 
                         if (Task_val.Equals("INSERT") && Msg.Equals("SUCCESS"))
                         {
@@ -398,7 +398,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only an exception whose message contains "task cancelled" returns
                             // here. Any other parse error leaves Decrypted_string empty, and the
                             // call falls through to the -11 branch.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebstatCall = -99;
@@ -487,7 +487,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception e)
             {
 
-                WebResponse = e.Message.ToString();
+                WebResponse = e.Message;
                 WebstatCall = 999;
                 return 999;
             }

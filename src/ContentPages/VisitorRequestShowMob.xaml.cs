@@ -74,7 +74,7 @@ namespace TOWNSHIP_APP.ContentPages
 
                         for (int j = 0; j < Settings.AddedVisitorReq_List.Count; j++)
                         {
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
                             colvi.Add(itenNoticeView[j]);
 
@@ -112,7 +112,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                     VisitorRequestAddedList_Model obj = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
 
-                    string Visitor_key = obj.Added_VisitorCode.ToString();
+                    string Visitor_key = obj.Added_VisitorCode;
 
                 // The per-field dictionaries are keyed by visitor code and are only cleared when
                 // the reason dictionary has that key. Dict_Sitename and Dict_Sitecode are not
@@ -150,7 +150,7 @@ namespace TOWNSHIP_APP.ContentPages
                         mobileno = "";
                         for (int j = 0; j < Settings.AddedVisitorReq_List.Count; j++)
                         {
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
                             colvi.Add(itenNoticeView[j]);
 
@@ -195,9 +195,9 @@ namespace TOWNSHIP_APP.ContentPages
                     SaveFlag = false;
                     return;
                 }
-                string UserType = Settings.USERTYPE.ToString();
-                string Action_code = Settings.EMPCODE.ToString();
-                string Empcode = Settings.EMPCODE.ToString();
+                string UserType = Settings.USERTYPE;
+                string Action_code = Settings.EMPCODE;
+                string Empcode = Settings.EMPCODE;
 
                 // Only "FAM" users send an FCODE, taken from the part of EMPCODE after the hyphen.
                 // If AfterHyphen returns null, fcode keeps any value left from an earlier save on
@@ -232,31 +232,31 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Empcode;
                     xmlStr = xmlStr + "</EMP_CODE>";
                     xmlStr = xmlStr + "<EXPETED_DATE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date;
                     xmlStr = xmlStr + "</EXPETED_DATE>";
                     xmlStr = xmlStr + "<ARRIVAL_TIME>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time;
                     xmlStr = xmlStr + "</ARRIVAL_TIME>";
                     xmlStr = xmlStr + "<DURATION_DAYS>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day;
                     xmlStr = xmlStr + "</DURATION_DAYS>";
                     xmlStr = xmlStr + "<NAME>";
-                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString());
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name);
                     xmlStr = xmlStr + "</NAME>";
                     xmlStr = xmlStr + "<MOBILENO>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString(); ;
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                     xmlStr = xmlStr + "</MOBILENO>";
                     xmlStr = xmlStr + "<AGE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_;
                     xmlStr = xmlStr + "</AGE>";
                     xmlStr = xmlStr + "<GENDER>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_;
                     xmlStr = xmlStr + "</GENDER>";
                     xmlStr = xmlStr + "<RELATION>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_;
                     xmlStr = xmlStr + "</RELATION>";
                     xmlStr = xmlStr + "<VEHICLENO>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_;
                     xmlStr = xmlStr + "</VEHICLENO>";
                     xmlStr = xmlStr + "<VISITOR_COUNT>";
                     // VISITOR_COUNT is the size of the whole list, repeated in every row, not a
@@ -264,7 +264,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.Count.ToString();
                     xmlStr = xmlStr + "</VISITOR_COUNT>";
                     xmlStr = xmlStr + "<SITECODE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_.ToString(); ; 
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_;
                     xmlStr = xmlStr + "</SITECODE>";
                     xmlStr = xmlStr + "<FCODE>";
                     xmlStr = xmlStr + fcode;
@@ -273,10 +273,10 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Action_code;
                     xmlStr = xmlStr + "</LOGINID>";
                     xmlStr = xmlStr + "<REASONFORVISIT>";
-                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_.ToString()); ;
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_);
                     xmlStr = xmlStr + "</REASONFORVISIT>";
                     xmlStr = xmlStr + "<SITE_NAME>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString(); ;
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_;
                     xmlStr = xmlStr + "</SITE_NAME>";
                     xmlStr = xmlStr + "</Table>";
                 }
@@ -298,8 +298,8 @@ namespace TOWNSHIP_APP.ContentPages
                     // with its MSG.
                     for (int i = 0; i < Taskval.Count; i++)
                     {
-                        string taskval = Taskval.ElementAt(i).ToString();
-                        string msg = Mesg.ElementAt(i).ToString();
+                        string taskval = Taskval.ElementAt(i);
+                        string msg = Mesg.ElementAt(i);
 
                         if (taskval.Equals("INSERT") && msg.Equals("SUCCESS"))
                         {
@@ -409,7 +409,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Any other parse or decrypt failure falls through with an empty
                             // serverResponse and is reported as -11.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebstatCall = -99;
@@ -497,7 +497,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebstatCall = 999;
                 return 999;
             }
