@@ -267,12 +267,12 @@ namespace TOWNSHIP_APP.ContentPages
         {
             try
             {
-                var GateDet = (sender as Image).BindingContext as VisitorViewRequest_Model;
+                var tappedRequest = (sender as Image).BindingContext as VisitorViewRequest_Model;
 
-                string VisitorGrpNo = GateDet.Visitor_Group;
-                string VisitorNo = GateDet.Visitor_Number;
-                string SatusFor = GateDet.Visitor_Status;
-                string ReqDelFlag = GateDet.Visitor_RequestDelete;
+                string VisitorGrpNo = tappedRequest.Visitor_Group;
+                string VisitorNo = tappedRequest.Visitor_Number;
+                string VisitorStatus = tappedRequest.Visitor_Status;
+                string ReqDelFlag = tappedRequest.Visitor_RequestDelete;
 
                 string EmpNo = Settings.EMPCODE;
                 if (EmpNo.Contains("-"))
@@ -286,7 +286,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     XFToast.ShortMessage("Request already deleted!"); return;
                 }
-                else if(!SatusFor.Equals("REQUEST APPROVE") && !SatusFor.Equals("APPROVAL PENDING"))
+                else if(!VisitorStatus.Equals("REQUEST APPROVE") && !VisitorStatus.Equals("APPROVAL PENDING"))
                 {
                     XFToast.ShortMessage("Only pending request can be deleted!"); return;
                 }

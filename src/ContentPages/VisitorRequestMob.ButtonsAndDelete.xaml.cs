@@ -308,12 +308,12 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // The tapped sender is expected to be an Image whose BindingContext is the row
                 // model; anything else gives null and ends in the catch block.
-                var GateDet = (sender as Image).BindingContext as VisitorViewRequest_Model;
+                var tappedRequest = (sender as Image).BindingContext as VisitorViewRequest_Model;
 
-                string VisitorGrpNo = GateDet.Visitor_Group;
-                string VisitorNo = GateDet.Visitor_Number;
-                string SatusFor = GateDet.Visitor_Status;
-                string ReqDelFlag = GateDet.Visitor_RequestDelete;
+                string VisitorGrpNo = tappedRequest.Visitor_Group;
+                string VisitorNo = tappedRequest.Visitor_Number;
+                string VisitorStatus = tappedRequest.Visitor_Status;
+                string ReqDelFlag = tappedRequest.Visitor_RequestDelete;
 
                 string EmpNo = Settings.EMPCODE;
                 // Only the part of the employee code before a hyphen is sent to the service.
@@ -329,7 +329,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     XFToast.ShortMessage("Request already deleted!"); return;
                 }
-                else if(!SatusFor.Equals("REQUEST APPROVE") && !SatusFor.Equals("APPROVAL PENDING"))
+                else if(!VisitorStatus.Equals("REQUEST APPROVE") && !VisitorStatus.Equals("APPROVAL PENDING"))
                 {
                     XFToast.ShortMessage("Only pending request can be deleted!"); return;
                 }

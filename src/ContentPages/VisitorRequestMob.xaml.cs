@@ -18,7 +18,7 @@ namespace TOWNSHIP_APP.ContentPages
     {
         #region Fields
 
-        private const string V = "-";
+        private const string Hyphen = "-";
         Commons commonCls = new Commons();
         /// <summary>
         /// Holds the outcome of the last service call: 0 for success, negative for failure. It
@@ -490,13 +490,13 @@ namespace TOWNSHIP_APP.ContentPages
                             VisitorviewReqlistView.IsVisible = true;
                             // The rows are copied into an ObservableCollection, and the list view
                             // binds to it through its BindingContext.
-                            ObservableCollection<VisitorViewRequest_Model> displayTransactions = new ObservableCollection<VisitorViewRequest_Model>();
+                            ObservableCollection<VisitorViewRequest_Model> displayRequests = new ObservableCollection<VisitorViewRequest_Model>();
                             VisitorViewRequest_Model[] details = visitorviewReq_list.ToArray();
                             for (int i = 0; i < visitorviewReq_list.Count; i++)
                             {
-                                displayTransactions.Add(details[i]);
+                                displayRequests.Add(details[i]);
                             }
-                            VisitorviewReqlistView.BindingContext = displayTransactions;
+                            VisitorviewReqlistView.BindingContext = displayRequests;
                         }
                         else
                         {
