@@ -107,8 +107,8 @@ namespace TOWNSHIP_APP.ContentPages
         {
             try
             {
-                var layout = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
-                string code = layout.Added_VisitorCode;
+                var tappedVisitor = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
+                string code = tappedVisitor.Added_VisitorCode;
 
                 
                 // The presence of the key in Dict_Reason decides whether all ten per-visitor
@@ -132,7 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // This removes the entry by reference. The bound item is the same object held in
                 // Settings.AddedVisitorReq_List, because the view's collection is filled from that
                 // list.
-                Settings.AddedVisitorReq_List.Remove(layout);
+                Settings.AddedVisitorReq_List.Remove(tappedVisitor);
 
 
 
@@ -199,7 +199,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                string projectCode = Settings.USERTYPE;
+                string userType = Settings.USERTYPE;
                
                 string LOGINID = Settings.EMPCODE;
                 string EMPCODE = Settings.EMPCODE;
@@ -209,12 +209,12 @@ namespace TOWNSHIP_APP.ContentPages
                 // For the "FAM" user type, fcode takes the part of the employee code after the
                 // hyphen; for any other type it is empty. If AfterHyphen returns null, fcode keeps
                 // whatever value it had before.
-                if (projectCode.Equals("FAM"))
+                if (userType.Equals("FAM"))
                 {
-                    string test = commonCls.AfterHyphen(EMPCODE, "-");
-                    if (test != null)
+                    string afterHyphen = commonCls.AfterHyphen(EMPCODE, "-");
+                    if (afterHyphen != null)
                     {
-                        fcode = test;
+                        fcode = afterHyphen;
                     }
                 }
                 else
@@ -227,10 +227,10 @@ namespace TOWNSHIP_APP.ContentPages
                 // "FAM" type.
                 if (EMPCODE.Contains("-"))
                 {
-                    string test = commonCls.BforeHyphen(EMPCODE, "-");
-                    if (test != null && !test.Equals(""))
+                    string beforeHyphen = commonCls.BforeHyphen(EMPCODE, "-");
+                    if (beforeHyphen != null && !beforeHyphen.Equals(""))
                     {
-                        EMPCODE = test;
+                        EMPCODE = beforeHyphen;
                     }
                 }
 

@@ -70,13 +70,13 @@ namespace TOWNSHIP_APP.ContentPages
 
                         // The array snapshot and the list are walked with the same index, so both
                         // must hold the same items in the same order.
-                        var itenNoticeView = Settings.AddedVisitorReq_List.ToArray();
+                        var queuedVisitors = Settings.AddedVisitorReq_List.ToArray();
 
                         for (int j = 0; j < Settings.AddedVisitorReq_List.Count; j++)
                         {
                             mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
-                            colvi.Add(itenNoticeView[j]);
+                            colvi.Add(queuedVisitors[j]);
 
                         }
 
@@ -143,7 +143,7 @@ namespace TOWNSHIP_APP.ContentPages
                     ObservableCollection<VisitorRequestAddedList_Model> colvi;
                         colvi = new ObservableCollection<VisitorRequestAddedList_Model>();
 
-                        var itenNoticeView = Settings.AddedVisitorReq_List.ToArray();
+                        var queuedVisitors = Settings.AddedVisitorReq_List.ToArray();
 
                         // mobileno is rebuilt from the remaining entries so the save check
                         // reflects the current list and not the one the page opened with.
@@ -152,7 +152,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
-                            colvi.Add(itenNoticeView[j]);
+                            colvi.Add(queuedVisitors[j]);
 
                         }
 
@@ -196,7 +196,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 string UserType = Settings.USERTYPE;
-                string Action_code = Settings.EMPCODE;
+                string loginId = Settings.EMPCODE;
                 string Empcode = Settings.EMPCODE;
 
                 // Only "FAM" users send an FCODE, taken from the part of EMPCODE after the hyphen.
@@ -211,14 +211,14 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     fcode = "";
                 }
-                // EMP_CODE gets the part before the hyphen, but LOGINID (Action_code) keeps the
+                // EMP_CODE gets the part before the hyphen, but LOGINID (loginId) keeps the
                 // full EMPCODE.
                 if (Empcode.Contains("-"))
                 {
-                    string emploginid = commonCls.BforeHyphen(Empcode, "-");
-                    if (emploginid != null && !emploginid.Equals(""))
+                    string beforeHyphen = commonCls.BforeHyphen(Empcode, "-");
+                    if (beforeHyphen != null && !beforeHyphen.Equals(""))
                     {
-                        Empcode = emploginid;
+                        Empcode = beforeHyphen;
                     }
                 }
                 
@@ -270,7 +270,7 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + fcode;
                     xmlStr = xmlStr + "</FCODE>";
                     xmlStr = xmlStr + "<LOGINID>";
-                    xmlStr = xmlStr + Action_code;
+                    xmlStr = xmlStr + loginId;
                     xmlStr = xmlStr + "</LOGINID>";
                     xmlStr = xmlStr + "<REASONFORVISIT>";
                     xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_);
