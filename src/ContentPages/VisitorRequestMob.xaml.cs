@@ -44,7 +44,7 @@ namespace TOWNSHIP_APP.ContentPages
         private List<VisitorViewRequest_Model> visitorviewReq_list;
         private bool dateFormatFlag;
         /// <summary>
-        /// These two flags are declared but not read in this file.
+        /// These two flags are read by the button handlers in VisitorRequestMob.ButtonsAndDelete.xaml.cs.
         /// </summary>
         private bool AddReqFlag;
         private bool ShowReqFlag;
