@@ -22,7 +22,7 @@ namespace TOWNSHIP_APP.ContentPages
         string WebResponse = "";
 
         string Vi_Date = "", Vi_Time = "";
-        string Vi_DDays = "", Vi_Resone = "", Vi_VName = "", Vi_VMobile = "",
+        string Vi_DDays = "", Vi_Reason = "", Vi_VName = "", Vi_VMobile = "",
             Vi_Age = "", Vi_Gender = "", Vi_Relation = "", Vi_VehicleNo = "";
         string Sitename_ = "", Sitecode_ = "";
         bool dateFormatFlag = false;
@@ -51,7 +51,7 @@ namespace TOWNSHIP_APP.ContentPages
                 Settings.Dict_Expdate.Clear();
                 Settings.Dict_Arrtime.Clear();
                 Settings.Dict_Dday.Clear();
-                Settings.Dict_Resone.Clear();
+                Settings.Dict_Reason.Clear();
                 Settings.Dict_VName.Clear();
                 Settings.Dict_VMob.Clear();
                 Settings.Dict_Age.Clear();
@@ -95,8 +95,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                string ed = ex.Message.ToString();
-                XFToast.ShortMessage(ex.Message.ToString() +"Err");
+                XFToast.ShortMessage(ex.Message +"Err");
             }
         }
 
@@ -110,9 +109,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception en)
+            catch (Exception)
             {
-                string a = en.Message.ToString();
             }
         }
         private void Clear()
@@ -155,9 +153,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_genderVIR.SelectedIndex = -1;
                 Pick_relationVIR.SelectedIndex = -1;
             }
-            catch (Exception en)
+            catch (Exception)
             {
-                string a = en.Message.ToString();
             }
         }
 
@@ -182,18 +179,18 @@ namespace TOWNSHIP_APP.ContentPages
                 string soapenvelope = (
                     "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\""
                     + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:SITE_MST_STOCK_WISE_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(XML)
-                   + Convert.ToString("</tem:DATA>")
-                   + Convert.ToString("<tem:DEVICE_ID>")
+                   + "</tem:DATA>"
+                   + "<tem:DEVICE_ID>"
                    + ""
-                   + Convert.ToString("</tem:DEVICE_ID>")
-                   + Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>")
-                     + Convert.ToString("</soapenv:Body>")
-                      + Convert.ToString("</soapenv:Envelope>"));
+                   + "</tem:DEVICE_ID>"
+                   + "</tem:SITE_MST_STOCK_WISE_MOBILE>"
+                     + "</soapenv:Body>"
+                      + "</soapenv:Envelope>");
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -227,7 +224,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a cancellation message is turned into an error here. For any
                             // other read or decrypt failure webResult stays "", so the code falls
                             // through to "No Record Found" with -11.
-                            if (ex111.Message.ToString().Contains("task cancelled")) {
+                            if (ex111.Message.Contains("task cancelled")) {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
                             }
@@ -320,7 +317,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (e.NewTextValue != null && !e.NewTextValue.Equals(""))
                 {
-                    int age = Convert.ToInt32(e.NewTextValue.ToString());
+                    int age = Convert.ToInt32(e.NewTextValue);
                     // Values of 1 to 115 are accepted. Zero and negatives are flagged even though
                     // the message says 0 to 115. Non-numeric or overflowing text throws and is
                     // ignored without a message.
@@ -330,9 +327,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception c)
+            catch (Exception)
             {
-                string d = c.Message.ToString();
             }
         }
 
@@ -353,9 +349,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
-                string dd = ex1.Message.ToString();
             }
         }
         private void VRRelationChange(object sender, EventArgs e)
@@ -367,14 +362,12 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Relation = Pick_relationVIR.SelectedItem.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dd = ex.Message.ToString();
             }
         }
         private void VRTimeChange(object sender, TimePicker e)
         {
-            string Timstr = e.Time.ToString();
         }
 
         private void VRDatechange(object sender, DateChangedEventArgs e)
@@ -387,8 +380,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // Records that the user has explicitly picked a date.
                 dateFormatFlag = true;
             }
-            catch (Exception d) {
-                string a = d.Message.ToString();
+            catch (Exception) {
             }
         }
 
@@ -423,7 +415,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                     // Unlike InitSiteInfo, this path does not upper-case the code. If BforeHyphen
                     // returns null, the null check below skips the load silently.
-                    string Epcode = (Settings.EMPCODE).ToString();
+                    string Epcode = Settings.EMPCODE;
                     if (Epcode.Contains("-")) {
                         Epcode = commonCls.BforeHyphen(Epcode, "-");
                     }
@@ -506,15 +498,15 @@ namespace TOWNSHIP_APP.ContentPages
                 string soapenvelope = (
                     "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\""
                     + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(XML)
-                   + Convert.ToString("</tem:DATA>")
-                   + Convert.ToString("</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-                     + Convert.ToString("</soapenv:Body>")
-                      + Convert.ToString("</soapenv:Envelope>"));
+                   + "</tem:DATA>"
+                   + "</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+                     + "</soapenv:Body>"
+                      + "</soapenv:Envelope>");
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -544,7 +536,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // A cancellation while reading maps to -99, which differs from
                             // GetSiteInfo's -1. Other failures leave webResult empty, and the
                             // method then returns -1 below.
-                            if (ex111.Message.ToString().Contains("task cancelled"))
+                            if (ex111.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -752,7 +744,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex1)
             {
                 WebCallstat = -999;
-                WebResponse = ex1.Message.ToString();
+                WebResponse = ex1.Message;
                 return -999;
             }
         }

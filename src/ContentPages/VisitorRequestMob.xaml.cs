@@ -18,7 +18,7 @@ namespace TOWNSHIP_APP.ContentPages
     {
         #region Fields
 
-        private const string V = "-";
+        private const string Hyphen = "-";
         Commons commonCls = new Commons();
         /// <summary>
         /// Holds the outcome of the last service call: 0 for success, negative for failure. It
@@ -29,7 +29,7 @@ namespace TOWNSHIP_APP.ContentPages
         private String Vi_Date = "";
         private String Vi_Time = "";
         private String Vi_DDays = "";
-        private String Vi_Resone = "";
+        private String Vi_Reason = "";
         private String Vi_VName = "";
         private String Vi_VMobile = "";
         private String Vi_Age = "";
@@ -44,7 +44,7 @@ namespace TOWNSHIP_APP.ContentPages
         private List<VisitorViewRequest_Model> visitorviewReq_list;
         private bool dateFormatFlag;
         /// <summary>
-        /// These two flags are declared but not read in this file.
+        /// These two flags are read by the button handlers in VisitorRequestMob.ButtonsAndDelete.xaml.cs.
         /// </summary>
         private bool AddReqFlag;
         private bool ShowReqFlag;
@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP.ContentPages
                 Helpers.Settings.Dict_Expdate.Clear();
                 Helpers.Settings.Dict_Arrtime.Clear();
                 Helpers.Settings.Dict_Dday.Clear();
-                Helpers.Settings.Dict_Resone.Clear();
+                Helpers.Settings.Dict_Reason.Clear();
                 Helpers.Settings.Dict_VName.Clear();
                 Helpers.Settings.Dict_VMob.Clear();
                 Helpers.Settings.Dict_Age.Clear();
@@ -132,8 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
-                XFToast.ShortMessage(ex.Message.ToString() + "Err");
+                XFToast.ShortMessage(ex.Message + "Err");
             }
         }
         /// <summary>
@@ -145,9 +144,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
         private void Clear()
@@ -189,9 +187,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Pick_relationVIR.SelectedIndex = -1;
                 Edt_vehicleNo.Text = "";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -214,12 +211,12 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // The payload travels encrypted inside the DATA element, with an empty DEVICE_ID
                 // next to it.
-                string soapstring = soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" + Convert.ToString
-                    ("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:SITE_MST_STOCK_WISE_MOBILE>")
-                    + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(packet) + Convert.ToString("</tem:DATA>") +
-                    Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>")
-                    + Convert.ToString("</tem:SITE_MST_STOCK_WISE_MOBILE>") + Convert.ToString("</soapenv:Body>")
-                    + Convert.ToString("</soapenv:Envelope>");
+                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" +
+                    "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:SITE_MST_STOCK_WISE_MOBILE>"
+                    + "<tem:DATA>" + commonCls.EncryptString(packet) + "</tem:DATA>" +
+                    "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>"
+                    + "</tem:SITE_MST_STOCK_WISE_MOBILE>" + "</soapenv:Body>"
+                    + "</soapenv:Envelope>";
                 using (HttpClient client = new HttpClient())
                 {
                     // Allows up to 200 seconds before HttpClient cancels. The cancellation
@@ -254,7 +251,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only a message containing "task cancelled" ends the call here. Any
                             // other read or decrypt failure leaves xmlString empty, so the code
                             // below reports -11.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 return -1;
@@ -361,7 +358,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 if (e.NewTextValue != null && !e.NewTextValue.Equals(""))
                 {
-                    int age = Convert.ToInt32(e.NewTextValue.ToString());
+                    int age = Convert.ToInt32(e.NewTextValue);
 
                     // Shows a warning only, the text is kept. A non-numeric or too-large entry
                     // makes Convert.ToInt32 throw, and the catch ignores it without any message.
@@ -371,9 +368,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
         private void VRGenderChange(object sender, EventArgs e)
@@ -394,9 +390,8 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -411,15 +406,13 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Relation = Pick_relationVIR.SelectedItem.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
         private void VRTimeChange(object sender, TimePicker timePicker)
         {
-            var time = timePicker.Time;
         }
 
         private void VRDatechange(object sender, DateChangedEventArgs e)
@@ -432,9 +425,8 @@ namespace TOWNSHIP_APP.ContentPages
                 Vi_Date = Vi_Date.Replace("-", "/");
                 dateFormatFlag = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -471,7 +463,7 @@ namespace TOWNSHIP_APP.ContentPages
                     {
                         VisitReq_switch.IsToggled = false;
                     }
-                    string Epcode = Helpers.Settings.EMPCODE.ToString();
+                    string Epcode = Helpers.Settings.EMPCODE;
                     if (Epcode.Contains("-"))
                     {
                         // Unlike InitSiteInfo, this code is not upper-cased, and an empty part
@@ -498,13 +490,13 @@ namespace TOWNSHIP_APP.ContentPages
                             VisitorviewReqlistView.IsVisible = true;
                             // The rows are copied into an ObservableCollection, and the list view
                             // binds to it through its BindingContext.
-                            ObservableCollection<VisitorViewRequest_Model> displayTransactions = new ObservableCollection<VisitorViewRequest_Model>();
+                            ObservableCollection<VisitorViewRequest_Model> displayRequests = new ObservableCollection<VisitorViewRequest_Model>();
                             VisitorViewRequest_Model[] details = visitorviewReq_list.ToArray();
                             for (int i = 0; i < visitorviewReq_list.Count; i++)
                             {
-                                displayTransactions.Add(details[i]);
+                                displayRequests.Add(details[i]);
                             }
-                            VisitorviewReqlistView.BindingContext = displayTransactions;
+                            VisitorviewReqlistView.BindingContext = displayRequests;
                         }
                         else
                         {
@@ -526,9 +518,8 @@ namespace TOWNSHIP_APP.ContentPages
                     VisitorViewReq_layout.IsVisible = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -550,11 +541,11 @@ namespace TOWNSHIP_APP.ContentPages
                 packet += "</Table>";
                 packet += "</NewDataSet>";
 
-                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" + Convert.ToString
-               ("<soapenv:Header/>") + Convert.ToString("<soapenv:Body>") + Convert.ToString("<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>")
-               + Convert.ToString("<tem:DATA>") + commonCls.EncryptString(packet) + Convert.ToString("</tem:DATA>")
-               + Convert.ToString("</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>") + Convert.ToString("</soapenv:Body>")
-               + Convert.ToString("</soapenv:Envelope>");
+                string soapstring = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=" + "\"" + commonCls.GetNamespace() + "\"" + ">" +
+               "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>"
+               + "<tem:DATA>" + commonCls.EncryptString(packet) + "</tem:DATA>"
+               + "</tem:VISITOR_REQUEST_STATUS_FILL_GRID_MOBILE>" + "</soapenv:Body>"
+               + "</soapenv:Envelope>";
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(200);
@@ -579,7 +570,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception ex)
                         {
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -802,7 +793,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 WebCallstat = -999;
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 return -999;
             }
         }

@@ -80,7 +80,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Each entry's mobile number is appended with no separator, so
                             // mobileno ends up empty only when every entry's number is empty.
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                             VIReqList.Add(AddedVisitorReq_List[i]); 
                         }
                         VisitorRequestlistView.BindingContext = VIReqList;
@@ -98,9 +98,8 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No Internet Connection!!");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -108,19 +107,19 @@ namespace TOWNSHIP_APP.ContentPages
         {
             try
             {
-                var layout = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
-                string code = layout.Added_VisitorCode.ToString();
+                var tappedVisitor = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
+                string code = tappedVisitor.Added_VisitorCode;
 
                 
-                // The presence of the key in Dict_Resone decides whether all ten per-visitor
+                // The presence of the key in Dict_Reason decides whether all ten per-visitor
                 // dictionaries are cleaned. Dict_Sitename and Dict_Sitecode are not touched on
                 // delete.
-                if (Settings.Dict_Resone.ContainsKey(code))
+                if (Settings.Dict_Reason.ContainsKey(code))
                 {
                     Settings.Dict_Expdate.Remove(code);
                     Settings.Dict_Arrtime.Remove(code);
                     Settings.Dict_Dday.Remove(code);
-                    Settings.Dict_Resone.Remove(code);
+                    Settings.Dict_Reason.Remove(code);
                     Settings.Dict_VName.Remove(code);
                     Settings.Dict_VMob.Remove(code);
                     Settings.Dict_Age.Remove(code);
@@ -133,7 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // This removes the entry by reference. The bound item is the same object held in
                 // Settings.AddedVisitorReq_List, because the view's collection is filled from that
                 // list.
-                Settings.AddedVisitorReq_List.Remove(layout);
+                Settings.AddedVisitorReq_List.Remove(tappedVisitor);
 
 
 
@@ -149,7 +148,7 @@ namespace TOWNSHIP_APP.ContentPages
                     mobileno = "";
                     for (int i = 0; i < Settings.AddedVisitorReq_List.Count; i++)
                     {
-                        mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString();
+                        mobileno += Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                         VIReqList.Add(AddedVisitorReq_List[i]);
 
                     }
@@ -169,9 +168,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -201,23 +199,22 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                string projectCode = Settings.USERTYPE.ToString();
+                string userType = Settings.USERTYPE;
                
-                string LOGINID = Settings.EMPCODE.ToString();
-                string EMPCODE = Settings.EMPCODE.ToString();
-                string SITECODE = Settings.SITENAME.ToString();
+                string LOGINID = Settings.EMPCODE;
+                string EMPCODE = Settings.EMPCODE;
 
 
 
                 // For the "FAM" user type, fcode takes the part of the employee code after the
                 // hyphen; for any other type it is empty. If AfterHyphen returns null, fcode keeps
                 // whatever value it had before.
-                if (projectCode.Equals("FAM"))
+                if (userType.Equals("FAM"))
                 {
-                    string test = commonCls.AfterHyphen(EMPCODE, "-");
-                    if (test != null)
+                    string afterHyphen = commonCls.AfterHyphen(EMPCODE, "-");
+                    if (afterHyphen != null)
                     {
-                        fcode = test;
+                        fcode = afterHyphen;
                     }
                 }
                 else
@@ -230,10 +227,10 @@ namespace TOWNSHIP_APP.ContentPages
                 // "FAM" type.
                 if (EMPCODE.Contains("-"))
                 {
-                    string test = commonCls.BforeHyphen(EMPCODE, "-");
-                    if (test != null && !test.Equals(""))
+                    string beforeHyphen = commonCls.BforeHyphen(EMPCODE, "-");
+                    if (beforeHyphen != null && !beforeHyphen.Equals(""))
                     {
-                        EMPCODE = test;
+                        EMPCODE = beforeHyphen;
                     }
                 }
 
@@ -244,25 +241,25 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr += "<Table>";
                     xmlStr += "<EMP_CODE>" + EMPCODE + "</EMP_CODE>";
 
-                    xmlStr += "<EXPETED_DATE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date.ToString() + "</EXPETED_DATE>";
-                    xmlStr += "<ARRIVAL_TIME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time.ToString() + "</ARRIVAL_TIME>";
-                    xmlStr += "<DURATION_DAYS>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString() + "</DURATION_DAYS>";
-                    xmlStr += "<NAME>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString()) + "</NAME>";
-                    xmlStr += "<MOBILENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString() + "</MOBILENO>";
-                    xmlStr += "<AGE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_.ToString() + "</AGE>";
-                    xmlStr += "<GENDER>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_.ToString() + "</GENDER>";
-                    xmlStr += "<RELATION>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_.ToString() + "</RELATION>";
-                    xmlStr += "<VEHICLENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_.ToString() + "</VEHICLENO>";
+                    xmlStr += "<EXPETED_DATE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date + "</EXPETED_DATE>";
+                    xmlStr += "<ARRIVAL_TIME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time + "</ARRIVAL_TIME>";
+                    xmlStr += "<DURATION_DAYS>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day + "</DURATION_DAYS>";
+                    xmlStr += "<NAME>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name) + "</NAME>";
+                    xmlStr += "<MOBILENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo + "</MOBILENO>";
+                    xmlStr += "<AGE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_ + "</AGE>";
+                    xmlStr += "<GENDER>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_ + "</GENDER>";
+                    xmlStr += "<RELATION>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_ + "</RELATION>";
+                    xmlStr += "<VEHICLENO>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_ + "</VEHICLENO>";
                     // This is the size of the whole batch, repeated in every Table. With three
                     // queued entries, each Table carries 3.
                     xmlStr += "<VISITOR_COUNT>" + Settings.AddedVisitorReq_List.Count.ToString() + "</VISITOR_COUNT>";
-                    xmlStr += "<SITECODE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_.ToString() + "</SITECODE>";
+                    xmlStr += "<SITECODE>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_ + "</SITECODE>";
                     xmlStr += "<FCODE>" + fcode + "</FCODE>";
                     xmlStr += "<LOGINID>" + LOGINID + "</LOGINID>";
 
-                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()) + "</REASONFORVISIT>";
+                    xmlStr += "<REASONFORVISIT>" + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_) + "</REASONFORVISIT>";
 
-                    xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString() + "</SITE_NAME>";
+                    xmlStr += "<SITE_NAME>" + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_ + "</SITE_NAME>";
 
                     xmlStr += "</Table>";
                 }
@@ -282,8 +279,8 @@ namespace TOWNSHIP_APP.ContentPages
                     // show several toasts.
                     for (int i = 0; i < Taskval.Count; i++)
                     {
-                        string Task_val = Taskval.ElementAt(i).ToString();
-                        string Msg = Mesg.ElementAt(i).ToString();
+                        string Task_val = Taskval.ElementAt(i);
+                        string Msg = Mesg.ElementAt(i);
 
                         if (Task_val.Equals("INSERT") && Msg.Equals("SUCCESS"))
                         {
@@ -328,7 +325,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
                     Settings.Dict_Dday.Clear();
-                    Settings.Dict_Resone.Clear();
+                    Settings.Dict_Reason.Clear();
                     Settings.Dict_VName.Clear();
                     Settings.Dict_VMob.Clear();
                     Settings.Dict_Age.Clear();
@@ -350,9 +347,8 @@ namespace TOWNSHIP_APP.ContentPages
                     SaveFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 SaveFlag = false;
             }
         }
@@ -364,16 +360,16 @@ namespace TOWNSHIP_APP.ContentPages
 
                 string soapstr =
                              "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                             Convert.ToString("<soapenv:Header/>") +
-                             Convert.ToString("<soapenv:Body>") +
-                             Convert.ToString("<tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                             Convert.ToString("<tem:DATA>") +
+                             "<soapenv:Header/>" +
+                             "<soapenv:Body>" +
+                             "<tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                             "<tem:DATA>" +
                                 commonCls.EncryptString(xmlStr) +
-                             Convert.ToString("</tem:DATA>") +
-                             Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                             Convert.ToString("</tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                             Convert.ToString("</soapenv:Body>") +
-                             Convert.ToString("</soapenv:Envelope>");
+                             "</tem:DATA>" +
+                             "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                             "</tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                             "</soapenv:Body>" +
+                             "</soapenv:Envelope>";
 
                 using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
                 {
@@ -402,7 +398,7 @@ namespace TOWNSHIP_APP.ContentPages
                             // Only an exception whose message contains "task cancelled" returns
                             // here. Any other parse error leaves Decrypted_string empty, and the
                             // call falls through to the -11 branch.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebstatCall = -99;
@@ -491,7 +487,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception e)
             {
 
-                WebResponse = e.Message.ToString();
+                WebResponse = e.Message;
                 WebstatCall = 999;
                 return 999;
             }
@@ -521,9 +517,8 @@ namespace TOWNSHIP_APP.ContentPages
                 await Navigation.PopPopupAsync();
                 Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
     }

@@ -70,13 +70,13 @@ namespace TOWNSHIP_APP.ContentPages
 
                         // The array snapshot and the list are walked with the same index, so both
                         // must hold the same items in the same order.
-                        var itenNoticeView = Settings.AddedVisitorReq_List.ToArray();
+                        var queuedVisitors = Settings.AddedVisitorReq_List.ToArray();
 
                         for (int j = 0; j < Settings.AddedVisitorReq_List.Count; j++)
                         {
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
-                            colvi.Add(itenNoticeView[j]);
+                            colvi.Add(queuedVisitors[j]);
 
                         }
 
@@ -93,11 +93,10 @@ namespace TOWNSHIP_APP.ContentPages
                     XFToast.ShortMessage("No Internet Connection!!");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Exceptions are swallowed here, so a failure part way through leaves the list
                 // hidden or partly bound with no message.
-                ex.Message.ToString();
             }
         }
 
@@ -113,17 +112,17 @@ namespace TOWNSHIP_APP.ContentPages
             {
                     VisitorRequestAddedList_Model obj = (sender as Image).BindingContext as VisitorRequestAddedList_Model;
 
-                    string Visitor_key = obj.Added_VisitorCode.ToString();
+                    string Visitor_key = obj.Added_VisitorCode;
 
                 // The per-field dictionaries are keyed by visitor code and are only cleared when
                 // the reason dictionary has that key. Dict_Sitename and Dict_Sitecode are not
                 // touched here, only in the bulk clear after a save.
-                if (Settings.Dict_Resone.ContainsKey(Visitor_key))
+                if (Settings.Dict_Reason.ContainsKey(Visitor_key))
                 {
                     Settings.Dict_Expdate.Remove(Visitor_key);
                     Settings.Dict_Arrtime.Remove(Visitor_key);
                     Settings.Dict_Dday.Remove(Visitor_key);
-                    Settings.Dict_Resone.Remove(Visitor_key);
+                    Settings.Dict_Reason.Remove(Visitor_key);
 
                     Settings.Dict_VName.Remove(Visitor_key);
                     Settings.Dict_VMob.Remove(Visitor_key);
@@ -144,16 +143,16 @@ namespace TOWNSHIP_APP.ContentPages
                     ObservableCollection<VisitorRequestAddedList_Model> colvi;
                         colvi = new ObservableCollection<VisitorRequestAddedList_Model>();
 
-                        var itenNoticeView = Settings.AddedVisitorReq_List.ToArray();
+                        var queuedVisitors = Settings.AddedVisitorReq_List.ToArray();
 
                         // mobileno is rebuilt from the remaining entries so the save check
                         // reflects the current list and not the one the page opened with.
                         mobileno = "";
                         for (int j = 0; j < Settings.AddedVisitorReq_List.Count; j++)
                         {
-                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo.ToString();
+                            mobileno += Settings.AddedVisitorReq_List.ElementAt(j).Added_Visitor_MobileNo;
 
-                            colvi.Add(itenNoticeView[j]);
+                            colvi.Add(queuedVisitors[j]);
 
                         }
 
@@ -169,9 +168,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ClosePage();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 
@@ -197,10 +195,9 @@ namespace TOWNSHIP_APP.ContentPages
                     SaveFlag = false;
                     return;
                 }
-                string UserType = Settings.USERTYPE.ToString();
-                string Action_code = Settings.EMPCODE.ToString();
-                string Empcode = Settings.EMPCODE.ToString();
-                string SiteName = Settings.SITENAME.ToString();
+                string UserType = Settings.USERTYPE;
+                string loginId = Settings.EMPCODE;
+                string Empcode = Settings.EMPCODE;
 
                 // Only "FAM" users send an FCODE, taken from the part of EMPCODE after the hyphen.
                 // If AfterHyphen returns null, fcode keeps any value left from an earlier save on
@@ -214,14 +211,14 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     fcode = "";
                 }
-                // EMP_CODE gets the part before the hyphen, but LOGINID (Action_code) keeps the
+                // EMP_CODE gets the part before the hyphen, but LOGINID (loginId) keeps the
                 // full EMPCODE.
                 if (Empcode.Contains("-"))
                 {
-                    string emploginid = commonCls.BforeHyphen(Empcode, "-");
-                    if (emploginid != null && !emploginid.Equals(""))
+                    string beforeHyphen = commonCls.BforeHyphen(Empcode, "-");
+                    if (beforeHyphen != null && !beforeHyphen.Equals(""))
                     {
-                        Empcode = emploginid;
+                        Empcode = beforeHyphen;
                     }
                 }
                 
@@ -235,31 +232,31 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Empcode;
                     xmlStr = xmlStr + "</EMP_CODE>";
                     xmlStr = xmlStr + "<EXPETED_DATE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Expect_Date;
                     xmlStr = xmlStr + "</EXPETED_DATE>";
                     xmlStr = xmlStr + "<ARRIVAL_TIME>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Arrival_Time;
                     xmlStr = xmlStr + "</ARRIVAL_TIME>";
                     xmlStr = xmlStr + "<DURATION_DAYS>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Duration_Day;
                     xmlStr = xmlStr + "</DURATION_DAYS>";
                     xmlStr = xmlStr + "<NAME>";
-                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name.ToString());
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_Name);
                     xmlStr = xmlStr + "</NAME>";
                     xmlStr = xmlStr + "<MOBILENO>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo.ToString(); ;
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Visitor_MobileNo;
                     xmlStr = xmlStr + "</MOBILENO>";
                     xmlStr = xmlStr + "<AGE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Age_;
                     xmlStr = xmlStr + "</AGE>";
                     xmlStr = xmlStr + "<GENDER>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Gender_;
                     xmlStr = xmlStr + "</GENDER>";
                     xmlStr = xmlStr + "<RELATION>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Relation_;
                     xmlStr = xmlStr + "</RELATION>";
                     xmlStr = xmlStr + "<VEHICLENO>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_.ToString();
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_VehicleNo_;
                     xmlStr = xmlStr + "</VEHICLENO>";
                     xmlStr = xmlStr + "<VISITOR_COUNT>";
                     // VISITOR_COUNT is the size of the whole list, repeated in every row, not a
@@ -267,19 +264,19 @@ namespace TOWNSHIP_APP.ContentPages
                     xmlStr = xmlStr + Settings.AddedVisitorReq_List.Count.ToString();
                     xmlStr = xmlStr + "</VISITOR_COUNT>";
                     xmlStr = xmlStr + "<SITECODE>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_.ToString(); ; 
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitecode_;
                     xmlStr = xmlStr + "</SITECODE>";
                     xmlStr = xmlStr + "<FCODE>";
                     xmlStr = xmlStr + fcode;
                     xmlStr = xmlStr + "</FCODE>";
                     xmlStr = xmlStr + "<LOGINID>";
-                    xmlStr = xmlStr + Action_code;
+                    xmlStr = xmlStr + loginId;
                     xmlStr = xmlStr + "</LOGINID>";
                     xmlStr = xmlStr + "<REASONFORVISIT>";
-                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Resone_.ToString()); ;
+                    xmlStr = xmlStr + System.Security.SecurityElement.Escape(Settings.AddedVisitorReq_List.ElementAt(i).Added_Reason_);
                     xmlStr = xmlStr + "</REASONFORVISIT>";
                     xmlStr = xmlStr + "<SITE_NAME>";
-                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_.ToString(); ;
+                    xmlStr = xmlStr + Settings.AddedVisitorReq_List.ElementAt(i).Added_Sitename_;
                     xmlStr = xmlStr + "</SITE_NAME>";
                     xmlStr = xmlStr + "</Table>";
                 }
@@ -301,8 +298,8 @@ namespace TOWNSHIP_APP.ContentPages
                     // with its MSG.
                     for (int i = 0; i < Taskval.Count; i++)
                     {
-                        string taskval = Taskval.ElementAt(i).ToString();
-                        string msg = Mesg.ElementAt(i).ToString();
+                        string taskval = Taskval.ElementAt(i);
+                        string msg = Mesg.ElementAt(i);
 
                         if (taskval.Equals("INSERT") && msg.Equals("SUCCESS"))
                         {
@@ -344,7 +341,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Settings.Dict_Expdate.Clear();
                     Settings.Dict_Arrtime.Clear();
                     Settings.Dict_Dday.Clear();
-                    Settings.Dict_Resone.Clear();
+                    Settings.Dict_Reason.Clear();
 
                     Settings.Dict_VName.Clear();
                     Settings.Dict_VMob.Clear();
@@ -360,7 +357,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     SaveFlag = false;
                     XFToast.LongMessage(WebResponse);
-                } } catch (Exception ex) { ex.Message.ToString(); SaveFlag = false; }
+                } } catch (Exception) { SaveFlag = false; }
         }
 
         /// <summary>
@@ -374,16 +371,16 @@ namespace TOWNSHIP_APP.ContentPages
             try
             {
                 string soapReqStr = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">" +
-                                  Convert.ToString("<soapenv:Header/>") +
-                                  Convert.ToString("<soapenv:Body>") +
-                                   Convert.ToString("<tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                                    Convert.ToString("<tem:DATA>") +
+                                  "<soapenv:Header/>" +
+                                  "<soapenv:Body>" +
+                                   "<tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                                    "<tem:DATA>" +
                                     commonCls.EncryptString(xmlStr) +
-                                    Convert.ToString("</tem:DATA>") +
-                                    Convert.ToString("<tem:DEVICE_ID>") + Convert.ToString("</tem:DEVICE_ID>") +
-                                   Convert.ToString("</tem:VISITOR_REQUEST_SAVE_MOBILE>") +
-                                  Convert.ToString("</soapenv:Body>") +
-                                  Convert.ToString("</soapenv:Envelope>");
+                                    "</tem:DATA>" +
+                                    "<tem:DEVICE_ID>" + "</tem:DEVICE_ID>" +
+                                   "</tem:VISITOR_REQUEST_SAVE_MOBILE>" +
+                                  "</soapenv:Body>" +
+                                  "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
@@ -412,7 +409,7 @@ namespace TOWNSHIP_APP.ContentPages
                         {
                             // Any other parse or decrypt failure falls through with an empty
                             // serverResponse and is reported as -11.
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebstatCall = -99;
@@ -500,7 +497,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebstatCall = 999;
                 return 999;
             }
@@ -524,9 +521,8 @@ namespace TOWNSHIP_APP.ContentPages
             await Navigation.PopPopupAsync(true);
                 Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
            }
     }

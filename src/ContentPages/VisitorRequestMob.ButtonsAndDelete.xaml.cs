@@ -41,9 +41,9 @@ namespace TOWNSHIP_APP.ContentPages
                 // so "+91 98..." or spaces are rejected.
                 if (Edt_visitmob.Text != null && !Edt_visitmob.Text.Equals(""))
                 {
-                    if (IsNumeric(Edt_visitmob.Text.ToString()))
+                    if (IsNumeric(Edt_visitmob.Text))
                     {
-                        Vi_VMobile = Edt_visitmob.Text.ToString();
+                        Vi_VMobile = Edt_visitmob.Text;
                     }
                     else
                     {
@@ -61,7 +61,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddReqFlag = false;
                         return;
                     }
-                    Vi_Age = Edt_age.Text.ToString();
+                    Vi_Age = Edt_age.Text;
                 }
 
                 // Time is normalised to 24-hour "HH:mm", e.g. 2:05 PM becomes "14:05".
@@ -76,7 +76,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Date = VR_date.Date.ToString("dd/MM/yyyy").Replace("-", "/");
                 }
                 if (Edt_visitdays.Text != null && Edt_visitdays.Text != "")
-                    Vi_DDays = Edt_visitdays.Text.ToString();
+                    Vi_DDays = Edt_visitdays.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter duration of visit");
@@ -84,7 +84,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_Reasonvisit.Text != null && Edt_Reasonvisit.Text != "")
-                    Vi_Resone = Edt_Reasonvisit.Text.ToString();
+                    Vi_Reason = Edt_Reasonvisit.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter reason of visit");
@@ -92,7 +92,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_visitname.Text != null && Edt_visitname.Text != "")
-                    Vi_VName = Edt_visitname.Text.ToString();
+                    Vi_VName = Edt_visitname.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter visitor's name");
@@ -103,7 +103,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // so it must never be null at that point.
                 if (Edt_vehicleNo.Text != null)
                 {
-                    Vi_VehicleNo = Edt_vehicleNo.Text.ToString();
+                    Vi_VehicleNo = Edt_vehicleNo.Text;
                 }
                 if (Vi_Gender == null || Vi_Gender == "")
                 {
@@ -122,11 +122,11 @@ namespace TOWNSHIP_APP.ContentPages
 
                 // Mobile number and vehicle number are not part of this check, so both may be
                 // empty in a stored entry.
-                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Resone.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
+                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Reason.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
                 {
                     // All entries are keyed by the visitor's name; the reason is locked after the
                     // first add, so every visitor in the group shares it.
-                    if (Settings.Dict_Resone.ContainsKey(Vi_VName))
+                    if (Settings.Dict_Reason.ContainsKey(Vi_VName))
                     {
                         // An identical name under the same reason is refused.
                         if (Vi_VName == Settings.Dict_VName[Vi_VName])
@@ -139,7 +139,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate[Vi_VName] = Vi_Date;
                         Settings.Dict_Arrtime[Vi_VName] = Vi_Time;
                         Settings.Dict_Dday[Vi_VName] = Vi_DDays;
-                        Settings.Dict_Resone[Vi_VName] = Vi_Resone;
+                        Settings.Dict_Reason[Vi_VName] = Vi_Reason;
                         Settings.Dict_VName[Vi_VName] = Vi_VName;
                         Settings.Dict_VMob[Vi_VName] = Vi_VMobile;
                         Settings.Dict_Age[Vi_VName] = Vi_Age;
@@ -154,7 +154,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate.Add(Vi_VName, Vi_Date);
                         Settings.Dict_Arrtime.Add(Vi_VName, Vi_Time);
                         Settings.Dict_Dday.Add(Vi_VName, Vi_DDays);
-                        Settings.Dict_Resone.Add(Vi_VName, Vi_Resone);
+                        Settings.Dict_Reason.Add(Vi_VName, Vi_Reason);
                         Settings.Dict_VName.Add(Vi_VName, Vi_VName);
                         Settings.Dict_VMob.Add(Vi_VName, Vi_VMobile);
                         Settings.Dict_Age.Add(Vi_VName, Vi_Age);
@@ -169,16 +169,16 @@ namespace TOWNSHIP_APP.ContentPages
                     // The list is rebuilt with one entry per stored visitor on every successful
                     // add.
                     Settings.AddedVisitorReq_List.Clear();
-                    for (int p = 0; p < Settings.Dict_Resone.Keys.Count; p++)
+                    for (int p = 0; p < Settings.Dict_Reason.Keys.Count; p++)
                     {
-                        string Rsnname = Settings.Dict_Resone.Keys.ToArray()[p];
+                        string Rsnname = Settings.Dict_Reason.Keys.ToArray()[p];
                         Settings.AddedVisitorReq_List.Add(new VisitorRequestAddedList_Model
                         {
                             Added_VisitorCode = Rsnname,
                             Added_Expect_Date = Settings.Dict_Expdate[Rsnname],
                             Added_Arrival_Time = Settings.Dict_Arrtime[Rsnname],
                             Added_Duration_Day = Settings.Dict_Dday[Rsnname],
-                            Added_Resone_ = Settings.Dict_Resone[Rsnname],
+                            Added_Reason_ = Settings.Dict_Reason[Rsnname],
                             Added_Visitor_Name = Settings.Dict_VName[Rsnname],
                             Added_Visitor_MobileNo = Settings.Dict_VMob[Rsnname],
                             Added_Age_ = Settings.Dict_Age[Rsnname],
@@ -224,10 +224,9 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Exceptions are swallowed; the only effect is re-enabling the button.
-                string str = ex.Message.ToString();
                 AddReqFlag = false;
                 return;
             }
@@ -238,9 +237,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 return;
             }
         }
@@ -283,9 +281,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ShowReqFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 ShowReqFlag = false;
                 return;
             }
@@ -311,12 +308,12 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // The tapped sender is expected to be an Image whose BindingContext is the row
                 // model; anything else gives null and ends in the catch block.
-                var GateDet = (sender as Image).BindingContext as VisitorViewRequest_Model;
+                var tappedRequest = (sender as Image).BindingContext as VisitorViewRequest_Model;
 
-                string VisitorGrpNo = GateDet.Visitor_Group;
-                string VisitorNo = GateDet.Visitor_Number;
-                string SatusFor = GateDet.Visitor_Status;
-                string ReqDelFlag = GateDet.Visitor_RequestDelete;
+                string VisitorGrpNo = tappedRequest.Visitor_Group;
+                string VisitorNo = tappedRequest.Visitor_Number;
+                string VisitorStatus = tappedRequest.Visitor_Status;
+                string ReqDelFlag = tappedRequest.Visitor_RequestDelete;
 
                 string EmpNo = Settings.EMPCODE;
                 // Only the part of the employee code before a hyphen is sent to the service.
@@ -332,7 +329,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     XFToast.ShortMessage("Request already deleted!"); return;
                 }
-                else if(!SatusFor.Equals("REQUEST APPROVE") && !SatusFor.Equals("APPROVAL PENDING"))
+                else if(!VisitorStatus.Equals("REQUEST APPROVE") && !VisitorStatus.Equals("APPROVAL PENDING"))
                 {
                     XFToast.ShortMessage("Only pending request can be deleted!"); return;
                 }
@@ -384,9 +381,8 @@ namespace TOWNSHIP_APP.ContentPages
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
             }
         }
 
@@ -464,7 +460,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -500,7 +496,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -510,7 +506,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }

@@ -34,9 +34,9 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 if (Edt_visitmob.Text != null && !Edt_visitmob.Text.Equals(""))
                 {
-                    if (IsNumeric(Edt_visitmob.Text.ToString()))
+                    if (IsNumeric(Edt_visitmob.Text))
                     {
-                        Vi_VMobile = Edt_visitmob.Text.ToString();
+                        Vi_VMobile = Edt_visitmob.Text;
                     }
                     else
                     {
@@ -52,7 +52,7 @@ namespace TOWNSHIP_APP.ContentPages
                         AddReqFlag = false;
                         return;
                     }
-                    Vi_Age = Edt_age.Text.ToString();
+                    Vi_Age = Edt_age.Text;
                 }
 
                 Vi_Time = DateTime.Parse(VR_time.Time.ToString()).ToString("HH:mm");
@@ -62,7 +62,7 @@ namespace TOWNSHIP_APP.ContentPages
                     Vi_Date = VR_date.Date.ToString("dd/MM/yyyy").Replace("-", "/");
                 }
                 if (Edt_visitdays.Text != null && Edt_visitdays.Text != "")
-                    Vi_DDays = Edt_visitdays.Text.ToString();
+                    Vi_DDays = Edt_visitdays.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter duration of visit");
@@ -70,7 +70,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_Reasonvisit.Text != null && Edt_Reasonvisit.Text != "")
-                    Vi_Resone = Edt_Reasonvisit.Text.ToString();
+                    Vi_Reason = Edt_Reasonvisit.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter reason of visit");
@@ -78,7 +78,7 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
                 if (Edt_visitname.Text != null && Edt_visitname.Text != "")
-                    Vi_VName = Edt_visitname.Text.ToString();
+                    Vi_VName = Edt_visitname.Text;
                 else
                 {
                     XFToast.ShortMessage("Please enter visitor's name");
@@ -87,7 +87,7 @@ namespace TOWNSHIP_APP.ContentPages
                 }
                 if (Edt_vehicleNo.Text != null)
                 {
-                    Vi_VehicleNo = Edt_vehicleNo.Text.ToString();
+                    Vi_VehicleNo = Edt_vehicleNo.Text;
                 }
                 if (Vi_Gender == null || Vi_Gender == "")
                 {
@@ -103,9 +103,9 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
 
-                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Resone.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
+                if (!Vi_Date.Equals("") && !Vi_Time.Equals("") && !Vi_DDays.Equals("") && !Vi_Reason.Equals("") && !Vi_VName.Equals("") && !Vi_Age.Equals("") && !Vi_Gender.Equals("") && !Vi_Relation.Equals(""))
                 {
-                    if (Settings.Dict_Resone.ContainsKey(Vi_VName))
+                    if (Settings.Dict_Reason.ContainsKey(Vi_VName))
                     {
                         if (Vi_VName == Settings.Dict_VName[Vi_VName])
                         {
@@ -117,7 +117,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate[Vi_VName] = Vi_Date;
                         Settings.Dict_Arrtime[Vi_VName] = Vi_Time;
                         Settings.Dict_Dday[Vi_VName] = Vi_DDays;
-                        Settings.Dict_Resone[Vi_VName] = Vi_Resone;
+                        Settings.Dict_Reason[Vi_VName] = Vi_Reason;
                         Settings.Dict_VName[Vi_VName] = Vi_VName;
                         Settings.Dict_VMob[Vi_VName] = Vi_VMobile;
                         Settings.Dict_Age[Vi_VName] = Vi_Age;
@@ -132,7 +132,7 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Expdate.Add(Vi_VName, Vi_Date);
                         Settings.Dict_Arrtime.Add(Vi_VName, Vi_Time);
                         Settings.Dict_Dday.Add(Vi_VName, Vi_DDays);
-                        Settings.Dict_Resone.Add(Vi_VName, Vi_Resone);
+                        Settings.Dict_Reason.Add(Vi_VName, Vi_Reason);
                         Settings.Dict_VName.Add(Vi_VName, Vi_VName);
                         Settings.Dict_VMob.Add(Vi_VName, Vi_VMobile);
                         Settings.Dict_Age.Add(Vi_VName, Vi_Age);
@@ -143,16 +143,16 @@ namespace TOWNSHIP_APP.ContentPages
                         Settings.Dict_Sitecode[Vi_VName] = Sitecode_;
                     }
                     Settings.AddedVisitorReq_List.Clear();
-                    for (int p = 0; p < Settings.Dict_Resone.Keys.Count; p++)
+                    for (int p = 0; p < Settings.Dict_Reason.Keys.Count; p++)
                     {
-                        string Rsnname = Settings.Dict_Resone.Keys.ToArray()[p];
+                        string Rsnname = Settings.Dict_Reason.Keys.ToArray()[p];
                         Settings.AddedVisitorReq_List.Add(new VisitorRequestAddedList_Model
                         {
                             Added_VisitorCode = Rsnname,
                             Added_Expect_Date = Settings.Dict_Expdate[Rsnname],
                             Added_Arrival_Time = Settings.Dict_Arrtime[Rsnname],
                             Added_Duration_Day = Settings.Dict_Dday[Rsnname],
-                            Added_Resone_ = Settings.Dict_Resone[Rsnname],
+                            Added_Reason_ = Settings.Dict_Reason[Rsnname],
                             Added_Visitor_Name = Settings.Dict_VName[Rsnname],
                             Added_Visitor_MobileNo = Settings.Dict_VMob[Rsnname],
                             Added_Age_ = Settings.Dict_Age[Rsnname],
@@ -194,9 +194,8 @@ namespace TOWNSHIP_APP.ContentPages
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 AddReqFlag = false;
                 return;
             }
@@ -207,9 +206,8 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 Clear();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 return;
             }
         }
@@ -247,9 +245,8 @@ namespace TOWNSHIP_APP.ContentPages
                     ShowReqFlag = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
                 ShowReqFlag = false;
                 return;
             }
@@ -270,12 +267,12 @@ namespace TOWNSHIP_APP.ContentPages
         {
             try
             {
-                var GateDet = (sender as Image).BindingContext as VisitorViewRequest_Model;
+                var tappedRequest = (sender as Image).BindingContext as VisitorViewRequest_Model;
 
-                string VisitorGrpNo = GateDet.Visitor_Group;
-                string VisitorNo = GateDet.Visitor_Number;
-                string SatusFor = GateDet.Visitor_Status;
-                string ReqDelFlag = GateDet.Visitor_RequestDelete;
+                string VisitorGrpNo = tappedRequest.Visitor_Group;
+                string VisitorNo = tappedRequest.Visitor_Number;
+                string VisitorStatus = tappedRequest.Visitor_Status;
+                string ReqDelFlag = tappedRequest.Visitor_RequestDelete;
 
                 string EmpNo = Settings.EMPCODE;
                 if (EmpNo.Contains("-"))
@@ -289,7 +286,7 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     XFToast.ShortMessage("Request already deleted!"); return;
                 }
-                else if(!SatusFor.Equals("REQUEST APPROVE") && !SatusFor.Equals("APPROVAL PENDING"))
+                else if(!VisitorStatus.Equals("REQUEST APPROVE") && !VisitorStatus.Equals("APPROVAL PENDING"))
                 {
                     XFToast.ShortMessage("Only pending request can be deleted!"); return;
                 }
@@ -331,9 +328,8 @@ namespace TOWNSHIP_APP.ContentPages
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message.ToString();
             }
         }
 
@@ -396,7 +392,7 @@ namespace TOWNSHIP_APP.ContentPages
                         }
                         catch (Exception e)
                         {
-                            if (e.Message.ToString().Contains("task cancelled"))
+                            if (e.Message.Contains("task cancelled"))
                             {
                                 WebResponse = "Server was not connected!!";
                                 WebCallstat = -99;
@@ -428,7 +424,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (TaskCanceledException ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 if (WebResponse.Contains("canceled"))
                 {
                     WebResponse = "Not Connect with Server!!";
@@ -438,7 +434,7 @@ namespace TOWNSHIP_APP.ContentPages
             }
             catch (Exception ex)
             {
-                WebResponse = ex.Message.ToString();
+                WebResponse = ex.Message;
                 WebCallstat = -999;
                 return -999;
             }
