@@ -13,11 +13,11 @@ namespace TOWNSHIP_APP.ContentPages
     {
         string[] Numbers;
 
-        public CallMultiPopUp(string[] NO)
+        public CallMultiPopUp(string[] numbers)
         {
             InitializeComponent();
 
-            Numbers = NO;
+            Numbers = numbers;
 
             // The caller must pass at least two numbers, or these indexes throw.
             Call1Btn.Text = Numbers[0];

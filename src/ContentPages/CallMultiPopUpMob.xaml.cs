@@ -14,10 +14,10 @@ namespace TOWNSHIP_APP.ContentPages
         /// Expects two or three numbers: fewer than two throws IndexOutOfRangeException, and any
         /// beyond the third are never shown.
         /// </summary>
-        public CallMultiPopUpMob(string[] NO)
+        public CallMultiPopUpMob(string[] numbers)
         {
             InitializeComponent();
-            Numbers = NO;
+            Numbers = numbers;
             Call1Btn.Text = Numbers[0];
             Call2Btn.Text = Numbers[1];
             // Only a length of exactly two hides the third button; every other length reads
