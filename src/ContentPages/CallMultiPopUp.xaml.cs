@@ -82,9 +82,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // IsPopUp stays true.
                 Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string eMsg = ex.Message.ToString();
             }
 
 

@@ -74,9 +74,8 @@ namespace TOWNSHIP_APP.ContentPages
                 // true.
                 TOWNSHIP_APP.Helpers.Settings.IsPopUp = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
 

@@ -95,7 +95,7 @@ namespace TOWNSHIP_APP.ContentPages
                         waitCycleEvFeed.IsEnabled = false;
                         waitCycleEvFeed.IsVisible = false;
                         waitCycleEvFeed.IsRunning = false;
-                    } catch (Exception ex) { ex.Message.ToString();  }
+                    } catch (Exception) { }
                 }
                 else if (webCallStat == -11) {
                     XFToast.LongMessage("No Record Found !!");
@@ -232,9 +232,8 @@ namespace TOWNSHIP_APP.ContentPages
                     FeedbackFlag = false;
                 }
                 
-            } catch (Exception ex) {
+            } catch (Exception) {
                 FeedbackFlag = false;
-                ex.Message.ToString();
             }
         }
 
@@ -531,7 +530,7 @@ namespace TOWNSHIP_APP.ContentPages
                                                         // saved shows the placeholder instead.
                                                         ev_Image = file.Path;
 
-                                                    } catch (Exception e) { e.Message.ToString(); ev_Image = "BlankImg.png"; }
+                                                    } catch (Exception) { ev_Image = "BlankImg.png"; }
                                                 }
                                                 else
                                                     ev_Image = "BlankImg.png";
@@ -549,7 +548,7 @@ namespace TOWNSHIP_APP.ContentPages
                                                                                                     Event_PickerItemsSource = "",
                                                                                                     Event_UserRemarks = "" 
                                                                                                     });
-                                                } catch (Exception e) { e.Message.ToString(); }
+                                                } catch (Exception) { }
                                             }
                                             
                                         } else {
