@@ -20,19 +20,19 @@ namespace TOWNSHIP_APP.ContentPages
         {
             InitializeComponent();
             Title = "Emergency Numbers";
-            List<EmergencyNoList_Model> NOLists = EmeNODatasource.GetLists();
-            ObservableCollection<EmergencyNoList_Model> NOLISTS = new ObservableCollection<EmergencyNoList_Model>();
+            List<EmergencyNoList_Model> contactList = EmeNODatasource.GetLists();
+            ObservableCollection<EmergencyNoList_Model> contactCollection = new ObservableCollection<EmergencyNoList_Model>();
 
-            for (int i = 0; i < NOLists.Count; i++)
+            for (int i = 0; i < contactList.Count; i++)
             {
                 // Copies each model into an ObservableCollection so the ListView sees later adds
                 // and removes.
-                NOLISTS.Add((EmergencyNoList_Model)NOLists.ToArray().GetValue(i));
+                contactCollection.Add((EmergencyNoList_Model)contactList.ToArray().GetValue(i));
             }
 
             // The collection itself is the binding context, which is why the ListView binds
             // ItemsSource to "{Binding}".
-            BindingContext = NOLISTS;
+            BindingContext = contactCollection;
         }
 
         public static bool isMobile;
