@@ -41,8 +41,8 @@ namespace TOWNSHIP_APP.ContentPages
         {
             var item = (EmergencyNoList_Model)args.Item;
             // Contactno holds one number or a comma-separated list; the template shows it raw.
-            string Contact = item.Contactno.ToString();
-            string Department = item.Department.ToString();
+            string Contact = item.Contactno;
+            string Department = item.Department;
 
             // A comma means the entry holds several numbers, such as "50200,50201,9000000002",
             // which split into three picker choices.
@@ -74,7 +74,7 @@ namespace TOWNSHIP_APP.ContentPages
         }
         /// <summary>
         /// Hard-coded department list; an entry's Contactno must not be null, since the tap handler
-        /// calls ToString on it.
+        /// calls Contains on it.
         /// </summary>
         private class EmeNODatasource
         {
