@@ -142,18 +142,18 @@ namespace TOWNSHIP_APP.ContentPages
                 req += "</NewDataSet>";
                 string str;
                 str = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:EVENT_INFO_VIEW_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:EVENT_INFO_VIEW_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(req)
-                    + Convert.ToString("</tem:DATA>")
-                    + Convert.ToString("<tem:DEVICE_ID>")
+                    + "</tem:DATA>"
+                    + "<tem:DEVICE_ID>"
                     + ""
-                    + Convert.ToString("</tem:DEVICE_ID>")
-                    + Convert.ToString("</tem:EVENT_INFO_VIEW_MOBILE>")
-                    + Convert.ToString("</soapenv:Body>")
-                    + Convert.ToString("</soapenv:Envelope>");
+                    + "</tem:DEVICE_ID>"
+                    + "</tem:EVENT_INFO_VIEW_MOBILE>"
+                    + "</soapenv:Body>"
+                    + "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
