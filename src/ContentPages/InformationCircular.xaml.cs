@@ -184,7 +184,7 @@ namespace TOWNSHIP_APP.ContentPages
                         catch (Exception ex)
                         {
                             // A reply that cannot be read is reported as -99, not as "No Record Found".
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webRespStr = "Server was not connected!!";
                             }
@@ -389,7 +389,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 webCallStat = -99;
-                webRespStr = ex.Message.ToString();
+                webRespStr = ex.Message;
                 return webCallStat;
             }
         }
@@ -420,7 +420,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
 
-                var link = viewmodel.Event_PDFLink.ToString();
+                var link = viewmodel.Event_PDFLink;
                 // A blank PDF_PATH means the row has no document to open. A value that is not an
                 // absolute URI makes System.Uri throw, and the catch below shows its message.
                 if (!link.Equals(""))
@@ -435,8 +435,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // Every tap failure, such as a missing IFiles implementation or a bad link, is
                 // shown to the user.
-                var eec = exc.Message.ToString();
-                XFToast.ShortMessage(eec);
+                XFToast.ShortMessage(exc.Message);
             }
         }
 
