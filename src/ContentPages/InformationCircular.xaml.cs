@@ -399,18 +399,18 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 var viewmodel = (DataModel.Eventinfo_Model)e.Item;
 
-                string Image_path = viewmodel.Event_ImageValue;
+                string imageValue = viewmodel.Event_ImageValue;
 
                 string event_No = viewmodel.Event_No;
 
-                string event_Date = viewmodel.Event_StartDate;
+                string event_StartDate = viewmodel.Event_StartDate;
 
                 // The file name is the event number plus the start date with its slashes removed.
                 // The image data passed is the raw base64 value, not the cached file path. A row
                 // without a picture saves nothing.
-                if (!Image_path.Equals(""))
+                if (!imageValue.Equals(""))
                 {
-                    if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_Date.Replace("/", "") + ".png", Image_path))
+                    if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_StartDate.Replace("/", "") + ".png", imageValue))
                     {
                         XFToast.ShortMessage("Event Image saved in 'TOWNSHIP_DOWNLOADS'");
                     }
