@@ -204,16 +204,16 @@ namespace TOWNSHIP_APP.ContentPages
                             XmlNodeList data_collection = doc.GetElementsByTagName("NewDataSet");
                             if (data_collection.Count > 0)
                             {
-                                foreach (XmlNode XmlNode1 in data_collection)
+                                foreach (XmlNode dataSetNode in data_collection)
                                 {
-                                    XmlElement XmlEle = (XmlElement)XmlNode1;
-                                    XmlNodeList listdico_node = XmlEle.GetElementsByTagName("Table");
+                                    XmlElement dataSet = (XmlElement)dataSetNode;
+                                    XmlNodeList tableNodes = dataSet.GetElementsByTagName("Table");
                                     // Count is never negative, so this test always passes and the
                                     // else branch below cannot run. A dataset with no Table rows
                                     // simply adds nothing.
-                                    if (listdico_node.Count >= 0)
+                                    if (tableNodes.Count >= 0)
                                     {
-                                        foreach (XmlNode tableNode in listdico_node)
+                                        foreach (XmlNode tableNode in tableNodes)
                                         {
                                             if (commonCls.HasElement(tableNode, "EventNo"))
                                             {
@@ -311,13 +311,13 @@ namespace TOWNSHIP_APP.ContentPages
 
                                                var  file= await folder.CreateFileAsync(filename, CreationCollisionOption.ReplaceExisting);
 
-                                                using (Stream file2 = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                                                using (Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                                                 {
                                                     // DOC must be valid base64, or FromBase64String
                                                     // throws and the whole fetch ends as -99. The string
                                                     // is decoded twice, once for the bytes and once for
                                                     // the length.
-                                                    file2.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
+                                                    stream.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
                                                 }
 
                                                 
