@@ -280,7 +280,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // The tem namespace and the SOAPAction prefix come from Commons and must match the
                 // service. The operation name is appended to both.
                 string soapStr = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">";
-                soapStr += System.Convert.ToString((((System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>")) + System.Convert.ToString("<tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>")) + System.Convert.ToString("<tem:DATA>"))) + commonCls.EncryptString(encryptXmlData) + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + "" + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>");
+                soapStr += "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(encryptXmlData) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>" + "</tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
                 
 
                 using (var client = new HttpClient()) {
@@ -392,7 +392,7 @@ namespace TOWNSHIP_APP.ContentPages
                 //-- XML Base SOAP Request
                 
                 string soapStr = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">";
-                soapStr += System.Convert.ToString((((System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>")) + System.Convert.ToString("<tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>")) + System.Convert.ToString("<tem:DATA>"))) + commonCls.EncryptString(encryptXmlData) + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + "" + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>");
+                soapStr += "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(encryptXmlData) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>" + "</tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
                 
                 //-- End of web service call request
 
