@@ -141,8 +141,8 @@ namespace TOWNSHIP_APP.ContentPages
 
                 //-- Parameters for Sending Eventfeedback data to Web service
 
-                string Sitecode = Settings.SITENAME.ToString();
-                string Empcode = Settings.EMPCODE.ToString();
+                string Sitecode = Settings.SITENAME;
+                string Empcode = Settings.EMPCODE;
                 
                 //-- Proper EMPCODE parameter to send for web service operation 
 
@@ -307,7 +307,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 responseDataString = commonCls.DecryptString(data);
                             }
                         } catch (Exception e) {
-                            if (e.Message.ToString().Contains("task cancelled")) {
+                            if (e.Message.Contains("task cancelled")) {
                                 webRespStr = "Server was not connected!!";
                                 webCallStat = -99;
                                 return -99;
@@ -416,7 +416,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 responseDataString = commonCls.DecryptString(data);
                             }
                         } catch (Exception e) {
-                            if (e.Message.ToString().Contains("task cancelled")) {
+                            if (e.Message.Contains("task cancelled")) {
                                 webCallStat = -999;
                                 webRespStr = "Server was not connected!!";
                                 return -999;
@@ -516,7 +516,7 @@ namespace TOWNSHIP_APP.ContentPages
                                                         // number and ".png", e.g. event 45 becomes
                                                         // IMG_245.png. Events with the same number overwrite
                                                         // each other's file.
-                                                        string fileName = "IMG_2".ToString() + ev_No + ".png";
+                                                        string fileName = "IMG_2" + ev_No + ".png";
 
                                                         var byteString = Convert.FromBase64String(ev_Image);
                                                         IFile file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
