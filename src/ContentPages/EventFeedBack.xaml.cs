@@ -518,11 +518,11 @@ namespace TOWNSHIP_APP.ContentPages
                                                         // each other's file.
                                                         string fileName = "IMG_2" + ev_No + ".png";
 
-                                                        var byteString = Convert.FromBase64String(ev_Image);
+                                                        var imageBytes = Convert.FromBase64String(ev_Image);
                                                         IFile file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
                                                         using (System.IO.Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                                                         {
-                                                            stream.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
+                                                            stream.Write(imageBytes, 0, imageBytes.Length);
                                                             stream.Close();
                                                         }
                                                         // The row binds to the local file path, not to the
