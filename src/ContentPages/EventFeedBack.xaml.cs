@@ -150,10 +150,10 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     // Only the part before the first hyphen is sent, e.g. "E1024-2" becomes
                     // "E1024". If that part is empty the full code is kept.
-                    string EmpcodeBoforHiphen = commonCls.BforeHyphen(Empcode, "-");
-                    if (EmpcodeBoforHiphen != null && !EmpcodeBoforHiphen.Equals(""))
+                    string EmpcodeBeforeHyphen = commonCls.BforeHyphen(Empcode, "-");
+                    if (EmpcodeBeforeHyphen != null && !EmpcodeBeforeHyphen.Equals(""))
                     {
-                        Empcode = EmpcodeBoforHiphen;
+                        Empcode = EmpcodeBeforeHyphen;
                     }
                 }
                 
