@@ -135,9 +135,9 @@ namespace TOWNSHIP_APP.ContentPages
             try {
                 FeedbackFlag = true;
 
-                var item = (sender as Button);
+                var button = (sender as Button);
 
-                Eventinfo_Model selected = item.BindingContext as Eventinfo_Model;
+                Eventinfo_Model selected = button.BindingContext as Eventinfo_Model;
 
                 //-- Parameters for Sending Eventfeedback data to Web service
 
