@@ -46,7 +46,7 @@ namespace TOWNSHIP_APP.ContentPages
 			InitializeComponent ();
 
             EventDetailslistView.IsVisible = false;
-            stacklbl.IsVisible = true;
+            waitCycleStack.IsVisible = true;
             InitEventsDetail ();
 			
 		}
@@ -79,7 +79,7 @@ namespace TOWNSHIP_APP.ContentPages
                 if (webCallStat == 0) {
                     try {
                         EventDetailslistView.IsVisible = true;
-                        stacklbl.IsVisible = false;
+                        waitCycleStack.IsVisible = false;
 
                         // The parsed rows are copied into a new collection and bound as the page's
                         // context. The ListView's ItemsSource="{Binding}" picks it up, so each
@@ -604,7 +604,7 @@ namespace TOWNSHIP_APP.ContentPages
             if (webCallStat == 0)
             {
                 EventDetailslistView.IsVisible = true;
-                stacklbl.IsVisible = false;
+                waitCycleStack.IsVisible = false;
 
                 ObservableCollection<Eventinfo_Model> Events_List = new ObservableCollection<Eventinfo_Model>();
                 Eventinfo_Model[] EventsArr = EventsDetails_list.ToArray();
