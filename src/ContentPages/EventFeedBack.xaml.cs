@@ -163,7 +163,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // These come from the row's model, which is filled by the Picker and Entry
                 // bindings. They start as "" when the list is built, so an untouched row reads as
                 // empty.
-                string EvntRate = selected.Event_PickerItemsSource.ToString();
+                string EvntRate = selected.Event_UserRating.ToString();
                 string Evnt_remrk = selected.Event_UserRemarks.ToString();
 
 
@@ -545,7 +545,7 @@ namespace TOWNSHIP_APP.ContentPages
                                                                                                     Event_Image = ev_Image, 
                                                                                                     Event_Facility = ev_Facility,
                                                                                                     Event_Remarks = ev_Remarks,
-                                                                                                    Event_PickerItemsSource = "",
+                                                                                                    Event_UserRating = "",
                                                                                                     Event_UserRemarks = "" 
                                                                                                     });
                                                 } catch (Exception) { }

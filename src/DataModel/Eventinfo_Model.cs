@@ -13,7 +13,7 @@ namespace TOWNSHIP_APP.DataModel
         public string Event_Town { set; get; }
         public string Event_Facility { set; get; }
         public string Event_Remarks { set; get; }
-        public string Event_PickerItemsSource { set; get; }
+        public string Event_UserRating { set; get; }
         public string Event_PDFLink { set; get; }
         public string Event_UserRemarks { set; get; }
     }
