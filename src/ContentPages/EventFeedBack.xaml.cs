@@ -189,7 +189,7 @@ namespace TOWNSHIP_APP.ContentPages
                     EvntRate = "3";
                 }
                 else if (EvntRate.Equals("Good")) {
-                    EvntRate = "4"; ;
+                    EvntRate = "4";
                 }
                 else if(EvntRate.Equals("Excellent")) {
                     EvntRate = "5";
