@@ -20,19 +20,19 @@ namespace TOWNSHIP_APP.ContentPages
         {
             InitializeComponent();
             Title = "Emergency Numbers";
-            List<EmergencyNoList_Model> NOLists = EmeNODatasource.GetLists();
-            ObservableCollection<EmergencyNoList_Model> NOLISTS = new ObservableCollection<EmergencyNoList_Model>();
+            List<EmergencyNoList_Model> contactList = EmeNODatasource.GetLists();
+            ObservableCollection<EmergencyNoList_Model> contactCollection = new ObservableCollection<EmergencyNoList_Model>();
 
-            for (int i = 0; i < NOLists.Count; i++)
+            for (int i = 0; i < contactList.Count; i++)
             {
                 // Copies each model into an ObservableCollection so the ListView sees later adds
                 // and removes.
-                NOLISTS.Add((EmergencyNoList_Model)NOLists.ToArray().GetValue(i));
+                contactCollection.Add((EmergencyNoList_Model)contactList.ToArray().GetValue(i));
             }
 
             // The collection itself is the binding context, which is why the ListView binds
             // ItemsSource to "{Binding}".
-            BindingContext = NOLISTS;
+            BindingContext = contactCollection;
         }
 
         public static bool isMobile;
@@ -41,8 +41,8 @@ namespace TOWNSHIP_APP.ContentPages
         {
             var item = (EmergencyNoList_Model)args.Item;
             // Contactno holds one number or a comma-separated list; the template shows it raw.
-            string Contact = item.Contactno.ToString();
-            string Department = item.Department.ToString();
+            string Contact = item.Contactno;
+            string Department = item.Department;
 
             // A comma means the entry holds several numbers, such as "50200,50201,9000000002",
             // which split into three picker choices.
@@ -74,7 +74,7 @@ namespace TOWNSHIP_APP.ContentPages
         }
         /// <summary>
         /// Hard-coded department list; an entry's Contactno must not be null, since the tap handler
-        /// calls ToString on it.
+        /// calls Contains on it.
         /// </summary>
         private class EmeNODatasource
         {

@@ -46,7 +46,7 @@ namespace TOWNSHIP_APP.ContentPages
 			InitializeComponent ();
 
             EventDetailslistView.IsVisible = false;
-            stacklbl.IsVisible = true;
+            waitCycleStack.IsVisible = true;
             InitEventsDetail ();
 			
 		}
@@ -79,7 +79,7 @@ namespace TOWNSHIP_APP.ContentPages
                 if (webCallStat == 0) {
                     try {
                         EventDetailslistView.IsVisible = true;
-                        stacklbl.IsVisible = false;
+                        waitCycleStack.IsVisible = false;
 
                         // The parsed rows are copied into a new collection and bound as the page's
                         // context. The ListView's ItemsSource="{Binding}" picks it up, so each
@@ -95,7 +95,7 @@ namespace TOWNSHIP_APP.ContentPages
                         waitCycleEvFeed.IsEnabled = false;
                         waitCycleEvFeed.IsVisible = false;
                         waitCycleEvFeed.IsRunning = false;
-                    } catch (Exception ex) { ex.Message.ToString();  }
+                    } catch (Exception) { }
                 }
                 else if (webCallStat == -11) {
                     XFToast.LongMessage("No Record Found !!");
@@ -135,14 +135,14 @@ namespace TOWNSHIP_APP.ContentPages
             try {
                 FeedbackFlag = true;
 
-                var item = (sender as Button);
+                var button = (sender as Button);
 
-                Eventinfo_Model selected = item.BindingContext as Eventinfo_Model;
+                Eventinfo_Model selected = button.BindingContext as Eventinfo_Model;
 
                 //-- Parameters for Sending Eventfeedback data to Web service
 
-                string Sitecode = Settings.SITENAME.ToString();
-                string Empcode = Settings.EMPCODE.ToString();
+                string Sitecode = Settings.SITENAME;
+                string Empcode = Settings.EMPCODE;
                 
                 //-- Proper EMPCODE parameter to send for web service operation 
 
@@ -150,10 +150,10 @@ namespace TOWNSHIP_APP.ContentPages
                 {
                     // Only the part before the first hyphen is sent, e.g. "E1024-2" becomes
                     // "E1024". If that part is empty the full code is kept.
-                    string EmpcodeBoforHiphen = commonCls.BforeHyphen(Empcode, "-");
-                    if (EmpcodeBoforHiphen != null && !EmpcodeBoforHiphen.Equals(""))
+                    string EmpcodeBeforeHyphen = commonCls.BforeHyphen(Empcode, "-");
+                    if (EmpcodeBeforeHyphen != null && !EmpcodeBeforeHyphen.Equals(""))
                     {
-                        Empcode = EmpcodeBoforHiphen;
+                        Empcode = EmpcodeBeforeHyphen;
                     }
                 }
                 
@@ -163,7 +163,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // These come from the row's model, which is filled by the Picker and Entry
                 // bindings. They start as "" when the list is built, so an untouched row reads as
                 // empty.
-                string EvntRate = selected.Event_PickerItemsSource.ToString();
+                string EvntRate = selected.Event_UserRating.ToString();
                 string Evnt_remrk = selected.Event_UserRemarks.ToString();
 
 
@@ -189,7 +189,7 @@ namespace TOWNSHIP_APP.ContentPages
                     EvntRate = "3";
                 }
                 else if (EvntRate.Equals("Good")) {
-                    EvntRate = "4"; ;
+                    EvntRate = "4";
                 }
                 else if(EvntRate.Equals("Excellent")) {
                     EvntRate = "5";
@@ -232,9 +232,8 @@ namespace TOWNSHIP_APP.ContentPages
                     FeedbackFlag = false;
                 }
                 
-            } catch (Exception ex) {
+            } catch (Exception) {
                 FeedbackFlag = false;
-                ex.Message.ToString();
             }
         }
 
@@ -281,7 +280,7 @@ namespace TOWNSHIP_APP.ContentPages
                 // The tem namespace and the SOAPAction prefix come from Commons and must match the
                 // service. The operation name is appended to both.
                 string soapStr = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">";
-                soapStr += System.Convert.ToString((((System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>")) + System.Convert.ToString("<tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>")) + System.Convert.ToString("<tem:DATA>"))) + commonCls.EncryptString(encryptXmlData) + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + "" + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>");
+                soapStr += "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(encryptXmlData) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>" + "</tem:EVENT_INFO_FEEDBACK_SAVE_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
                 
 
                 using (var client = new HttpClient()) {
@@ -308,7 +307,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 responseDataString = commonCls.DecryptString(data);
                             }
                         } catch (Exception e) {
-                            if (e.Message.ToString().Contains("task cancelled")) {
+                            if (e.Message.Contains("task cancelled")) {
                                 webRespStr = "Server was not connected!!";
                                 webCallStat = -99;
                                 return -99;
@@ -393,7 +392,7 @@ namespace TOWNSHIP_APP.ContentPages
                 //-- XML Base SOAP Request
                 
                 string soapStr = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">";
-                soapStr += System.Convert.ToString((((System.Convert.ToString("<soapenv:Header/>") + System.Convert.ToString("<soapenv:Body>")) + System.Convert.ToString("<tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>")) + System.Convert.ToString("<tem:DATA>"))) + commonCls.EncryptString(encryptXmlData) + System.Convert.ToString("</tem:DATA>") + System.Convert.ToString("<tem:DEVICE_ID>") + "" + System.Convert.ToString("</tem:DEVICE_ID>") + System.Convert.ToString("</tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>") + System.Convert.ToString("</soapenv:Body>") + System.Convert.ToString("</soapenv:Envelope>");
+                soapStr += "<soapenv:Header/>" + "<soapenv:Body>" + "<tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>" + "<tem:DATA>" + commonCls.EncryptString(encryptXmlData) + "</tem:DATA>" + "<tem:DEVICE_ID>" + "" + "</tem:DEVICE_ID>" + "</tem:EVENT_INFO_FEEDBACK_VIEW_MOBILE>" + "</soapenv:Body>" + "</soapenv:Envelope>";
                 
                 //-- End of web service call request
 
@@ -417,7 +416,7 @@ namespace TOWNSHIP_APP.ContentPages
                                 responseDataString = commonCls.DecryptString(data);
                             }
                         } catch (Exception e) {
-                            if (e.Message.ToString().Contains("task cancelled")) {
+                            if (e.Message.Contains("task cancelled")) {
                                 webCallStat = -999;
                                 webRespStr = "Server was not connected!!";
                                 return -999;
@@ -517,13 +516,13 @@ namespace TOWNSHIP_APP.ContentPages
                                                         // number and ".png", e.g. event 45 becomes
                                                         // IMG_245.png. Events with the same number overwrite
                                                         // each other's file.
-                                                        string fileName = "IMG_2".ToString() + ev_No + ".png";
+                                                        string fileName = "IMG_2" + ev_No + ".png";
 
-                                                        var byteString = Convert.FromBase64String(ev_Image);
+                                                        var imageBytes = Convert.FromBase64String(ev_Image);
                                                         IFile file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
                                                         using (System.IO.Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                                                         {
-                                                            stream.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
+                                                            stream.Write(imageBytes, 0, imageBytes.Length);
                                                             stream.Close();
                                                         }
                                                         // The row binds to the local file path, not to the
@@ -531,7 +530,7 @@ namespace TOWNSHIP_APP.ContentPages
                                                         // saved shows the placeholder instead.
                                                         ev_Image = file.Path;
 
-                                                    } catch (Exception e) { e.Message.ToString(); ev_Image = "BlankImg.png"; }
+                                                    } catch (Exception) { ev_Image = "BlankImg.png"; }
                                                 }
                                                 else
                                                     ev_Image = "BlankImg.png";
@@ -546,10 +545,10 @@ namespace TOWNSHIP_APP.ContentPages
                                                                                                     Event_Image = ev_Image, 
                                                                                                     Event_Facility = ev_Facility,
                                                                                                     Event_Remarks = ev_Remarks,
-                                                                                                    Event_PickerItemsSource = "",
+                                                                                                    Event_UserRating = "",
                                                                                                     Event_UserRemarks = "" 
                                                                                                     });
-                                                } catch (Exception e) { e.Message.ToString(); }
+                                                } catch (Exception) { }
                                             }
                                             
                                         } else {
@@ -605,7 +604,7 @@ namespace TOWNSHIP_APP.ContentPages
             if (webCallStat == 0)
             {
                 EventDetailslistView.IsVisible = true;
-                stacklbl.IsVisible = false;
+                waitCycleStack.IsVisible = false;
 
                 ObservableCollection<Eventinfo_Model> Events_List = new ObservableCollection<Eventinfo_Model>();
                 Eventinfo_Model[] EventsArr = EventsDetails_list.ToArray();

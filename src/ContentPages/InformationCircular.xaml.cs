@@ -142,18 +142,18 @@ namespace TOWNSHIP_APP.ContentPages
                 req += "</NewDataSet>";
                 string str;
                 str = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"" + commonCls.GetNamespace() + "\">"
-                    + Convert.ToString("<soapenv:Header/>")
-                    + Convert.ToString("<soapenv:Body>")
-                    + Convert.ToString("<tem:EVENT_INFO_VIEW_MOBILE>")
-                    + Convert.ToString("<tem:DATA>")
+                    + "<soapenv:Header/>"
+                    + "<soapenv:Body>"
+                    + "<tem:EVENT_INFO_VIEW_MOBILE>"
+                    + "<tem:DATA>"
                     + commonCls.EncryptString(req)
-                    + Convert.ToString("</tem:DATA>")
-                    + Convert.ToString("<tem:DEVICE_ID>")
+                    + "</tem:DATA>"
+                    + "<tem:DEVICE_ID>"
                     + ""
-                    + Convert.ToString("</tem:DEVICE_ID>")
-                    + Convert.ToString("</tem:EVENT_INFO_VIEW_MOBILE>")
-                    + Convert.ToString("</soapenv:Body>")
-                    + Convert.ToString("</soapenv:Envelope>");
+                    + "</tem:DEVICE_ID>"
+                    + "</tem:EVENT_INFO_VIEW_MOBILE>"
+                    + "</soapenv:Body>"
+                    + "</soapenv:Envelope>";
 
                 using (var client = new HttpClient())
                 {
@@ -184,7 +184,7 @@ namespace TOWNSHIP_APP.ContentPages
                         catch (Exception ex)
                         {
                             // A reply that cannot be read is reported as -99, not as "No Record Found".
-                            if (ex.Message.ToString().Contains("task cancelled"))
+                            if (ex.Message.Contains("task cancelled"))
                             {
                                 webRespStr = "Server was not connected!!";
                             }
@@ -204,16 +204,16 @@ namespace TOWNSHIP_APP.ContentPages
                             XmlNodeList data_collection = doc.GetElementsByTagName("NewDataSet");
                             if (data_collection.Count > 0)
                             {
-                                foreach (XmlNode XmlNode1 in data_collection)
+                                foreach (XmlNode dataSetNode in data_collection)
                                 {
-                                    XmlElement XmlEle = (XmlElement)XmlNode1;
-                                    XmlNodeList listdico_node = XmlEle.GetElementsByTagName("Table");
+                                    XmlElement dataSet = (XmlElement)dataSetNode;
+                                    XmlNodeList tableNodes = dataSet.GetElementsByTagName("Table");
                                     // Count is never negative, so this test always passes and the
                                     // else branch below cannot run. A dataset with no Table rows
                                     // simply adds nothing.
-                                    if (listdico_node.Count >= 0)
+                                    if (tableNodes.Count >= 0)
                                     {
-                                        foreach (XmlNode tableNode in listdico_node)
+                                        foreach (XmlNode tableNode in tableNodes)
                                         {
                                             if (commonCls.HasElement(tableNode, "EventNo"))
                                             {
@@ -311,13 +311,13 @@ namespace TOWNSHIP_APP.ContentPages
 
                                                var  file= await folder.CreateFileAsync(filename, CreationCollisionOption.ReplaceExisting);
 
-                                                using (Stream file2 = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                                                using (Stream stream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
                                                 {
                                                     // DOC must be valid base64, or FromBase64String
                                                     // throws and the whole fetch ends as -99. The string
                                                     // is decoded twice, once for the bytes and once for
                                                     // the length.
-                                                    file2.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
+                                                    stream.Write(Convert.FromBase64String(ev_Image), 0, Convert.FromBase64String(ev_Image).Length);
                                                 }
 
                                                 
@@ -389,7 +389,7 @@ namespace TOWNSHIP_APP.ContentPages
             catch (Exception ex)
             {
                 webCallStat = -99;
-                webRespStr = ex.Message.ToString();
+                webRespStr = ex.Message;
                 return webCallStat;
             }
         }
@@ -399,18 +399,18 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 var viewmodel = (DataModel.Eventinfo_Model)e.Item;
 
-                string Image_path = viewmodel.Event_ImageValue;
+                string imageValue = viewmodel.Event_ImageValue;
 
                 string event_No = viewmodel.Event_No;
 
-                string event_Date = viewmodel.Event_StartDate;
+                string event_StartDate = viewmodel.Event_StartDate;
 
                 // The file name is the event number plus the start date with its slashes removed.
                 // The image data passed is the raw base64 value, not the cached file path. A row
                 // without a picture saves nothing.
-                if (!Image_path.Equals(""))
+                if (!imageValue.Equals(""))
                 {
-                    if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_Date.Replace("/", "") + ".png", Image_path))
+                    if (DependencyService.Get<IFiles>().WriteImgefile(event_No + "_" + event_StartDate.Replace("/", "") + ".png", imageValue))
                     {
                         XFToast.ShortMessage("Event Image saved in 'TOWNSHIP_DOWNLOADS'");
                     }
@@ -420,7 +420,7 @@ namespace TOWNSHIP_APP.ContentPages
                     }
                 }
 
-                var link = viewmodel.Event_PDFLink.ToString();
+                var link = viewmodel.Event_PDFLink;
                 // A blank PDF_PATH means the row has no document to open. A value that is not an
                 // absolute URI makes System.Uri throw, and the catch below shows its message.
                 if (!link.Equals(""))
@@ -435,8 +435,7 @@ namespace TOWNSHIP_APP.ContentPages
             {
                 // Every tap failure, such as a missing IFiles implementation or a bad link, is
                 // shown to the user.
-                var eec = exc.Message.ToString();
-                XFToast.ShortMessage(eec);
+                XFToast.ShortMessage(exc.Message);
             }
         }
 
